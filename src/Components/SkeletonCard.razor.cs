@@ -1,0 +1,9 @@
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+
+namespace AdminSite.Components;
+
+[Authorize]
+public partial class SkeletonCard : ComponentBase
+{
+}

@@ -1,0 +1,75 @@
+using Microsoft.AspNetCore.Authorization;
+using MudBlazor;
+using System;
+using Microsoft.AspNetCore.Components;
+
+namespace AdminSite.Features.Devices.Components.Detail.Status
+{
+    /// <summary>
+    /// Renders one dense alert for a single camera. Red filled means no state or not ready; blue
+    /// outlined means ready.
+    /// </summary>
+    [Authorize]
+    public class CameraStatus : ComponentBase
+    {
+        [Parameter]
+        public Common.Core.Models.CameraStatus? CameraState { get; set; }
+
+        /// <summary>
+        /// Sequence numbers 0–7 must stay fixed and unique within this method, because the renderer
+        /// diffs frames by them.
+        /// </summary>
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        {
+            __builder.OpenComponent<global::MudBlazor.MudAlert>(0);
+            __builder.AddComponentParameter(1, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M15 8v8H5V8h10m1-2H4c-.55 0-1 .45-1 1v10c0 .55.45 1 1 1h12c.55 0 1-.45 1-1v-3.5l4 4v-11l-4 4V7c0-.55-.45-1-1-1z\"/>"));
+            __builder.AddComponentParameter(2, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(AlertSeverity()));
+            __builder.AddComponentParameter(3, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(AlertVariant()));
+            __builder.AddComponentParameter(4, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
+            __builder.AddComponentParameter(5, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
+            __builder.AddAttribute(6, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+                __builder2.AddContent(7, Message());
+            }
+            ));
+            __builder.CloseComponent();
+        }
+
+        /// <summary>
+        /// A missing state counts as an error, the same as a camera that reports not ready. This
+        /// keeps an absent camera visible instead of looking healthy.
+        /// </summary>
+        protected Severity AlertSeverity()
+        {
+            if (CameraState == null) return Severity.Error;
+
+            if (!CameraState.IsStatusReady) return Severity.Error;
+
+            return Severity.Info;
+        }
+
+        /// <summary>
+        /// With no state the caption is empty, so only the red icon shows.
+        /// </summary>
+        protected string Message() 
+        {
+            if (CameraState == null) return string.Empty;
+
+            if (!CameraState.IsStatusReady) return $"{CameraState.Name} not ready";
+
+            return $"{CameraState.Name} {CameraState.StatusTimeCaption}";
+        }
+
+        /// <summary>
+        /// Filled draws attention to the error case. Outlined is kept for the normal ready state.
+        /// </summary>
+        protected Variant AlertVariant()
+        {
+            if (CameraState == null) return Variant.Filled;
+
+            if (!CameraState.IsStatusReady) return Variant.Filled;
+
+            return Variant.Outlined;
+
+        }
+    }
+}

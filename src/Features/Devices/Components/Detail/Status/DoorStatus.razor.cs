@@ -1,0 +1,144 @@
+using Common.Core.Models;
+using MudBlazor;
+using System.Collections.Generic;
+using System;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Authorization;
+
+namespace AdminSite.Features.Devices.Components.Detail.Status
+{
+    /// <summary>
+    /// Renders four alerts for one status list. Positions 0–3 are fixed as front door, rear door,
+    /// left chute and right chute. The list must hold at least four entries in that order.
+    /// </summary>
+    [Authorize]
+    public class DoorStatus : ComponentBase
+    {
+        [Parameter] 
+        public List<Common.Core.Models.DoorStatus>? DoorStatuses { get; set; }
+
+        /// <summary>
+        /// Each alert uses its own block of sequence numbers: 0–7, 9–16, 18–25 and 27–34. The
+        /// markup at 8, 17 and 26 sits between blocks. Adding an alert means giving it a fresh,
+        /// non-overlapping range.
+        /// </summary>
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        {
+            __builder.OpenComponent<global::MudBlazor.MudAlert>(0);
+            __builder.AddComponentParameter(1, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("<g><path d=\"M0,0h24v24H0V0z\" fill=\"none\"/></g><g><path d=\"M19,19V5c0-1.1-0.9-2-2-2H7C5.9,3,5,3.9,5,5v14H3v2h18v-2H19z M17,19H7V5h10V19z M13,11h2v2h-2V11z\"/></g>"));
+            __builder.AddComponentParameter(2, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(0)));
+            __builder.AddComponentParameter(3, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(0)));
+            __builder.AddComponentParameter(4, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
+            __builder.AddComponentParameter(5, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
+            __builder.AddAttribute(6, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+                __builder2.AddContent(7, Message(0));
+            }
+            ));
+            __builder.CloseComponent();
+            // The line break between alerts keeps spacing the same as markup written on separate
+            // lines.
+            __builder.AddMarkupContent(8, "\r\n");
+            __builder.OpenComponent<global::MudBlazor.MudAlert>(9);
+            __builder.AddComponentParameter(10, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("<g><path d=\"M0,0h24v24H0V0z\" fill=\"none\"/></g><g><g><path d=\"M19,19V5c0-1.1-0.9-2-2-2H7C5.9,3,5,3.9,5,5v14H3v2h18v-2H19z M17,19H7V5h10V19z\"/><rect height=\"2\" width=\"2\" x=\"9\" y=\"11\"/></g></g>"));
+            __builder.AddComponentParameter(11, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(1)));
+            __builder.AddComponentParameter(12, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(1)));
+            __builder.AddComponentParameter(13, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
+            __builder.AddComponentParameter(14, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
+            __builder.AddAttribute(15, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+                __builder2.AddContent(16, Message(1));
+            }
+            ));
+            __builder.CloseComponent();
+            __builder.AddMarkupContent(17, "\r\n");
+            __builder.OpenComponent<global::MudBlazor.MudAlert>(18);
+            __builder.AddComponentParameter(19, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("<g><rect fill=\"none\" height=\"24\" width=\"24\"/><path d=\"M18,4v16H6V4H18 M18,2H6C4.9,2,4,2.9,4,4v18h16V4C20,2.9,19.1,2,18,2L18,2z M15.5,10.5c-0.83,0-1.5,0.67-1.5,1.5 s0.67,1.5,1.5,1.5c0.83,0,1.5-0.67,1.5-1.5S16.33,10.5,15.5,10.5z\"/></g>"));
+            __builder.AddComponentParameter(20, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(2)));
+            __builder.AddComponentParameter(21, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(2)));
+            __builder.AddComponentParameter(22, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
+            __builder.AddComponentParameter(23, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
+            __builder.AddAttribute(24, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+                __builder2.AddContent(25, Message(2));
+            }
+            ));
+            __builder.CloseComponent();
+            __builder.AddMarkupContent(26, "\r\n");
+            __builder.OpenComponent<global::MudBlazor.MudAlert>(27);
+            __builder.AddComponentParameter(28, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("<g><rect fill=\"none\" height=\"24\" width=\"24\"/><path d=\"M18,4v16H6V4H18 M18,2H6C4.9,2,4,2.9,4,4v18h16V4C20,2.9,19.1,2,18,2L18,2z M15.5,10.5c-0.83,0-1.5,0.67-1.5,1.5 s0.67,1.5,1.5,1.5c0.83,0,1.5-0.67,1.5-1.5S16.33,10.5,15.5,10.5z\"/></g>"));
+            __builder.AddComponentParameter(29, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(3)));
+            __builder.AddComponentParameter(30, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(3)));
+            __builder.AddComponentParameter(31, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
+            __builder.AddComponentParameter(32, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
+            __builder.AddAttribute(33, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+                __builder2.AddContent(34, Message(3));
+            }
+            ));
+            __builder.CloseComponent();
+        }
+
+        /// <summary>
+        /// Index picks a door by the fixed position order used in rendering. A null list makes
+        /// every alert red.
+        /// </summary>
+        protected Severity Severity(int Index)
+        {
+            if (DoorStatuses == null) return MudBlazor.Severity.Error;
+
+            Severity result;
+            // A door must be both connected and ready before its open state is trusted. Otherwise
+            // the reported state may be stale, so it is shown as an error.
+            if (DoorStatuses[Index].Connected  && DoorStatuses[Index].IsStatusReady)
+                result = DoorStatuses[Index].OpenState ? MudBlazor.Severity.Normal : MudBlazor.Severity.Info;
+            else
+                result = MudBlazor.Severity.Error;
+
+            return result;
+        }
+
+        /// <summary>
+        /// Caption is the position label, then either "not ready" or the open state with the status
+        /// time. For example: "Rear Door Shut " followed by the time caption.
+        /// </summary>
+        protected string Message(int Index)
+        {
+            if (DoorStatuses == null) return string.Empty;
+
+            // Labels follow the same index order as the alerts. Reordering this array without
+            // changing the render order would mislabel doors.
+            string[] Text = {"Front Door", "Rear Door" ,"Left Chute", "Right Chute"};
+
+            string Result = Text[Index];
+
+            // Mirrors the severity test, so a red alert always reads "not ready".
+            if (!DoorStatuses[Index].Connected || !DoorStatuses[Index].IsStatusReady)
+                Result += " not ready";
+            else
+            {
+                // The spaces on both sides separate the state word from the label and from the
+                // time caption.
+                Result += DoorStatuses[Index].OpenState ? " Open " : " Shut ";
+                Result += $"{DoorStatuses[Index].StatusTimeCaption}";
+            }
+
+            return Result;
+        }
+
+        /// <summary>
+        /// Only a connected, ready, shut door is outlined. Open, disconnected or not-ready doors
+        /// are filled so they stand out.
+        /// </summary>
+        protected Variant Variant(int Index)
+        {
+            if (DoorStatuses == null) return MudBlazor.Variant.Filled;
+
+            // This condition must stay in step with the Severity method. Shut and ready maps to
+            // Info and outlined; open maps to Normal but filled.
+            if (DoorStatuses[Index].Connected && DoorStatuses[Index].IsStatusReady && !DoorStatuses[Index].OpenState)
+                return MudBlazor.Variant.Outlined;
+            else
+                return MudBlazor.Variant.Filled;
+
+        }
+
+
+    }
+}

@@ -1,0 +1,90 @@
+using Common.Core.Models;
+using Microsoft.AspNetCore.Authorization;
+using MudBlazor;
+using System;
+using Microsoft.AspNetCore.Components;
+
+namespace AdminSite.Features.Devices.Components.Detail.Status
+{
+    [Authorize]
+    public class KioskStatus : ComponentBase
+    {
+        [Parameter]
+        public Common.Core.Models.KioskStatus? Status { get; set; }
+
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        {
+            __builder.OpenComponent<global::MudBlazor.MudAlert>(0);
+            __builder.AddComponentParameter(1, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("<g><rect fill=\"none\" height=\"24\" width=\"24\" y=\"0\"/></g><g><g><path d=\"M20,3H4C2.9,3,2,3.9,2,5v11c0,1.1,0.9,2,2,2h3l-1,1v2h12v-2l-1-1h3c1.1,0,2-0.9,2-2V5C22,3.9,21.1,3,20,3z M20,16H4V5h16 V16z\"/></g></g>"));
+            __builder.AddComponentParameter(2, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity()));
+            __builder.AddComponentParameter(3, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant()));
+            __builder.AddComponentParameter(4, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
+            __builder.AddComponentParameter(5, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
+            __builder.AddAttribute(6, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+                __builder2.AddContent(7, Message());
+            }
+            ));
+            __builder.CloseComponent();
+        }
+
+        /// <summary>
+        /// Priority order is not ready (red), then waiting items (green), then idle (blue). A null
+        /// status falls through to Info, unlike the camera and door panels, which show red for
+        /// null.
+        /// </summary>
+        protected Severity Severity()
+        {
+            Severity result = MudBlazor.Severity.Normal;
+            // The not-ready check comes first, so a kiosk that is not ready but has items still
+            // shows red.
+            if (Status != null && !Status.IsStatusReady)
+                result = MudBlazor.Severity.Error;
+            else
+                result = Status != null && Status.ItemCount > 0 ? MudBlazor.Severity.Success : MudBlazor.Severity.Info;
+            return result;
+        }
+
+        protected string Message()
+        {
+            if (Status == null) return string.Empty;
+
+            // Busy example: "Kiosk " + customer name + " Items: 3 " + time caption. When idle, the
+            // portal state replaces the item count.
+            string Result = "Kiosk ";
+
+            if (!Status.IsStatusReady)
+            {
+                Result += " not ready";
+            }
+            else
+            {
+                // Items waiting matter more than the portal state, so the count is shown instead
+                // of it.
+                if (Status.ItemCount > 0)
+                    Result += $"{Status.CustomerName} Items: {Status.ItemCount} ";
+                else
+                    Result += $"{Status.PortalState} {Status.CustomerName} ";
+
+                Result += $"{Status.StatusTimeCaption}";
+            }
+
+            return Result;
+        }
+
+        /// <summary>
+        /// Only an idle, ready kiosk is outlined. Waiting items are filled so the green alert
+        /// stands out.
+        /// </summary>
+        protected Variant Variant()
+        {
+            if (Status == null)
+                return MudBlazor.Variant.Filled;
+
+            if (Status.IsStatusReady  && Status.ItemCount == 0)
+                return MudBlazor.Variant.Outlined;
+            else
+                return MudBlazor.Variant.Filled;
+
+        }
+    }
+}

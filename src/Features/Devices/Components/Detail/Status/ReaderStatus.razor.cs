@@ -1,0 +1,127 @@
+using Common.Core.Models;
+using MudBlazor;
+using System;
+using System.Collections.Generic;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Authorization;
+
+namespace AdminSite.Features.Devices.Components.Detail.Status
+{
+    /// <summary>
+    /// Renders three reader alerts. Positions 0–2 are fixed as foyer, clean and soil. The list must
+    /// hold at least three entries in that order.
+    /// </summary>
+    [Authorize]
+    public class ReaderStatus : ComponentBase
+    {
+        [Parameter]
+        public List<Common.Core.Models.ReaderStatus>? ReaderStatuses { get; set; }
+
+        /// <summary>
+        /// Sequence numbers are grouped per alert: 0–7, 9–16 and 18–25, with the line breaks at 8
+        /// and 17. New alerts need their own unused range.
+        /// </summary>
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        {
+            __builder.OpenComponent<global::MudBlazor.MudAlert>(0);
+            __builder.AddComponentParameter(1, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("<path d=\"M0 0h24v24H0V0zm0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M1 9l2 2c4.97-4.97 13.03-4.97 18 0l2-2C16.93 2.93 7.08 2.93 1 9zm8 8l3 3 3-3c-1.65-1.66-4.34-1.66-6 0zm-4-4l2 2c2.76-2.76 7.24-2.76 10 0l2-2C15.14 9.14 8.87 9.14 5 13z\"/>"));
+            __builder.AddComponentParameter(2, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(0)));
+            __builder.AddComponentParameter(3, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(0)));
+            __builder.AddComponentParameter(4, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
+            __builder.AddComponentParameter(5, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
+            __builder.AddAttribute(6, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+                __builder2.AddContent(7, Message(0));
+            }
+            ));
+            __builder.CloseComponent();
+            __builder.AddMarkupContent(8, "\r\n");
+            __builder.OpenComponent<global::MudBlazor.MudAlert>(9);
+            __builder.AddComponentParameter(10, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("<path d=\"M0 0h24v24H0V0zm0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M1 9l2 2c4.97-4.97 13.03-4.97 18 0l2-2C16.93 2.93 7.08 2.93 1 9zm8 8l3 3 3-3c-1.65-1.66-4.34-1.66-6 0zm-4-4l2 2c2.76-2.76 7.24-2.76 10 0l2-2C15.14 9.14 8.87 9.14 5 13z\"/>"));
+            __builder.AddComponentParameter(11, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(1)));
+            __builder.AddComponentParameter(12, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(1)));
+            __builder.AddComponentParameter(13, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
+            __builder.AddComponentParameter(14, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
+            __builder.AddAttribute(15, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+                __builder2.AddContent(16, Message(1));
+            }
+            ));
+            __builder.CloseComponent();
+            __builder.AddMarkupContent(17, "\r\n");
+            __builder.OpenComponent<global::MudBlazor.MudAlert>(18);
+            __builder.AddComponentParameter(19, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("<path d=\"M0 0h24v24H0V0zm0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M1 9l2 2c4.97-4.97 13.03-4.97 18 0l2-2C16.93 2.93 7.08 2.93 1 9zm8 8l3 3 3-3c-1.65-1.66-4.34-1.66-6 0zm-4-4l2 2c2.76-2.76 7.24-2.76 10 0l2-2C15.14 9.14 8.87 9.14 5 13z\"/>"));
+            __builder.AddComponentParameter(20, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(2)));
+            __builder.AddComponentParameter(21, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(2)));
+            __builder.AddComponentParameter(22, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
+            __builder.AddComponentParameter(23, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
+            __builder.AddAttribute(24, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+                __builder2.AddContent(25, Message(2));
+            }
+            ));
+            __builder.CloseComponent();
+        }
+
+        /// <summary>
+        /// Index follows the same fixed position order as the render method. A null list makes
+        /// every alert red.
+        /// </summary>
+        protected Severity Severity(int Index)
+        {
+            if (ReaderStatuses == null) return MudBlazor.Severity.Error;
+
+            if (!ReaderStatuses[Index].IsStatusReady) return MudBlazor.Severity.Error;
+
+            // Any response code in 200–299 counts as success, matching the HTTP success range. For
+            // example, 204 is Info while 404 or 0 is a warning. Not ready is checked first, so it
+            // stays red whatever the code.
+            if (200 <= ReaderStatuses[Index].RespCode && ReaderStatuses[Index].RespCode < 300)                
+                return MudBlazor.Severity.Info;
+            else
+                return MudBlazor.Severity.Warning;
+        }
+
+        /// <summary>
+        /// Caption example: "Clean Code 200 " + reader status + " " + time caption. Not-ready
+        /// readers show only their label and "not ready".
+        /// </summary>
+        private string Message(int Index)
+        {
+            if (ReaderStatuses == null) return string.Empty;
+
+            // Labels must stay in the same index order as the alerts rendered above.
+            string[] Text = { "Foyer", "Clean" ,"Soil"};
+
+            string Result = Text[Index];
+
+            if (!ReaderStatuses[Index].IsStatusReady)
+                Result += " not ready";
+            else
+            {
+                // The code is shown even when it falls in the success range, so the exact value
+                // stays visible.
+                Result += $" Code {ReaderStatuses[Index].RespCode} {ReaderStatuses[Index].Impinj.Status} ";
+                Result += $"{ReaderStatuses[Index].StatusTimeCaption}";
+            }
+
+            return Result;
+        }
+
+        /// <summary>
+        /// Uses the same 200–299 test as Severity. Only a ready reader with a success code is
+        /// outlined; changing one method without the other would mismatch colour and style.
+        /// </summary>
+        protected Variant Variant(int Index)
+        {
+            if (ReaderStatuses == null) return MudBlazor.Variant.Filled;
+
+            if (!ReaderStatuses[Index].IsStatusReady) return MudBlazor.Variant.Filled;
+
+            if (200 <= ReaderStatuses[Index].RespCode && ReaderStatuses[Index].RespCode < 300)
+                return MudBlazor.Variant.Outlined;
+            else
+                return MudBlazor.Variant.Filled;
+        }
+
+
+      
+    }
+}

@@ -1,0 +1,9 @@
+namespace AdminSite.Models;
+
+public enum RegionConstants
+{
+    /// <summary>
+    /// Sentinel region id meaning every allowed region.
+    /// </summary>
+    All = -1,
+}
