@@ -13,7 +13,7 @@ namespace AdminSite.Components
     /// region.
     /// </summary>
     [Authorize]
-    public class CustomerSelectionComponent : RenneDexComponentBase
+    public class CustomerSelectionComponent : LinenHubComponentBase
     {
         [Parameter] public ListCustomersResponse? Customer { get; set; }
         [Parameter] public int RegionId { get; set; }
@@ -29,9 +29,9 @@ namespace AdminSite.Components
             CustomerChanged.InvokeAsync(Customer);
         }
 
-        private async Task<IEnumerable<ListCustomersResponse>?> LookupCustomer(string? value)
+        private async Task<IEnumerable<ListCustomersResponse>?> LookupCustomer(string? value, CancellationToken cancellationToken)
         {
-            var customers = await ExecuteTaskWithApiErrorHandlingAsync(RenneDexClient.Customers.List(new ListCustomersRequest
+            var customers = await ExecuteTaskWithApiErrorHandlingAsync(LinenHubClient.Customers.List(new ListCustomersRequest
             {
                 RegionId = RegionId != 0 ? RegionId : null,
                 SearchString = value,
@@ -50,7 +50,7 @@ namespace AdminSite.Components
             // Clearing the text also clears the selected customer and raises CustomerChanged with
             // null.
             builder.AddComponentParameter(4, "ResetValueOnEmptyText", true);
-            builder.AddComponentParameter(5, "SearchFunc", new Func<string, Task<IEnumerable<ListCustomersResponse>>>(LookupCustomer!));
+            builder.AddComponentParameter(5, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<ListCustomersResponse>>>(LookupCustomer!));
             // Customers are shown and matched by company name. A missing company shows as an empty
             // string.
             builder.AddComponentParameter(6, "ToStringFunc", new Func<ListCustomersResponse, string>(e => e?.Company ?? ""));

@@ -1,7 +1,5 @@
 using AdminSite.Models;
-using AdminSite.Services.Interfaces;
 using Common.Contracts.Devices;
-using Common.Contracts.DTOs.Responses;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -1,5 +1,4 @@
 using AdminSite.Models;
-using AdminSite.Services.Interfaces;
 using Common.Contracts.Regions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

@@ -1,20 +1,17 @@
 using System.Threading.Tasks;
-using AdminSite.Contracts.Client.Account;
 using AdminSite.Models;
 using AdminSite.Services;
-using AdminSite.StateContainers;
 using Blazored.LocalStorage;
 using Common.Contracts.Regions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using MudBlazor;
-using Nextended.Core.Extensions;
 
 namespace AdminSite.Components;
 
 [Authorize]
-public partial class SelectRegion : RenneDexComponentBase
+public partial class SelectRegion : LinenHubComponentBase
 {
     [Inject]
     public required IRegionService RegionService { get; set; }

@@ -1,7 +1,5 @@
-using AdminSite.Pages;
-using BalenaCloudSDK;
 using Blazored.LocalStorage;
-using Common.Clients.RenneDex;
+using Common.Clients.LinenHub;
 using Common.Contracts.Regions;
 using Microsoft.AspNetCore.Components.Authorization;
 using System.Linq;
@@ -140,7 +138,7 @@ public class RegionService : IRegionService
     private async Task<List<ListRegionResponse>?> GetAllRegions()
     {
         using var scope = _serviceProvider.CreateScope();
-        var apiClient = scope.ServiceProvider.GetRequiredService<IRenneDexApiClient>();
+        var apiClient = scope.ServiceProvider.GetRequiredService<ILinenHubApiClient>();
         var apiResult = await apiClient.Regions.List(new ListRegionRequest());
         IEnumerable<ListRegionResponse>? data = apiResult.Data;
         // A response with no data becomes an empty list, not null. An empty list is cached and is

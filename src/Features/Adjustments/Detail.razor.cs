@@ -14,7 +14,7 @@ namespace AdminSite.Features.Adjustments;
 [Authorize(Policy = "read:customers")]
 [Route("/adjustments/{CustomerId:int}/{Date}")]
 [Route("/adjustments")]
-public partial class Detail : RenneDexComponentBase
+public partial class Detail : LinenHubComponentBase
 {
     /// <summary>
     /// Rows being edited; each Index must equal its position in the list.
@@ -64,7 +64,7 @@ public partial class Detail : RenneDexComponentBase
     {
         // Checks only the selected day, so both bounds are the same date; any approved summary
         // covering it blocks saving and empties the timeline.
-        var preBillingSummary = await RenneDexClient.PreBillingSummaries.List(new ListPreBillingSummariesRequest
+        var preBillingSummary = await LinenHubClient.PreBillingSummaries.List(new ListPreBillingSummariesRequest
         {
             CustomerId = _selectedCustomer.Id,
             CheckForThisStartDate = _date,
@@ -79,7 +79,7 @@ public partial class Detail : RenneDexComponentBase
         }
         else
         {
-            var result = await RenneDexClient.Events.ListSummaries(new ListEventSummaryRequest
+            var result = await LinenHubClient.Events.ListSummaries(new ListEventSummaryRequest
             {
                 CustomerId = _selectedCustomer.Id,
                 StartDate = _date?.AddDays(-7),
@@ -101,7 +101,7 @@ public partial class Detail : RenneDexComponentBase
     {
         if (CustomerId != null)
         {
-            var customers = await RenneDexClient.Customers.List(new ListCustomersRequest {Id = int.Parse(CustomerId)});
+            var customers = await LinenHubClient.Customers.List(new ListCustomersRequest {Id = int.Parse(CustomerId)});
             if (customers.Data != null)
             {
                 // A lookup with no match still yields a non-null customer, so the editing card is
@@ -191,7 +191,7 @@ public partial class Detail : RenneDexComponentBase
             //createAdjustment
             if (_selectedCustomer != null && _date != null && _time != null) 
             {
-                await RenneDexClient.Adjustments.Create(new()
+                await LinenHubClient.Adjustments.Create(new()
                 {
                     TimeStamp = _date.Value.Add((TimeSpan)_time),
                     RegionId = _selectedCustomer.RegionId,
@@ -210,17 +210,17 @@ public partial class Detail : RenneDexComponentBase
         }
     }
 
-    private async Task<IEnumerable<ListCustomersResponse>?> LookupCustomer(string value)
+    private async Task<IEnumerable<ListCustomersResponse>?> LookupCustomer(string value, CancellationToken cancellationToken)
     {
-        var customers = await RenneDexClient.Customers.List(new ListCustomersRequest { SearchString = value });
+        var customers = await LinenHubClient.Customers.List(new ListCustomersRequest { SearchString = value });
 
         return customers.Data;
     }
 
     private async Task<IEnumerable<Common.Contracts.Products.ListProductResponse>?>
-        LookupProduct(string value)
+        LookupProduct(string value, CancellationToken cancellationToken)
     {
-        var products = await RenneDexClient.Products.List(new()
+        var products = await LinenHubClient.Products.List(new()
         {
             SearchString = value
         });

@@ -15,6 +15,7 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.IdentityModel.Tokens;
 using MudBlazor;
 using AdminSite.Models;
+using AdminSite.Components;
 
 namespace AdminSite.Features.AdminUser
 {
@@ -26,7 +27,7 @@ namespace AdminSite.Features.AdminUser
     [Authorize(Policy = "read:customers")]
     [Route("/adminuser/{Id}")]
 
-    public class Detail : RenneDexComponentBase
+    public class Detail : LinenHubComponentBase
     {
         /// <summary>
         /// Toggled by EditActions. GetData, SaveChanges and the dialogs set it back to false, so
@@ -114,7 +115,7 @@ namespace AdminSite.Features.AdminUser
           _isStaffUser = false;
           _editMode = false;
           _user = await ExecuteTaskWithApiErrorHandlingAsync(
-              RenneDexClient.AdminUsers.Get(new GetAdminUserRequest() { Id = int.Parse(Id) }));
+              LinenHubClient.AdminUsers.Get(new GetAdminUserRequest() { Id = int.Parse(Id) }));
       
           // A null result means the call failed or returned nothing. The page then shows "User not
           // found" instead of a spinner.
@@ -123,7 +124,7 @@ namespace AdminSite.Features.AdminUser
             _userDoesNotExist = true;
             return;
           }
-          var allRoles = await RenneDexClient.Roles.List(new ListRolesRequest());
+          var allRoles = await LinenHubClient.Roles.List(new ListRolesRequest());
           _allRoles = allRoles;
           // Region ids are compared as strings, because AllowedRegionIds holds text while region
           // Id does not. Only regions in AllowedRegions can be selected, so ids outside it are
@@ -237,7 +238,7 @@ namespace AdminSite.Features.AdminUser
                 }
 
                 var result = await ExecuteTaskWithApiErrorHandlingAsync(
-                    RenneDexClient.AdminUsers.Update(request)
+                    LinenHubClient.AdminUsers.Update(request)
                 );
 
                 // A null result gives no success message. Any error display is left to
@@ -268,7 +269,7 @@ namespace AdminSite.Features.AdminUser
             var parameters = new DialogParameters();
             // With backdrop clicks disabled, the dialog closes only through its own buttons or the
             // close button.
-            var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Small, FullWidth = true, DisableBackdropClick = true };
+            var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Small, FullWidth = true, BackdropClick = false };
 
             parameters.Add("User", _user);
             // Awaiting Result keeps this method waiting until the dialog closes. Only then is edit
@@ -287,7 +288,7 @@ namespace AdminSite.Features.AdminUser
 
             // Uses the route Id, not _user.Id.
             var response = await ExecuteTaskWithApiErrorHandlingAsync(
-              RenneDexClient.CustomerUsers.CreateTempCode(new CreateTempCodeRequest() { Id = int.Parse(Id), ExpiryTime = tempCodeExpiryDate.Value.Add(tempCodeExpiryTimeSpan.Value) }));
+              LinenHubClient.CustomerUsers.CreateTempCode(new CreateTempCodeRequest() { Id = int.Parse(Id), ExpiryTime = tempCodeExpiryDate.Value.Add(tempCodeExpiryTimeSpan.Value) }));
 
             // The code is shown only when the API returns a response. The dialog gets the expiry
             // the server sent back, not the one picked here.
@@ -296,7 +297,7 @@ namespace AdminSite.Features.AdminUser
                 var parameters = new DialogParameters();
                 parameters.Add("TempCode", response.Code);
                 parameters.Add("ExpiryTime", response.ExpiryTime);
-                var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Small, FullWidth = true, DisableBackdropClick = true };
+                var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Small, FullWidth = true, BackdropClick = false };
 
                 var dialog = await DialogService.Show<TempCodeDialog>("Temp Code", parameters, options).Result;
             }
@@ -305,7 +306,7 @@ namespace AdminSite.Features.AdminUser
         private async Task InvokeDeleteUserModal()
         {
             var parameters = new DialogParameters();
-            var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Small, FullWidth = true, DisableBackdropClick = true };
+            var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Small, FullWidth = true, BackdropClick = false };
 
             parameters.Add("User", _user);
             // The page does not reload or navigate when the delete dialog closes. It only leaves
@@ -318,7 +319,7 @@ namespace AdminSite.Features.AdminUser
         private async Task<IEnumerable<ListNotificationResponse>> SearchNotifications(string value, CancellationToken token)
         {
           // Null Data becomes an empty list, so the autocomplete always receives a sequence.
-          return (await RenneDexClient.Notifications.List(new() { SearchString = value }, token)).Data?.ToList() ?? new();
+          return (await LinenHubClient.Notifications.List(new() { SearchString = value }, token)).Data?.ToList() ?? new();
         }
 
         /// <summary>
@@ -525,8 +526,8 @@ namespace AdminSite.Features.AdminUser
                 item.AddComponentParameter(41, "Disabled", !_editMode);
                 item.AddComponentParameter(42, "Label", "Staff user");
                 item.AddComponentParameter(43, "Color", Color.Warning);
-                item.AddComponentParameter(44, "Checked", _user!.AccessLH);
-                item.AddComponentParameter(45, "CheckedChanged", EventCallback.Factory.Create<bool?>(this, value => _user!.AccessLH = value));
+                item.AddComponentParameter(44, "Value", _user!.AccessLH);
+                item.AddComponentParameter(45, "ValueChanged", EventCallback.Factory.Create<bool?>(this, value => _user!.AccessLH = value));
                 item.CloseComponent();
             }));
             builder.CloseComponent();
@@ -540,8 +541,8 @@ namespace AdminSite.Features.AdminUser
                 item.AddComponentParameter(51, "Disabled", !_editMode);
                 item.AddComponentParameter(52, "Label", "Admin Web User");
                 item.AddComponentParameter(53, "Color", Color.Warning);
-                item.AddComponentParameter(54, "Checked", _user!.AccessWeb);
-                item.AddComponentParameter(55, "CheckedChanged", EventCallback.Factory.Create<bool?>(this, value => _user!.AccessWeb = value));
+                item.AddComponentParameter(54, "Value", _user!.AccessWeb);
+                item.AddComponentParameter(55, "ValueChanged", EventCallback.Factory.Create<bool?>(this, value => _user!.AccessWeb = value));
                 item.CloseComponent();
             }));
             builder.CloseComponent();
@@ -600,14 +601,14 @@ namespace AdminSite.Features.AdminUser
             {
                 item.OpenComponent<MultiSelectAutoComplete<ListNotificationResponse>>(84);
                 // A null notification name shows as an empty string. Items are told apart by Id
-                // through KeyFunc.
+                // through GetIdFunc.
                 item.AddComponentParameter(85, "ToStringFunc", new Func<ListNotificationResponse, string>(x => x.Name ?? string.Empty));
-                item.AddComponentParameter(86, "KeyFunc", new Func<ListNotificationResponse, object>(x => x.Id));
+                item.AddComponentParameter(86, "GetIdFunc", new Func<ListNotificationResponse, object>(x => x.Id));
                 item.AddComponentParameter(87, "Disabled", !_editMode);
                 item.AddComponentParameter(88, "Label", "Enabled Notifications");
-                item.AddComponentParameter(89, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<ListNotificationResponse>>>(SearchNotifications));
-                item.AddComponentParameter(90, "SelectedValues", _selectedNotifications);
-                item.AddComponentParameter(91, "SelectedValuesChanged", EventCallback.Factory.Create<IEnumerable<ListNotificationResponse>>(this, value => _selectedNotifications = value));
+                item.AddComponentParameter(89, "SearchFuncWithCancel", new Func<string, CancellationToken, Task<IEnumerable<ListNotificationResponse>>>(SearchNotifications));
+                item.AddComponentParameter(90, "Values", _selectedNotifications);
+                item.AddComponentParameter(91, "ValuesChanged", EventCallback.Factory.Create<IEnumerable<ListNotificationResponse>>(this, value => _selectedNotifications = value));
                 item.CloseComponent();
             }));
             builder.CloseComponent();

@@ -13,7 +13,7 @@ namespace AdminSite.Features.AdminUser
     [Authorize]
     [Authorize(Policy = "read:customers")]
     [Route("/adminusers")]
-    public partial class List : RenneDexComponentBase
+    public partial class List : LinenHubComponentBase
     {
         private List<Common.Contracts.AdminUsers.ListAdminUserResponse> _users = [];
         private int rowsPerPage = 10;
@@ -118,7 +118,7 @@ namespace AdminSite.Features.AdminUser
                     _request.Discriminator = "AdminUser"; 
                 }
 
-                var data = await this.ExecuteTaskWithApiErrorHandlingAsync(RenneDexClient.AdminUsers.List(_request, _cts.Token));
+                var data = await this.ExecuteTaskWithApiErrorHandlingAsync(LinenHubClient.AdminUsers.List(_request, _cts.Token));
 
                 // A null result, including one from a handled API error, shows an empty grid
                 // rather than failing the load.
@@ -152,7 +152,7 @@ namespace AdminSite.Features.AdminUser
 
             // Get a list of roles to display in a dropdown
             var parameters = new DialogParameters();
-            var rolesResult = await this.ExecuteTaskWithApiErrorHandlingAsync(RenneDexClient.Roles.List(new ListRolesRequest()));
+            var rolesResult = await this.ExecuteTaskWithApiErrorHandlingAsync(LinenHubClient.Roles.List(new ListRolesRequest()));
             // If the roles call fails, the roles loaded by an earlier open stay in use.
             if (rolesResult is not null)
             {
@@ -167,8 +167,8 @@ namespace AdminSite.Features.AdminUser
                 CloseButton = true,
                 MaxWidth = MaxWidth.Small,
                 FullWidth = true,
-                DisableBackdropClick = true,
-                ClassBackground = "blur-background"
+                BackdropClick = false,
+                BackgroundClass = "blur-background"
             };
             // Show the user the add user dialog
             _ = DialogService.Show<AddAdminUserDialog>("Add User", parameters, options);

@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using Nextended.Core.Extensions;
-using Refit;
 
 namespace AdminSite.Features.CustomerUsers;
 
@@ -109,7 +108,7 @@ public partial class Detail : LinenHubComponentBase
                     CloseButton = true,
                     MaxWidth = MaxWidth.Medium,
                     FullWidth = true,
-                    DisableBackdropClick = true
+                    BackdropClick = false
                 };
                 DialogService.Show<TempCodeDialog>("Temp Code", parameters, options);
             }
@@ -132,7 +131,7 @@ public partial class Detail : LinenHubComponentBase
             CloseButton = true,
             MaxWidth = MaxWidth.Medium,
             FullWidth = true,
-            DisableBackdropClick = true
+            BackdropClick = false
         };
         parameters.Add("User", user);
         // Waits for the dialog to close, then reloads so the Enabled flag and buttons reflect any
@@ -149,7 +148,7 @@ public partial class Detail : LinenHubComponentBase
             CloseButton = true,
             MaxWidth = MaxWidth.Medium,
             FullWidth = true,
-            DisableBackdropClick = true
+            BackdropClick = false
         };
         parameters.Add("User", user);
         var dialog = await DialogService.Show<EnableUserDialog>("Enable User", parameters, options).Result;
@@ -229,7 +228,7 @@ public partial class Detail : LinenHubComponentBase
             CloseButton = true,
             MaxWidth = MaxWidth.Medium,
             FullWidth = true,
-            DisableBackdropClick = true
+            BackdropClick = false
         };
         parameters.Add("User", user);
         var dialog = await DialogService.Show<ResetPasswordCustomerTenantDialogue>("Change Password for User", parameters, options).Result;

@@ -5,7 +5,6 @@ using Common.Contracts.Events;
 using Common.Contracts.CustomerUsers;
 using Common.Contracts.BillingRegions;
 using Microsoft.AspNetCore.Components;
-using Common.Services.Extensions;
 using MudBlazor;
 using AdminSite.Components;
 using Microsoft.AspNetCore.Authorization;
@@ -13,7 +12,7 @@ using Microsoft.AspNetCore.Authorization;
 namespace AdminSite.Features.Customers;
 
 [Authorize]
-public partial class Detail : RenneDexComponentBase
+public partial class Detail : LinenHubComponentBase
 {
     /// <summary>
     /// SVG path markup, used as the icon for each user's details link.
@@ -86,7 +85,7 @@ public partial class Detail : RenneDexComponentBase
 
     private async Task UpdateEventSummaries()
     {
-        var eventsResponseData = (await RenneDexClient.Events.ListSummaries(new ListEventSummaryRequest() { CustomerId = customer?.Id, Enabled = true })).Data;
+        var eventsResponseData = (await LinenHubClient.Events.ListSummaries(new ListEventSummaryRequest() { CustomerId = customer?.Id, Enabled = true })).Data;
         // If no data comes back, the previously loaded events stay in place.
         if (eventsResponseData == null) return;
         events = eventsResponseData.ToList();
@@ -94,7 +93,7 @@ public partial class Detail : RenneDexComponentBase
 
     private async Task UpdateCustomerUsers()
     {
-        var customerUsersResponseData = (await RenneDexClient.CustomerUsers.List(new ListCustomerUsersRequest()
+        var customerUsersResponseData = (await LinenHubClient.CustomerUsers.List(new ListCustomerUsersRequest()
         {
             CustomerId = customer?.Id,
             PageSize = 100,
@@ -111,7 +110,7 @@ public partial class Detail : RenneDexComponentBase
 
     private async Task UpdateBillingRegions()
     {
-        var billRegionResponseData = (await RenneDexClient.BillingRegions.List(new ListBillingRegionRequest() { ParentRegionId = customer?.RegionId })).Data;
+        var billRegionResponseData = (await LinenHubClient.BillingRegions.List(new ListBillingRegionRequest() { ParentRegionId = customer?.RegionId })).Data;
         if (billRegionResponseData == null)
         {
             return;
@@ -157,7 +156,7 @@ public partial class Detail : RenneDexComponentBase
 
         try
         {
-            await RenneDexClient.Customers.Update(updateCustomerRequest);
+            await LinenHubClient.Customers.Update(updateCustomerRequest);
             SnackbarService.Add("Changes saved", Severity.Success);
         }
         catch (Exception e)
@@ -175,7 +174,7 @@ public partial class Detail : RenneDexComponentBase
     {
         var parameters = new DialogParameters { { "CustomerId", customer?.Id } };
 
-        var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.ExtraExtraLarge, FullWidth = true, DisableBackdropClick = true, ClassBackground = "blur-background" };
+        var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.ExtraExtraLarge, FullWidth = true, BackdropClick = false, BackgroundClass = "blur-background" };
 
         var dialog = DialogService.Show<AddCustomerUserDialog>("Add User", parameters, options);
 
@@ -194,7 +193,7 @@ public partial class Detail : RenneDexComponentBase
         {
             // A non-numeric id makes int.Parse throw, and any failure from the call is caught
             // below, so both show the "doesn't exist" view.
-            customer = await RenneDexClient.Customers.Get(new GetCustomerRequest() { Id = int.Parse(id) });
+            customer = await LinenHubClient.Customers.Get(new GetCustomerRequest() { Id = int.Parse(id) });
             if (customer?.Company != null)
             {
                 // The current customer is shown as the last crumb, with no link.

@@ -16,7 +16,7 @@ namespace AdminSite.Features.Customers;
 [Authorize]
 [Authorize(Policy = "read:customers")]
 [Route("/customers")]
-public partial class List : RenneDexComponentBase
+public partial class List : LinenHubComponentBase
 {
     #region Properties
 
@@ -61,8 +61,8 @@ public partial class List : RenneDexComponentBase
             CloseButton = true,
             MaxWidth = MaxWidth.Medium,
             FullWidth = true,
-            DisableBackdropClick = true,
-            ClassBackground = "blur-background"
+            BackdropClick = false,
+            BackgroundClass = "blur-background"
         };
         
         DialogService.Show<AddCustomerDialogue>("Add Customer", parameters, dialogOptions);
@@ -81,7 +81,7 @@ public partial class List : RenneDexComponentBase
             await _dataGrid.ReloadServerData();
         }
         
-        var billingRegionsResponse = (await RenneDexClient.BillingRegions.List(new ListBillingRegionRequest()
+        var billingRegionsResponse = (await LinenHubClient.BillingRegions.List(new ListBillingRegionRequest()
         {
             ParentRegionId = GetCurrentRegionIdOrDefault()
         })).Data;
@@ -133,7 +133,7 @@ public partial class List : RenneDexComponentBase
             // With no sort column chosen, results default to descending order.
             _request.SortDescending = state.SortDefinitions.FirstOrDefault()?.Descending ?? true;
             
-            var result = await RenneDexClient.Customers.List(_request, _cts.Token);
+            var result = await LinenHubClient.Customers.List(_request, _cts.Token);
             
             if (result.Data is not null)
             {

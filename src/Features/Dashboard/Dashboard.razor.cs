@@ -17,7 +17,7 @@ namespace AdminSite.Features.Dashboard
     [Route("/")]
     [Authorize]
     [Authorize(Policy = "read:dashboard")]
-    public class Dashboard : RenneDexComponentBase
+    public class Dashboard : LinenHubComponentBase
     {
         /// <summary>
         /// Null means not loaded yet or cleared for a region change; child components show their
@@ -75,18 +75,18 @@ namespace AdminSite.Features.Dashboard
             if (IsAllRegionSelected())
             {
                 var regionIds = AllowedRegions.Select(r => r.Id).ToList();
-                var result = await RenneDexClient.Dashboard.Get(request: new() { RegionIds = regionIds });
+                var result = await LinenHubClient.Dashboard.Get(request: new() { RegionIds = regionIds });
                 _dashboardData = result;
             }
             else if (CurrentRegion != null)
             {
-                var result = await RenneDexClient.Dashboard.Get(request: new() { RegionIds = new List<int> { CurrentRegion.Id } });
+                var result = await LinenHubClient.Dashboard.Get(request: new() { RegionIds = new List<int> { CurrentRegion.Id } });
                 _dashboardData = result;
             }
 
             // The event summaries are fetched whatever the region state; only enabled events are
             // requested for the current region id or its default.
-            var eventResult = await RenneDexClient.Events.ListSummaries(new() { RegionId = GetCurrentRegionIdOrDefault(), Enabled = true });
+            var eventResult = await LinenHubClient.Events.ListSummaries(new() { RegionId = GetCurrentRegionIdOrDefault(), Enabled = true });
             if (eventResult.Data != null)
                 _events = (eventResult.Data).ToList();
 

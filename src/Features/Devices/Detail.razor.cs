@@ -15,7 +15,7 @@ namespace AdminSite.Features.Devices;
 
 [Microsoft.AspNetCore.Authorization.Authorize]
 [Microsoft.AspNetCore.Authorization.Authorize(Policy = "read:devices")]
-public partial class Detail : RenneDexComponentBase
+public partial class Detail : LinenHubComponentBase
 {
     private GetDeviceResponse? _device;
     private BalenaCloudSDK.Model.Device? _deviceStatus;
@@ -37,7 +37,7 @@ public partial class Detail : RenneDexComponentBase
 
             // A non-numeric id makes int.Parse throw, which the catch below reports as a missing
             // device.
-            var response = await RenneDexClient.Devices.Get(new GetDeviceRequest() { Id = int.Parse(Id) });
+            var response = await LinenHubClient.Devices.Get(new GetDeviceRequest() { Id = int.Parse(Id) });
             _device = response;
 
             // get events that are for this device
@@ -47,7 +47,7 @@ public partial class Detail : RenneDexComponentBase
                 Enabled = true,
                 EventTypes = [(int)EventType.GoodRead, (int)EventType.GoodRtnRead ]
             };
-            var events =  await RenneDexClient.Events.ListSummaries(request);
+            var events =  await LinenHubClient.Events.ListSummaries(request);
             // If no event data comes back, _events stays null and the events tab receives null.
             if (events.Data != null)
             {
@@ -58,7 +58,7 @@ public partial class Detail : RenneDexComponentBase
             if (_device.TypeCode is DeviceType.Linen or DeviceType.Laundry)
                 return;
 
-            var deviceStatusResponse = await RenneDexClient.Devices.GetStatus(new GetDeviceStatusRequest
+            var deviceStatusResponse = await LinenHubClient.Devices.GetStatus(new GetDeviceStatusRequest
             {
                 Id = int.Parse(Id)
             });

@@ -2,12 +2,11 @@ using AdminSite.Models;
 using AdminSite.Services;
 using Common.Contracts.Devices;
 using Common.Core.Models;
-using Common.Core.Models.Devices;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
-using Refit;
+using ApiException = Refit.ApiException;
 
 namespace AdminSite.Features.Devices;
 

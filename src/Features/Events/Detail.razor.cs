@@ -17,7 +17,7 @@ namespace AdminSite.Features.Events;
 [Authorize]
 [Authorize(Policy = "read:events")]
 [Route("/events/{id}")]
-public partial class Detail : RenneDexComponentBase
+public partial class Detail : LinenHubComponentBase
 {    
     public GetEventResponse? Event;
 
@@ -62,17 +62,17 @@ public partial class Detail : RenneDexComponentBase
 
         if (_eventExists && Event is not null)
         {
-            Customer = await ExecuteTaskWithApiErrorHandlingAsync(RenneDexClient.Customers.Get(new GetCustomerRequest { Id = Event.CustomerId }));
+            Customer = await ExecuteTaskWithApiErrorHandlingAsync(LinenHubClient.Customers.Get(new GetCustomerRequest { Id = Event.CustomerId }));
 
             Region = await GetRegion(Event.RegionId);
             
             // Only the first 100 products are fetched, so a count whose index is beyond that page
             // shows a row with empty code and description.
-            Products = (await ExecuteTaskWithApiErrorHandlingAsync(RenneDexClient.Products.List(new ListProductRequest { PageSize = 100 })))?.Data?.ToList();
+            Products = (await ExecuteTaskWithApiErrorHandlingAsync(LinenHubClient.Products.List(new ListProductRequest { PageSize = 100 })))?.Data?.ToList();
 
             if(Event.PortalId is not null)
             {
-                Device = await ExecuteTaskWithApiErrorHandlingAsync(RenneDexClient.Devices.Get(new GetDeviceRequest { Id = Event.PortalId.Value }));
+                Device = await ExecuteTaskWithApiErrorHandlingAsync(LinenHubClient.Devices.Get(new GetDeviceRequest { Id = Event.PortalId.Value }));
             }
 
             if (Event is not null)
@@ -96,7 +96,7 @@ public partial class Detail : RenneDexComponentBase
             return false;
         }
 
-        var e = await ExecuteTaskWithApiErrorHandlingAsync(RenneDexClient.Events.Get(new GetEventRequest { Id = eventId }));
+        var e = await ExecuteTaskWithApiErrorHandlingAsync(LinenHubClient.Events.Get(new GetEventRequest { Id = eventId }));
 
         Event = e;
 

@@ -1,7 +1,6 @@
 using System.Linq.Expressions;
 using AdminSite.Features.Events.Components;
 using AdminSite.Models;
-using CodeBeam.MudBlazor.Extensions;
 using Common.Contracts.BillingRegions;
 using Common.Contracts.Events;
 using Common.Core.Models;

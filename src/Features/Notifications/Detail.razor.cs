@@ -11,7 +11,7 @@ namespace AdminSite.Features.Notifications;
 public partial class Detail : ComponentBase
 {
     [Inject]
-    public required Common.Clients.RenneDex.IRenneDexApiClient renneDexDataService { get; set; }
+    public required Common.Clients.LinenHub.ILinenHubApiClient renneDexDataService { get; set; }
     [Inject]
     public required NavigationManager navManager { get; set; }
     

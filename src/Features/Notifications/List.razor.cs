@@ -39,8 +39,8 @@ public partial class List : LinenHubComponentBase
             CloseButton = true,
             MaxWidth = MaxWidth.Medium,
             FullWidth = true,
-            DisableBackdropClick = true,
-            ClassBackground = "blur-background",
+            BackdropClick = false,
+            BackgroundClass = "blur-background",
         };
         // The dialog is shown without awaiting its result, so this list is not reloaded after a
         // notification is added.

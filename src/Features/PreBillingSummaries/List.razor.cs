@@ -1,21 +1,20 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using AdminSite.Extensions;
 using AdminSite.Models;
 using AdminSite.Services;
 using Common.Contracts.PreBillingSummaries;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
-using Refit;
+using ApiException = Refit.ApiException;
 
 namespace AdminSite.Features.PreBillingSummaries
 {
     [Authorize]
     [Authorize(Policy = "read:prebillingsummaries")]
     [Route("/prebillingsummary")]
-    public partial class List : RenneDexComponentBase
+    public partial class List : LinenHubComponentBase
     {
         private MudDataGrid<ListPreBillingSummariesResponse>? _dataGrid;
         private int _rowsPerPage = 10;
@@ -70,7 +69,7 @@ namespace AdminSite.Features.PreBillingSummaries
                 _request.PageNumber = state.Page + 1;
                 _request.RegionId = GetCurrentRegionIdOrDefault();
 
-                var response = await RenneDexClient.PreBillingSummaries.List(_request);
+                var response = await LinenHubClient.PreBillingSummaries.List(_request);
 
                 if (response.Data is not null)
                     return new GridData<ListPreBillingSummariesResponse>()
@@ -109,7 +108,7 @@ namespace AdminSite.Features.PreBillingSummaries
                 await WorkflowClient.BulkApprovePreBillingSummary(_selectedItems.Select(x => x.Id.ToString()).ToList());
                 
                 // Update Prebilling Summaires
-                await RenneDexClient.PreBillingSummaries.BulkApprove(new()
+                await LinenHubClient.PreBillingSummaries.BulkApprove(new()
                 {
                     Ids = _selectedItems.Select(x => x.Id).ToList()
                 });

@@ -1,4 +1,4 @@
-using Common.Clients.RenneDex;
+using Common.Clients.LinenHub;
 using Common.Contracts.Products;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -25,7 +25,7 @@ public class Detail : ComponentBase
     
     private bool formIsValid = false;
 
-    [Inject] public required IRenneDexApiClient renneDexDataService { get; set; }
+    [Inject] public required ILinenHubApiClient renneDexDataService { get; set; }
     [Inject] public required ISnackbar snackbar { get; set; }
     
     [Parameter] public string? Id { get; set; }
@@ -284,7 +284,7 @@ public class Detail : ComponentBase
             item.AddComponentParameter(97, "Color", Color.Default);
             item.AddComponentParameter(98, "Class", "ma-2");
             // A relative link, so it resolves against the app's base address to the product list.
-            item.AddComponentParameter(99, "Link", "products");
+            item.AddComponentParameter(99, "Href", "products");
             item.AddAttribute(100, "ChildContent", new RenderFragment(text =>
             {
                 text.AddContent(101, "Back");

@@ -9,15 +9,14 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
-using Nextended.Core.Extensions;
-using Refit;
+using ApiException = Refit.ApiException;
 
 namespace AdminSite.Features.Products;
 
 [Authorize]
 [Authorize(Policy = "read:products")]
 [Route("/products")]
-public class List : RenneDexComponentBase
+public class List : LinenHubComponentBase
 {
 	private const string SearchIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M15.5 14h-.79l-.28-.27C15.41 12.59 16 11.11 16 9.5 16 5.91 13.09 3 9.5 3S3 5.91 3 9.5 5.91 16 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z\"/>";
 	private const string AddIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>";
@@ -58,8 +57,8 @@ public class List : RenneDexComponentBase
 			CloseButton = true,
 			MaxWidth = MaxWidth.Medium,
 			FullWidth = true,
-			DisableBackdropClick = true,
-			ClassBackground = "blur-background"
+			BackdropClick = false,
+			BackgroundClass = "blur-background"
 		};
 		// The dialog result is not awaited here, so the grid is not reloaded when the dialog
 		// closes.
@@ -85,7 +84,7 @@ public class List : RenneDexComponentBase
 				PageNumber = state.Page + 1,
 				SearchString = _searchString
 			};
-			var results = await RenneDexClient.Products.List(query);
+			var results = await LinenHubClient.Products.List(query);
 			if (results.Data is not null)
 			{
 				var data = new GridData<ListProductResponse>()

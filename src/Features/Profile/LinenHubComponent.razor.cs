@@ -1,4 +1,3 @@
-using Elsa.Studio.Core.BlazorWasm.Extensions;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -53,7 +53,7 @@ public partial class Detail : LinenHubComponentBase
         }
     }
 
-    private Task<IEnumerable<ListPermissionsResponse>> SearchPermissions(string value)
+    private Task<IEnumerable<ListPermissionsResponse>> SearchPermissions(string value, CancellationToken cancellationToken)
     {
         // Up to three characters, or a null value, lists every permission; longer text filters by
         // name, ignoring case.

@@ -10,7 +10,7 @@ namespace AdminSite.Features.Roles;
 [Authorize]
 [Authorize(Policy = "read:role")]
 [Route("/roles")]
-public partial class List : RenneDexComponentBase
+public partial class List : LinenHubComponentBase
 {
   /// <summary>
   /// Stays null until the first load finishes, and the markup shows a spinner instead of the table
@@ -24,7 +24,7 @@ public partial class List : RenneDexComponentBase
 
   private async Task<List<ListRolesResponse>?> LoadRoles()
   {
-    return (await RenneDexClient.Roles.List(new ListRolesRequest())).ToList();
+    return (await LinenHubClient.Roles.List(new ListRolesRequest())).ToList();
   }
 
   private void InvokeAddDialog()
@@ -35,8 +35,8 @@ public partial class List : RenneDexComponentBase
       CloseButton = true,
       MaxWidth = MaxWidth.Medium,
       FullWidth = true,
-      DisableBackdropClick = true,
-      ClassBackground = "blur-background",
+      BackdropClick = false,
+      BackgroundClass = "blur-background",
     };
 
     // The dialog is not awaited, so this list does not reload after a role is added; the dialog

@@ -1,15 +1,11 @@
 using AdminSite.Models;
-using AdminSite.Security;
-using AdminSite.Services.Http;
 using Common.Contracts.Events;
 using Common.Core.Models;
-using Common.Core.Utilities;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
-using Nextended.Core.Helper;
 
 namespace AdminSite.Features.Adjustments.Components
 {
@@ -239,8 +235,8 @@ namespace AdminSite.Features.Adjustments.Components
                 itemContent.AddComponentParameter(40, "Expanded", _expanded);
                 itemContent.AddAttribute(41, "ChildContent", (RenderFragment)(collapse =>
                 {
-                    collapse.OpenComponent<MudList>(42);
-                    collapse.AddComponentParameter(43, "Clickable", false);
+                    collapse.OpenComponent<MudList<string>>(42);
+                    collapse.AddComponentParameter(43, "ReadOnly", true);
                     collapse.AddAttribute(44, "ChildContent", (RenderFragment)(list =>
                     {
                         // With no summary the collapse stays empty, and the toggle still works.
@@ -248,7 +244,7 @@ namespace AdminSite.Features.Adjustments.Components
                         {
                             foreach (var stat in Item.EventSummary)
                             {
-                                list.OpenComponent<MudListItem>(45);
+                                list.OpenComponent<MudListItem<string>>(45);
                                 list.AddComponentParameter(46, "Class", "p-0");
                                 list.AddAttribute(47, "ChildContent", (RenderFragment)(listItem =>
                                 {

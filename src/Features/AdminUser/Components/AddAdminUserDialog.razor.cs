@@ -12,10 +12,10 @@ using MudBlazor;
 namespace AdminSite.Features.AdminUser.Components;
 
 [Authorize]
-public partial class AddAdminUserDialog : RenneDexComponentBase
+public partial class AddAdminUserDialog : LinenHubComponentBase
 {
     [CascadingParameter] public required MudDialogInstance MudDialog { get; set; }
-    [Inject] public required Common.Clients.RenneDex.IRenneDexApiClient _lhClient { get; set; }
+    [Inject] public required Common.Clients.LinenHub.ILinenHubApiClient _lhClient { get; set; }
     [Inject] public required NavigationManager _navManager { get; set; }
     [Inject] public required ISnackbar _snackbarService { get; set; }
 

@@ -12,7 +12,7 @@ public partial class AdminUserAdvancedSearch
     private CancellationTokenSource _cts = new();
 
     [Inject]
-    public required Common.Clients.RenneDex.IRenneDexApiClient client { get; set; }
+    public required Common.Clients.LinenHub.ILinenHubApiClient client { get; set; }
 
     [EditorRequired, Parameter]
     public ListAdminUserRequest? Request { get; set; }

@@ -8,7 +8,7 @@ using AdminSite.Models;
 namespace AdminSite.Features.AdminUser.Components;
 
 [Authorize]
-public partial class DeleteAdminUserDialog : RenneDexComponentBase
+public partial class DeleteAdminUserDialog : LinenHubComponentBase
 {
     [CascadingParameter]
     public required MudDialogInstance MudDialog { get; set; }
@@ -29,7 +29,7 @@ public partial class DeleteAdminUserDialog : RenneDexComponentBase
         }
 
         var result = await ExecuteTaskWithApiErrorHandlingAsync(
-            RenneDexClient.AdminUsers.Delete(new DeleteAdminUserRequest() { Id = User.Id }));
+            LinenHubClient.AdminUsers.Delete(new DeleteAdminUserRequest() { Id = User.Id }));
 
         // A null result means the API call failed, so no success notice is shown, but the page
         // still navigates back to the list.

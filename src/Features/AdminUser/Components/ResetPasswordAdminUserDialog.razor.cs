@@ -8,7 +8,7 @@ using MudBlazor;
 namespace AdminSite.Features.AdminUser.Components;
 
 [Authorize]
-public partial class ResetPasswordAdminUserDialog : RenneDexComponentBase
+public partial class ResetPasswordAdminUserDialog : LinenHubComponentBase
 {
     [CascadingParameter] public required MudDialogInstance MudDialog { get; set; }
 
@@ -18,7 +18,7 @@ public partial class ResetPasswordAdminUserDialog : RenneDexComponentBase
 
     private async Task ChangePassword()
     {
-        var result = await ExecuteTaskWithApiErrorHandlingAsync(RenneDexClient.AdminUsers.ResetPassword(
+        var result = await ExecuteTaskWithApiErrorHandlingAsync(LinenHubClient.AdminUsers.ResetPassword(
             new ResetAdminUserPasswordRequest { Id = User.AuthId ?? "" }));
         // A null result means the call failed; the dialog still closes, with Ok(false) telling the
         // caller that no email was sent.

@@ -1,7 +1,7 @@
 using System.Linq.Expressions;
 using AdminSite.Models;
 using AdminSite.Services;
-using Common.Clients.RenneDex;
+using Common.Clients.LinenHub;
 using Common.Contracts.CustomerUsers;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -19,11 +19,11 @@ namespace AdminSite.Features.Customers.Components
     /// access or both, with an access code for legacy and an e-mail for web.
     /// </summary>
     [Authorize]
-    public class AddCustomerUserDialog : RenneDexComponentBase
+    public class AddCustomerUserDialog : LinenHubComponentBase
     {
         [CascadingParameter] public required MudDialogInstance MudDialog { get; set; }
         [Parameter] public int? CustomerId { get; set; }
-        [Inject] public required IRenneDexApiClient lhClient { get; set; }
+        [Inject] public required ILinenHubApiClient lhClient { get; set; }
         [Inject] public required IRegionService RegionService { get; set; }
         [Inject] public required NavigationManager navManager { get; set; }
         [Inject] public required ISnackbar snackbarService { get; set; }
@@ -194,16 +194,16 @@ namespace AdminSite.Features.Customers.Components
             builder.AddAttribute(21, "For", (Expression<Func<bool?>>)(() => user.AccessLH));
             builder.AddAttribute(22, "Label", "Legacy User");
             builder.AddAttribute(23, "Color", Color.Warning);
-            builder.AddAttribute(24, "Checked", user.AccessLH);
-            builder.AddAttribute(25, "CheckedChanged", EventCallback.Factory.Create<bool?>(this, value => { user.AccessLH = value; }));
+            builder.AddAttribute(24, "Value", user.AccessLH);
+            builder.AddAttribute(25, "ValueChanged", EventCallback.Factory.Create<bool?>(this, value => { user.AccessLH = value; }));
             builder.CloseComponent();
 
             builder.OpenComponent<MudSwitch<bool?>>(26);
             builder.AddAttribute(27, "For", (Expression<Func<bool?>>)(() => user.AccessWeb));
             builder.AddAttribute(28, "Label", "Customer Web User");
             builder.AddAttribute(29, "Color", Color.Warning);
-            builder.AddAttribute(30, "Checked", user.AccessWeb);
-            builder.AddAttribute(31, "CheckedChanged", EventCallback.Factory.Create<bool?>(this, value => { user.AccessWeb = value; }));
+            builder.AddAttribute(30, "Value", user.AccessWeb);
+            builder.AddAttribute(31, "ValueChanged", EventCallback.Factory.Create<bool?>(this, value => { user.AccessWeb = value; }));
             builder.CloseComponent();
 
             // The e-mail field exists only while web access is on. A value typed earlier stays in

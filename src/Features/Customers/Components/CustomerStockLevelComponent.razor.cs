@@ -15,7 +15,7 @@ namespace AdminSite.Features.Customers.Components
     /// stock report.
     /// </summary>
     [Authorize]
-    public class CustomerStockLevelComponent : RenneDexComponentBase
+    public class CustomerStockLevelComponent : LinenHubComponentBase
     {
         private const string EmailIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M22 6c0-1.1-.9-2-2-2H4c-1.1 0-2 .9-2 2v12c0 1.1.9 2 2 2h16c1.1 0 2-.9 2-2V6zm-2 0l-8 5-8-5h16zm0 12H4V8l8 5 8-5v10z\"/>";
 
@@ -59,7 +59,7 @@ namespace AdminSite.Features.Customers.Components
             if (Id == null) return;
 
             var stockTask = ExecuteTaskWithApiErrorHandlingAsync(
-                    RenneDexClient.Customers.GetStock(new()
+                    LinenHubClient.Customers.GetStock(new()
                     {
                         Id = int.Parse(Id),
                         DateEffective = date
@@ -82,7 +82,7 @@ namespace AdminSite.Features.Customers.Components
             _sendDisabled = true;
 
             await ExecuteTaskWithApiErrorHandlingAsync(
-                RenneDexClient.Email.SendCustomerStockEmail(new GetCustomerStockEmailRequest()
+                LinenHubClient.Email.SendCustomerStockEmail(new GetCustomerStockEmailRequest()
                 {
                     CustomerId = int.Parse(Id),
                     DateEffective = _stockDate?.Date.ToString("s")

@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 namespace AdminSite.Features.Events.Components
 {
     [Authorize]
-    public partial class EventAdvancedSearch : RenneDexComponentBase
+    public partial class EventAdvancedSearch : LinenHubComponentBase
     {
         /// <summary>
         /// Kept separately from Request so the autocomplete can show chips; Request only carries
@@ -70,7 +70,7 @@ namespace AdminSite.Features.Events.Components
         {
             // The component's own token is passed, not the autocomplete's, so a superseded search
             // is not cancelled by this call.
-            return (await RenneDexClient.Customers.List(new ListCustomersRequest { SearchString = value, RegionId = GetCurrentRegionIdOrDefault(), Enabled = true }, _cts.Token)).Data?.ToList() ?? new List<ListCustomersResponse>();
+            return (await LinenHubClient.Customers.List(new ListCustomersRequest { SearchString = value, RegionId = GetCurrentRegionIdOrDefault(), Enabled = true }, _cts.Token)).Data?.ToList() ?? new List<ListCustomersResponse>();
         }
 
         private async Task CustomersChanged(IEnumerable<ListCustomersResponse> value)

@@ -1,11 +1,10 @@
-using Common.Clients.RenneDex;
+using Common.Clients.LinenHub;
 using Common.Contracts.Customers;
 using Common.Contracts.PreBillingSummaries;
 using Common.Core.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
-using MudExtensions.Enums;
 
 namespace AdminSite.Features.PreBillingSummaries.Components;
 
@@ -19,7 +18,7 @@ public partial class PBSAdvancedSearch
     [EditorRequired, Parameter] public ListPreBillingSummariesRequest Request { get; set; }
     [EditorRequired, Parameter] public EventCallback<ListPreBillingSummariesRequest> RequestChanged { get; set; }
 
-    [Inject] public required IRenneDexApiClient Client { get; set; }
+    [Inject] public required ILinenHubApiClient Client { get; set; }
 
     private MudDateRangePicker _picker;
     private bool _advancedSearchExpanded;
@@ -114,7 +113,7 @@ public partial class PBSAdvancedSearch
     {
         // Clears the picker display and the local range together, then nulls both dates and always
         // notifies the owner.
-        _picker?.Clear();
+        _picker?.ClearAsync();
         _dateRange =new DateRange();
         if (Request is null) Request = new ListPreBillingSummariesRequest();
 

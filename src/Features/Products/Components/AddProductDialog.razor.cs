@@ -1,4 +1,4 @@
-using Common.Clients.RenneDex;
+using Common.Clients.LinenHub;
 using Common.Contracts.Products;
 using Microsoft.AspNetCore.Authorization;
 using System;
@@ -45,7 +45,7 @@ public class AddProductDialog : ComponentBase
     public EventCallback<bool> OpenChanged { get; set; }
 
     [Inject]
-    public required IRenneDexApiClient _lhClient { get; set; }
+    public required ILinenHubApiClient _lhClient { get; set; }
 
     [Inject]
     public required NavigationManager _navManager { get; set; }

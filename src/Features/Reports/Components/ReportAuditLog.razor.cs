@@ -15,7 +15,7 @@ using AdminSite.Models;
 namespace AdminSite.Features.Reports.Components;
 
 [Authorize]
-public class ReportAuditLog : RenneDexComponentBase
+public class ReportAuditLog : LinenHubComponentBase
 {
     private AuditLogFilter _reportFilter = new();
     private List<AuditLogResponse.AuditLogData> _auditLogs = new();
@@ -67,7 +67,7 @@ public class ReportAuditLog : RenneDexComponentBase
     /// </summary>
     private async Task GetData()
     {
-        var result = await RenneDexClient.Devices.List(new()
+        var result = await LinenHubClient.Devices.List(new()
         {
             RegionId = GetCurrentRegionIdOrDefault(),
             PageSize = 20
@@ -78,7 +78,7 @@ public class ReportAuditLog : RenneDexComponentBase
             _portals = result.Data.ToList();
             _portals = _portals.Where( x => x.TypeCode is 1 or 2).ToList();
 
-            var billingRegionResults = await RenneDexClient.BillingRegions.List(new ListBillingRegionRequest() { ParentRegionId = GetCurrentRegionIdOrDefault() });
+            var billingRegionResults = await LinenHubClient.BillingRegions.List(new ListBillingRegionRequest() { ParentRegionId = GetCurrentRegionIdOrDefault() });
             if (billingRegionResults.Data is not null)
             {
                 _billingRegions = billingRegionResults.Data.ToList();
@@ -142,7 +142,7 @@ public class ReportAuditLog : RenneDexComponentBase
             BillingRegionId = _reportFilter.BillingRegionId != 0 ? _reportFilter.BillingRegionId : null
         };
 
-        var response = await RenneDexClient.Reports.GetAuditLogReport(request);
+        var response = await LinenHubClient.Reports.GetAuditLogReport(request);
 
         _auditLogData = response;
         _auditLogs = _auditLogData.Data;
@@ -387,8 +387,8 @@ public class ReportAuditLog : RenneDexComponentBase
                                     {
                                         builder9.OpenComponent<MudSwitch<bool>>(196);
                                         builder9.AddAttribute(197, "Color", Color.Primary);
-                                        builder9.AddAttribute(198, "Checked", _reportFilter.SortAsc);
-                                        builder9.AddAttribute(199, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => _reportFilter.SortAsc = value));
+                                        builder9.AddAttribute(198, "Value", _reportFilter.SortAsc);
+                                        builder9.AddAttribute(199, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => _reportFilter.SortAsc = value));
                                         builder9.CloseComponent();
                                     }));
                                     builder8.CloseComponent();

@@ -1,8 +1,6 @@
 using Blazor.DownloadFileFast.Interfaces;
-using Blazor.DownloadFileFast.Models;
 using Common.Contracts.BillingRegions;
 using Common.Contracts.Reports.CustomersInvoiceAccrualReport;
-using RenneDexApi.Shared;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
@@ -16,7 +14,7 @@ using AdminSite.Models;
 namespace AdminSite.Features.Reports.Components
 {
     [Authorize]
-    public partial class ReportCustomerAccrual : RenneDexComponentBase
+    public partial class ReportCustomerAccrual : LinenHubComponentBase
     {
         private List<ListBillingRegionResponse> _billingRegions = new List<ListBillingRegionResponse>();
         private ListBillingRegionResponse _billingRegion;
@@ -38,7 +36,7 @@ namespace AdminSite.Features.Reports.Components
         {
             // The list holds only child regions of the current region, and becomes null when the
             // response carries no Data.
-            _billingRegions = (await RenneDexClient.BillingRegions.List(
+            _billingRegions = (await LinenHubClient.BillingRegions.List(
                     new ListBillingRegionRequest { ParentRegionId = GetCurrentRegionIdOrDefault() })).Data?.ToList();
         }
 
@@ -57,7 +55,7 @@ namespace AdminSite.Features.Reports.Components
                 EndDate = _reportFilter.ToDate
             };
 
-            var response = await RenneDexClient.Reports.GetCustomersInvoiceAccrualReport(request);
+            var response = await LinenHubClient.Reports.GetCustomersInvoiceAccrualReport(request);
             // An empty result ends here with an error message, so no empty CSV is downloaded and
             // no success message appears.
             if (response.Data.Count == 0)

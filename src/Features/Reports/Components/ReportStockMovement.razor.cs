@@ -1,5 +1,4 @@
 using AdminSite.Models;
-using AdminSite.Services.Cache;
 using Blazor.DownloadFileFast.Interfaces;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -9,13 +8,12 @@ using Common.Contracts.BillingRegions;
 using MudBlazor;
 using AdminSite.Components;
 using Common.Contracts.Reports.StockMovement;
-using AdminSite.Features.Reports.Extensions;
 using Common.Contracts.Customers;
 
 namespace AdminSite.Features.Reports.Components;
 
 [Authorize]
-public partial class ReportStockMovement : RenneDexComponentBase
+public partial class ReportStockMovement : LinenHubComponentBase
 {
     [Inject] public required IBlazorDownloadFileService BlazorDownloadFileService { get; set; }
 
@@ -34,7 +32,7 @@ public partial class ReportStockMovement : RenneDexComponentBase
     /// </summary>
     protected override async Task OnRegionReadyOrChangedAsync(bool firstLoad)
     {
-        var billingRegionsResponse = await RenneDexClient.BillingRegions.List(
+        var billingRegionsResponse = await LinenHubClient.BillingRegions.List(
             new ListBillingRegionRequest { ParentRegionId = GetCurrentRegionIdOrDefault() });
 
         if (billingRegionsResponse.Data is not null)
@@ -80,13 +78,13 @@ public partial class ReportStockMovement : RenneDexComponentBase
 
         if (!_reportFilter.DetailMode)
         {
-            _stockMovementData = await RenneDexClient.Reports.GetStockMovementReport(
+            _stockMovementData = await LinenHubClient.Reports.GetStockMovementReport(
                 request: request,
                 cancellationToken: default);
         }
         else
         {
-            _stockMovementData = await RenneDexClient.Reports.GetStockMovementDetailedReport(
+            _stockMovementData = await LinenHubClient.Reports.GetStockMovementDetailedReport(
                 request: request,
                 cancellationToken: default);
         }

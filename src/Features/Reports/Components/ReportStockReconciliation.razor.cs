@@ -1,4 +1,5 @@
 using AdminSite.Features.Reports.Models;
+using AdminSite.Models;
 using Common.Contracts.Devices;
 using Common.Contracts.Regions;
 using Common.Contracts.Reports;

@@ -8,7 +8,7 @@ using MudBlazor;
 namespace AdminSite.Features.Roles.Components;
 
 [Authorize]
-public partial class AddRoleDialog : RenneDexComponentBase
+public partial class AddRoleDialog : LinenHubComponentBase
 {
   [CascadingParameter]
   public required MudDialogInstance MudDialog { get; set; }
@@ -39,7 +39,7 @@ public partial class AddRoleDialog : RenneDexComponentBase
 
   protected override async Task OnInitializedAsync()
   {
-    var allPermissions = await ExecuteTaskWithApiErrorHandlingAsync(RenneDexClient.Permissions.List());
+    var allPermissions = await ExecuteTaskWithApiErrorHandlingAsync(LinenHubClient.Permissions.List());
     _allPermissions = allPermissions;
   }
 
@@ -50,7 +50,7 @@ public partial class AddRoleDialog : RenneDexComponentBase
 		{
 			// The role must be created first, because permissions are assigned by the id returned
 			// here.
-			var result = await RenneDexClient.Roles.Create(_role);
+			var result = await LinenHubClient.Roles.Create(_role);
 			// assign permissions
 			if (_selectedPermissions != null)
 			{
@@ -60,7 +60,7 @@ public partial class AddRoleDialog : RenneDexComponentBase
           PermissionValues = _selectedPermissions
             .Select(x => x.Name).ToList()
         };
-        await RenneDexClient.Roles.AssignPermissions(assignPermissionsRequest);
+        await LinenHubClient.Roles.AssignPermissions(assignPermissionsRequest);
 			}
 			SnackbarService
                     .Add("Role Added Successfully", Severity.Success);
@@ -75,7 +75,7 @@ public partial class AddRoleDialog : RenneDexComponentBase
     MudDialog.Close(DialogResult.Ok(true));
   }
 
-  private Task<IEnumerable<ListPermissionsResponse>>? SearchPermissions(string value)
+  private Task<IEnumerable<ListPermissionsResponse>> SearchPermissions(string value, CancellationToken cancellationToken)
   {
     // Searches of three characters or fewer return every permission unfiltered, e.g. "rol" lists
     // all of them while "role" filters by name.

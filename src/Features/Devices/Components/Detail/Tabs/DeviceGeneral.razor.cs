@@ -4,9 +4,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using Common.Models.Models;
 using MudBlazor;
-using Nextended.Core.Extensions;
 using Microsoft.JSInterop;
 
 namespace AdminSite.Features.Devices.Components.Detail.Tabs;
@@ -244,8 +242,7 @@ public class DeviceGeneral : ComponentBase
                 item.AddComponentParameter(1, "Label", "Notes");
                 item.AddComponentParameter(2, "ReadOnly", true);
                 item.AddComponentParameter(3, "Variant", Variant.Outlined);
-                item.AddComponentParameter(4, "Multiline", "true");
-                item.AddComponentParameter(5, "Rows", "4");
+                item.AddComponentParameter(4, "Lines", 4);
                 item.AddComponentParameter(6, "Value", Device!.Note);
                 // The callback writes straight into the Device instance passed as a parameter, so
                 // any other holder of that object sees the edited note.

@@ -1,4 +1,3 @@
-using AdminSite.Helpers;
 using Common.Contracts.Dashboard;
 using Common.Contracts.Devices;
 using Common.Core.Models;

@@ -7,7 +7,7 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
-using Refit;
+using ApiException = Refit.ApiException;
 
 namespace AdminSite.Features.Devices.Components.Detail.Tabs.Settings;
 

@@ -1,4 +1,4 @@
-using Common.Clients.RenneDex;
+using Common.Clients.LinenHub;
 using Common.Contracts.Devices;
 using Common.Contracts.Devices.GetSettings;
 using Common.Contracts.Devices.UpdateSettings;
@@ -25,7 +25,7 @@ namespace AdminSite.Features.Devices.Components.Detail.Tabs.Settings
         public required ISnackbar Snackbar { get; set; }
 
         [Inject]
-        public required IRenneDexApiClient lhClient { get; set; }
+        public required ILinenHubApiClient lhClient { get; set; }
 
         [Parameter]
         public GetDeviceResponse Device { get; set; } 

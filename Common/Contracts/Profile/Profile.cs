@@ -1,0 +1,6 @@
+namespace Common.Contracts.Profile;
+
+public static class Validator
+{
+    public static string ValidateMobile(string? mobile) => MobileNumber.Validate(mobile);
+}
