@@ -1,0 +1,84 @@
+using System.Security.Claims;
+using AdminSite.DataServices.Interfaces;
+using AdminSite.Services;
+using AdminSite.Shared;
+using Blazor.DownloadFileFast.Extensions;
+using Blazored.LocalStorage;
+using Common.Clients.LinenHub;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor.Services;
+using Bunit.TestDoubles;
+
+namespace AdminSite.Tests;
+
+/// <summary>
+/// Renders the app's pages with its own services and the real LinenHubApiClient over the backend
+/// stand-in hosted in process; bUnit's test authorization stands in for sign-in.
+/// </summary>
+public abstract class AppTestContext : BunitContext
+{
+    public static readonly string[] AllPolicies =
+    [
+        "read:customers", "read:customerusers", "read:dashboard", "read:devices", "read:events", "read:notifications",
+        "read:prebillingsummaries", "read:products", "read:reports", "read:role", "write:adminusers", "write:customers",
+        "write:customerusers", "write:devices", "write:notifications", "write:prebillingsummaries", "write:products", "write:role",
+    ];
+
+    protected WebApplicationFactory<Backend.Program> Backend { get; } = new();
+
+    protected BunitAuthorizationContext Auth { get; }
+
+    protected AppTestContext()
+    {
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        Services.AddMudServices();
+        Services.AddSingleton<ILocalStorageService, InMemoryLocalStorage>();
+        Services.AddSingleton<IWebAssemblyHostEnvironment, TestHostEnvironment>();
+        Services.AddScoped<IUserService, UserService>();
+        Services.AddSingleton<IRegionService, RegionService>();
+        Services.AddBlazorDownloadFile();
+        Services.AddScoped<ILinenHubApiClient>(_ => new LinenHubApiClient(Backend.CreateClient()));
+        Services.AddScoped<IWorkflowService>(_ => new WorkflowService(Backend.CreateClient()));
+
+        Auth = AddAuthorization();
+        SignIn("admin@example.com", "[1,2]", AllPolicies);
+    }
+
+    /// <summary>Signs in a user with the allowed-regions claim text and the policies the token grants.</summary>
+    protected void SignIn(string email, string allowedRegions, params string[] policies)
+    {
+        Auth.SetAuthorized(email);
+        Auth.SetClaims(new Claim("name", email), new Claim("https://rennedex.io/allowedRegions", allowedRegions));
+        Auth.SetPolicies(policies);
+    }
+
+    /// <summary>Renders the main layout around a page with its route parameters, as the router does.</summary>
+    protected IRenderedComponent<MainLayout> RenderInLayout<TPage>(params (string Name, object? Value)[] parameters)
+        where TPage : IComponent
+    {
+        return Render<MainLayout>(p => p.Add(x => x.Body, builder =>
+        {
+            builder.OpenComponent<TPage>(0);
+            foreach (var (name, value) in parameters)
+            {
+                builder.AddAttribute(1, name, value);
+            }
+            builder.CloseComponent();
+        }));
+    }
+
+    protected T Get<T>() where T : notnull => Services.GetRequiredService<T>();
+
+    protected override void Dispose(bool disposing)
+    {
+        // MudBlazor's services only dispose asynchronously.
+        if (disposing)
+        {
+            DisposeAsync().AsTask().GetAwaiter().GetResult();
+            Backend.Dispose();
+        }
+    }
+}
