@@ -127,7 +127,8 @@ public class RegionService : IRegionService
             // stored also notifies listeners.
             await SetCurrentRegionAsync(-1);
         }
-        return result ?? -1;
+        // The stored choice is the current one, so IsAllRegionSelected agrees with it after a reload.
+        return _currentRegionId = result ?? -1;
     }
 
     private void RegionStateChanged()

@@ -38,6 +38,16 @@ public class StartTests : AppTestContext
     }
 
     [Fact]
+    public async Task RegionChosenBeforeAReloadIsTheCurrentRegion()
+    {
+        await Get<Blazored.LocalStorage.ILocalStorageService>().SetItemAsync("CurrentRegion", 2);
+        var regions = Get<IRegionService>();
+
+        Assert.Equal(2, (await regions.GetCurrentRegionObject())?.Id);
+        Assert.False(regions.IsAllRegionSelected());
+    }
+
+    [Fact]
     public async Task RegionServiceAllowsNoRegionWithoutTheClaim()
     {
         Auth.SetClaims(new Claim("name", "someone@example.com"));
