@@ -18,8 +18,8 @@ public class StartTests : AppTestContext
         layout.WaitForAssertion(() => Assert.Contains("All", layout.Find(".mud-appbar").TextContent));
 
         layout.Find(".mud-appbar .mud-menu button").Click();
-        var items = layout.FindComponents<MudMenuItem>().Select(i => i.Find("p, .mud-menu-item-text, div").TextContent.Trim()).ToList();
-        Assert.Equal(["All", "Victoria", "South Australia"], items);
+        layout.WaitForAssertion(() => Assert.Equal(["All", "Victoria", "South Australia"],
+            layout.FindComponents<MudMenuItem>().Select(i => i.Find("div").TextContent.Trim())));
 
         await layout.InvokeAsync(() => layout.FindComponents<MudMenuItem>()[2].Find("div").Click());
         var regions = Get<IRegionService>();
