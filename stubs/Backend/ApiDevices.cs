@@ -30,7 +30,7 @@ public static class ApiDevices
             .Where(d => (r.RegionId is null || d.RegionId == r.RegionId)
                 && (string.IsNullOrEmpty(search) || Http.Contains(d.Name, search) || Http.Contains(d.Location, search) || Http.Contains(d.ComputerName, search)))
             .Select(d => new ListDeviceResponse { Id = d.Id, Name = d.Name, Location = d.Location, TypeCode = (int)d.TypeCode }),
-            null, false, d => d.Id, r.PageNumber, r.PageSize);
+            r.SortBy, r.SortDescending, d => d.Id, r.PageNumber, r.PageSize);
     }
 
     static GetDeviceResponse Get(Store s, GetDeviceRequest r)

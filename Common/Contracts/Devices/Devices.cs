@@ -58,6 +58,8 @@ public class ListDeviceRequest
     public int PageSize { get; set; }
     public int PageNumber { get; set; }
     public string? SearchString { get; set; }
+    public string? SortBy { get; set; }
+    public bool SortDescending { get; set; }
 }
 
 public class ListDeviceResponse

@@ -70,7 +70,9 @@ public partial class List : LinenHubComponentBase
                 RegionId = GetCurrentRegionIdOrDefault(),
                 PageSize = state.PageSize,
                 PageNumber = state.Page + 1,
-                SearchString = _searchString
+                SearchString = _searchString,
+                SortBy = state.SortDefinitions.FirstOrDefault()?.SortBy,
+                SortDescending = state.SortDefinitions.FirstOrDefault()?.Descending ?? false
             });
 
             if (result.Data is not null)
