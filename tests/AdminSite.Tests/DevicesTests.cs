@@ -76,10 +76,13 @@ public class DevicesTests : AppTestContext
         Assert.Contains("Right Chute Shut 08:30", text);
         Assert.Contains("Keypad 1 08:30", text);
         Assert.Contains("Soil Code 200 Connected 08:30", text);
+        Assert.Contains("Rear 08:30", text);
 
         var faulty = Detail(2).Find(".mud-tabs-panels");
         Assert.Contains("Last known status Door fault", faulty.TextContent);
         Assert.Contains("Rear Door not ready", faulty.TextContent);
+        Assert.Contains("Front 08:30", faulty.TextContent);
+        Assert.DoesNotContain("Rear 08:30", faulty.TextContent);
         Assert.Contains("Clean not ready", faulty.TextContent);
         Assert.NotEmpty(faulty.QuerySelectorAll(".mud-alert-filled-error"));
     }

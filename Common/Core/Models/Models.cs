@@ -29,10 +29,12 @@ public enum DeviceType
     Laundry = 2,
     MultiSoilHamper = 3,
     LinenStation = 4,
-    LinenHub = 5,
-    LinenHubCompact = 6,
+    // The hub types under the names that the status and settings views use: the full hub has four
+    // cameras, the compact one two.
+    LinenHub = Linen,
+    LinenHubCompact = Laundry,
     Lite = 7,
-    Compact = 8,
+    Compact = Laundry,
 }
 
 public enum NotificationType
