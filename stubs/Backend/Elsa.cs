@@ -14,13 +14,13 @@ public static class ElsaServer
         app.MapPost("/workflows/approveinvoice", (JsonObject input, Store store) =>
         {
             Http.Check((input["invoiceId"] is not JsonValue id || string.IsNullOrEmpty(id.ToString()), "invoiceId", "An invoice id is required"));
-            return Http.Run(store, () => new { instanceId = Record(store, "approve-invoice", input) });
+            return Http.Run(store, () => new { instanceId = Record(store, "approve-invoice", input, [input["invoiceId"]!.ToString()]) });
         });
 
         app.MapPost("/workflows/bulkapproveinvoice", (JsonObject input, Store store) =>
         {
             Http.Check((input["invoiceIds"] is not JsonArray { Count: > 0 }, "invoiceIds", "At least one invoice id is required"));
-            return Http.Run(store, () => new { instanceId = Record(store, "bulk-approve-invoice", input) });
+            return Http.Run(store, () => new { instanceId = Record(store, "bulk-approve-invoice", input, input["invoiceIds"]!.AsArray().Select(x => x?.ToString()).ToList()) });
         });
 
         var elsa = app.MapGroup("/elsa/api");
@@ -88,8 +88,11 @@ public static class ElsaServer
         return summary;
     }
 
-    /// <summary>Runs the definition to completion (it has no steps here) and keeps the instance.</summary>
-    static string Record(Store store, string definitionId, JsonObject input)
+    /// <summary>
+    /// Runs the definition to completion (it has no steps here) and keeps the instance, linking the
+    /// pre-billing summaries of the invoice ids to it.
+    /// </summary>
+    static string Record(Store store, string definitionId, JsonObject input, List<string?> invoiceIds)
     {
         var definition = store.WorkflowDefinitions.First(d => d.DefinitionId == definitionId);
         var now = DateTimeOffset.Now;
@@ -104,6 +107,10 @@ public static class ElsaServer
             Input = input,
         };
         store.WorkflowInstances.Add(run);
+        foreach (var summary in store.PreBillingSummaries.Where(p => invoiceIds.Contains(p.Id.ToString())))
+        {
+            summary.InstanceRef = run.Id;
+        }
         return run.Id;
     }
 }
