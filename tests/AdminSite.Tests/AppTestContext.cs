@@ -12,6 +12,9 @@ using Microsoft.Extensions.DependencyInjection;
 using MudBlazor.Services;
 using Bunit.TestDoubles;
 
+// Each test hosts its own backend and renders a page: run one at a time so the waits hold on a busy machine.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace AdminSite.Tests;
 
 /// <summary>
