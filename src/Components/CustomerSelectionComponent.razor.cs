@@ -33,7 +33,8 @@ namespace AdminSite.Components
         {
             var customers = await ExecuteTaskWithApiErrorHandlingAsync(LinenHubClient.Customers.List(new ListCustomersRequest
             {
-                RegionId = RegionId != 0 ? RegionId : null,
+                // 0 or below (-1 is the all-regions choice) leaves the region out.
+                RegionId = RegionId > 0 ? RegionId : null,
                 SearchString = value,
                 Enabled = true
             }));

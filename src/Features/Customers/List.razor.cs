@@ -54,7 +54,12 @@ public partial class List : LinenHubComponentBase
 
     private void InvokeAddDialog()
     {
-        var parameters = new DialogParameters();
+        // The dialog takes the region view it opens in: no current region in the all-regions view.
+        var parameters = new DialogParameters
+        {
+            { "CurrentRegion", IsAllRegionSelected() ? null : CurrentRegion },
+            { "AllowedRegions", AllowedRegions },
+        };
         
         var dialogOptions = new DialogOptions()
         {

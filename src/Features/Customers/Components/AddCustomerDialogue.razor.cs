@@ -2,6 +2,7 @@ using System.Linq.Expressions;
 using AdminSite.Services;
 using Common;
 using Common.Clients.LinenHub;
+using Common.Contracts.BillingRegions;
 using Common.Contracts.Customers;
 using Common.Contracts.Regions;
 using Microsoft.AspNetCore.Authorization;
@@ -19,47 +20,42 @@ public class AddCustomerDialogue : ComponentBase
     [Inject] public required NavigationManager _navManager { get; set; }
     [Inject] public required ISnackbar _snackbarService { get; set; }
 
-    [CascadingParameter] public required ListRegionResponse CurrentRegion { get; set; } = null!;
-    [CascadingParameter] public required List<ListRegionResponse> AllowedRegions { get; set; } = null!;
+    [CascadingParameter] public required MudDialogInstance MudDialog { get; set; }
 
-
-    private bool _open;
-    [Parameter]
-    public bool Open
-    {
-        get => _open;
-        set
-        {
-            // Setting the same value again is ignored, so OpenChanged is not raised. A bound
-            // parent writing the value back therefore does not loop.
-            if (_open == value) return;
-            _open = value;
-            OpenChanged.InvokeAsync(value);
-        }
-    }
-    [Parameter] public EventCallback<bool> OpenChanged { get; set; }
+    /// <summary>The current region; null in the all-regions view.</summary>
+    [Parameter] public ListRegionResponse? CurrentRegion { get; set; }
+    [Parameter] public required List<ListRegionResponse> AllowedRegions { get; set; } = null!;
 
     private CreateCustomerRequest _customer = new();
     private CreateCustomerRequestValidator _validator = new();
+    private List<ListBillingRegionResponse> _billingRegions = [];
 
     /// <summary>
     /// Region defaults are set once, before the first render.
     /// </summary>
-    protected override void OnInitialized()
+    protected override async Task OnInitializedAsync()
     {
         CheckRegion();
+        await LoadBillingRegions();
     }
 
     private void CheckRegion()
     {
-        if (CurrentRegion is null) return;
-        // An Id of 0 marks the all-regions view, so a real region must be chosen instead. Example:
-        // with allowed regions 0, 3 and 5, both ids become 3. In a single-region view the current
-        // region's Id is used as is.
-        _customer.BillingRegionId = CurrentRegion.Id == 0 ? AllowedRegions.FirstOrDefault(x => x.Id != 0)!.Id : CurrentRegion.Id;
-        // The service region starts out the same as the billing region. Only the all-regions form
-        // lets the user change either one.
-        _customer.RegionId = _customer.BillingRegionId;
+        if (AllowedRegions is null) return;
+        // No current region (or an Id of 0) marks the all-regions view, so a real region must be
+        // chosen instead. Example: with allowed regions 0, 3 and 5, the id becomes 3. In a
+        // single-region view the current region's Id is used as is.
+        _customer.RegionId = CurrentRegion is null || CurrentRegion.Id == 0 ? AllowedRegions.FirstOrDefault(x => x.Id != 0)!.Id : CurrentRegion.Id;
+    }
+
+    /// <summary>
+    /// Billing regions belong to a region: the list follows the region chosen, and its first
+    /// billing region is the default.
+    /// </summary>
+    private async Task LoadBillingRegions()
+    {
+        _billingRegions = (await _lhClient.BillingRegions.List(new ListBillingRegionRequest { ParentRegionId = _customer.RegionId })).Data?.ToList() ?? [];
+        _customer.BillingRegionId = _billingRegions.FirstOrDefault()?.Id ?? 0;
     }
 
     private void RegionServiceOnPropertyChanged(object? sender, RegionChangedEventArgs e)
@@ -82,20 +78,20 @@ public class AddCustomerDialogue : ComponentBase
             _snackbarService.Add("Customer Added Successfully", Severity.Success);
 
             // The path is relative, so it resolves against the app's base URI.
+            MudDialog.Close(DialogResult.Ok(resp.Id));
             _navManager.NavigateTo($"customers/{resp.Id}");
         }
         catch (Exception)
         {
-            // On failure the entered values stay in _customer, so a retry resubmits them.
+            // On failure the dialog stays open with the entered values, so a retry resubmits them.
             _snackbarService.Add("Customer Failed to Add", Severity.Error);
-            _open = false;
         }
 
     }
 
     private void Cancel()
     {
-        Open = false;
+        MudDialog.Cancel();
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -104,28 +100,10 @@ public class AddCustomerDialogue : ComponentBase
         // defaults above both depend on it.
         if (AllowedRegions is null) return;
 
-        builder.OpenComponent<MudDrawer>(0);
-        builder.AddComponentParameter(1, "Class", "pa-10");
-        builder.AddComponentParameter(2, "Width", "500px");
-        builder.AddComponentParameter(3, "Anchor", Anchor.End);
-        builder.AddComponentParameter(4, "Elevation", 1);
-        builder.AddComponentParameter(5, "Variant", DrawerVariant.Temporary);
-        builder.AddComponentParameter(6, "Open", Open);
-        // Closing the drawer from its own UI goes through the Open setter. The parent's
-        // OpenChanged is then raised as well.
-        builder.AddComponentParameter(7, "OpenChanged", EventCallback.Factory.Create<bool>(this, value => Open = value));
-        builder.AddAttribute(8, "ChildContent", (RenderFragment)(drawerBuilder =>
+        // The dialog's title ("Add Customer") comes from DialogService.Show.
+        builder.OpenComponent<MudDialog>(0);
+        builder.AddAttribute(8, "DialogContent", (RenderFragment)(drawerBuilder =>
         {
-            drawerBuilder.OpenComponent<MudDrawerHeader>(9);
-            drawerBuilder.AddAttribute(10, "ChildContent", (RenderFragment)(headerBuilder =>
-            {
-                headerBuilder.OpenComponent<MudText>(11);
-                headerBuilder.AddComponentParameter(12, "Typo", Typo.h6);
-                headerBuilder.AddAttribute(13, "ChildContent", (RenderFragment)(textBuilder => textBuilder.AddContent(14, "Add Customer")));
-                headerBuilder.CloseComponent();
-            }));
-            drawerBuilder.CloseComponent();
-
             drawerBuilder.OpenComponent<MudForm>(16);
             drawerBuilder.AddComponentParameter(17, "Model", _customer);
             // The validator's ValidateValue supplies per-field messages to the form.
@@ -158,9 +136,9 @@ public class AddCustomerDialogue : ComponentBase
                 formBuilder.AddComponentParameter(39, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _customer.Email = value));
                 formBuilder.CloseComponent();
 
-                // The region pickers appear only in the all-regions view. Otherwise both ids stay
-                // as CheckRegion set them.
-                if (CurrentRegion?.Id == 0)
+                // The region picker appears only in the all-regions view. Otherwise the id stays as
+                // CheckRegion set it.
+                if (CurrentRegion is null || CurrentRegion.Id == 0)
                 {
                     formBuilder.OpenComponent<MudSelect<int>>(40);
                     formBuilder.AddComponentParameter(41, "Class", "mt-3");
@@ -169,21 +147,21 @@ public class AddCustomerDialogue : ComponentBase
                     formBuilder.AddComponentParameter(44, "Variant", Variant.Outlined);
                     formBuilder.AddComponentParameter(45, "AnchorOrigin", Origin.BottomCenter);
                     formBuilder.AddComponentParameter(46, "Value", _customer.RegionId);
-                    formBuilder.AddComponentParameter(47, "ValueChanged", EventCallback.Factory.Create<int>(this, value => _customer.RegionId = value));
+                    formBuilder.AddComponentParameter(47, "ValueChanged", EventCallback.Factory.Create<int>(this, async value => { _customer.RegionId = value; await LoadBillingRegions(); }));
                     formBuilder.AddAttribute(48, "ChildContent", (RenderFragment)RenderRegionItems);
                     formBuilder.CloseComponent();
-
-                    formBuilder.OpenComponent<MudSelect<int>>(54);
-                    formBuilder.AddComponentParameter(55, "Class", "mt-3");
-                    formBuilder.AddComponentParameter(56, "For", (Expression<Func<int>>)(() => _customer.BillingRegionId));
-                    formBuilder.AddComponentParameter(57, "Label", "Billing Region");
-                    formBuilder.AddComponentParameter(58, "Variant", Variant.Outlined);
-                    formBuilder.AddComponentParameter(59, "AnchorOrigin", Origin.BottomCenter);
-                    formBuilder.AddComponentParameter(60, "Value", _customer.BillingRegionId);
-                    formBuilder.AddComponentParameter(61, "ValueChanged", EventCallback.Factory.Create<int>(this, value => _customer.BillingRegionId = value));
-                    formBuilder.AddAttribute(62, "ChildContent", (RenderFragment)RenderRegionItems);
-                    formBuilder.CloseComponent();
                 }
+
+                formBuilder.OpenComponent<MudSelect<int>>(54);
+                formBuilder.AddComponentParameter(55, "Class", "mt-3");
+                formBuilder.AddComponentParameter(56, "For", (Expression<Func<int>>)(() => _customer.BillingRegionId));
+                formBuilder.AddComponentParameter(57, "Label", "Billing Region");
+                formBuilder.AddComponentParameter(58, "Variant", Variant.Outlined);
+                formBuilder.AddComponentParameter(59, "AnchorOrigin", Origin.BottomCenter);
+                formBuilder.AddComponentParameter(60, "Value", _customer.BillingRegionId);
+                formBuilder.AddComponentParameter(61, "ValueChanged", EventCallback.Factory.Create<int>(this, value => _customer.BillingRegionId = value));
+                formBuilder.AddAttribute(62, "ChildContent", (RenderFragment)RenderBillingRegionItems);
+                formBuilder.CloseComponent();
 
                 formBuilder.OpenComponent<MudButton>(67);
                 formBuilder.AddComponentParameter(68, "Class", "mt-3");
@@ -215,6 +193,17 @@ public class AddCustomerDialogue : ComponentBase
             builder.OpenComponent<MudSelectItem<int>>(0);
             builder.AddComponentParameter(1, "Value", region.Id);
             builder.AddComponentParameter(2, "ChildContent", (RenderFragment)(itemBuilder => itemBuilder.AddContent(3, region.Name)));
+            builder.CloseComponent();
+        }
+    }
+
+    private void RenderBillingRegionItems(RenderTreeBuilder builder)
+    {
+        foreach (var billingRegion in _billingRegions)
+        {
+            builder.OpenComponent<MudSelectItem<int>>(0);
+            builder.AddComponentParameter(1, "Value", billingRegion.Id);
+            builder.AddComponentParameter(2, "ChildContent", (RenderFragment)(itemBuilder => itemBuilder.AddContent(3, billingRegion.Name)));
             builder.CloseComponent();
         }
     }

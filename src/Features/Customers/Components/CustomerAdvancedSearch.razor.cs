@@ -114,6 +114,7 @@ public partial class CustomerAdvancedSearch : ComponentBase
     private async Task TagsChanged(List<string> value)
     {
         Request ??= new ListCustomersRequest();
+        _tags = value;
         Request.Tags = _tags;
         await RequestChanged.InvokeAsync(Request);
     }

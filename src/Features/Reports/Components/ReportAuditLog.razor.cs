@@ -52,6 +52,7 @@ public class ReportAuditLog : LinenHubComponentBase
     protected override async Task OnRegionReadyOrChangedAsync(bool firstLoad)
     {
         _reportFilter.RegionId = GetCurrentRegionId();
+        _currentRegionId = GetCurrentRegionIdOrDefault();
         await GetData();
         if (_portals.Count > 0)
         {

@@ -47,6 +47,7 @@ namespace AdminSite.Features.Reports.Components
         async Task SaveReport()
         {
             //get data into CSV and download
+            _reportFilter.BillingRegionId = _billingRegion?.Id ?? 0;
 
             var request = new CustomersInvoiceAccrualRequest()
             {

@@ -32,6 +32,10 @@ public partial class ReportStockMovement : LinenHubComponentBase
     /// </summary>
     protected override async Task OnRegionReadyOrChangedAsync(bool firstLoad)
     {
+        // The customer picker and the file name take the region id; the request leaves the region
+        // out in the all-regions view.
+        _reportFilter.RegionId = GetCurrentRegionId();
+        _currentRegionId = GetCurrentRegionIdOrDefault();
         var billingRegionsResponse = await LinenHubClient.BillingRegions.List(
             new ListBillingRegionRequest { ParentRegionId = GetCurrentRegionIdOrDefault() });
 
