@@ -35,6 +35,8 @@ namespace AdminSite.Components
             builder.AddComponentParameter(5, "Disabled", Disabled);
             builder.AddComponentParameter(6, "Variant", Variant.Outlined);
             builder.AddComponentParameter(7, "AnchorOrigin", Origin.BottomCenter);
+            // The field shows the chosen region's name rather than the object's type name.
+            builder.AddComponentParameter(13, "ToStringFunc", new Func<Common.Contracts.BillingRegions.ListBillingRegionResponse?, string?>(b => b?.Name));
             builder.AddAttribute(8, "ChildContent", (RenderFragment)(items =>
             {
                 // Options appear in the order of the BillingRegions list. An empty list gives an

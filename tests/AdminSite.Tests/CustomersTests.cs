@@ -2,7 +2,9 @@ using AdminSite.Features.Customers;
 using AdminSite.Shared;
 using AngleSharp.Dom;
 using Microsoft.AspNetCore.Components;
+using AdminSite.Services;
 using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
 
 namespace AdminSite.Tests;
 
@@ -24,7 +26,7 @@ public class CustomersTests : AppTestContext
         Assert.Equal(["hotel", "cbd"], harbour.QuerySelectorAll(".mud-chip").Select(c => c.TextContent.Trim()));
         Assert.Equal("customers/1", harbour.QuerySelector("a")!.GetAttribute("href"));
 
-        page.InvokeAsync(() => Get<AdminSite.Services.IRegionService>().SetCurrentRegionAsync(2));
+        page.InvokeAsync(() => Get<IRegionService>().SetCurrentRegionAsync(2));
         page.WaitForAssertion(() => Assert.Equal(["Coastal Retreat", "Parkland Motel"], Names(page)), Timeout);
 
         page.Find(".mud-toolbar input").Input("park");
@@ -45,8 +47,73 @@ public class CustomersTests : AppTestContext
         page.WaitForAssertion(() => Assert.Equal(["Coastal Retreat", "Riverside Suites", "Harbour View Hotel"], Names(page)), Timeout);
     }
 
-    private static IElement Input(IRenderedComponent<MainLayout> page, string label) =>
-        page.FindAll(".mud-input-control").First(c => c.QuerySelector("label")?.TextContent == label).QuerySelector("input")!;
+    [Fact]
+    public void AddCustomerCreatesTheCustomerInTheRegionAndOpensItsPage()
+    {
+        Get<IRegionService>().SetCurrentRegionAsync(1).GetAwaiter().GetResult();
+        var page = RenderInLayout<List>();
+        page.WaitForAssertion(() => Assert.Equal(2, Rows(page).Count), Timeout);
+        Click(page, "Add Customer");
+        page.WaitForAssertion(() => Assert.Equal("Albury", Input(page, "Billing Region").GetAttribute("value")), Timeout);
+        Assert.Null(Find(page, "Region"));
+
+        page.InvokeAsync(() => Input(page, "Customer Name").Change("Bayside Hotel"));
+        page.InvokeAsync(() => Input(page, "Customer Code").Change("BSH"));
+        page.InvokeAsync(() => Input(page, "Email").Change("desk@bayside.example"));
+        Choose(page, "Billing Region", "Colac");
+        Click(page, "Submit");
+
+        page.WaitForAssertion(() => Assert.EndsWith("/customers/61", Get<NavigationManager>().Uri), Timeout);
+        var created = StoredCustomer(61);
+        Assert.Equal(("Bayside Hotel", "BSH", 1, 7, true), (created.Company, created.CustomerCode, created.RegionId, created.BillingRegionId, created.Enabled));
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".mud-dialog")), Timeout);
+    }
+
+    [Fact]
+    public void AddCustomerValidatesAndKeepsTheDialogOnAFailedAdd()
+    {
+        var page = RenderInLayout<List>();
+        page.WaitForAssertion(() => Assert.Equal(5, Rows(page).Count), Timeout);
+        Click(page, "Add Customer");
+        page.WaitForAssertion(() => Assert.Equal("Victoria", Input(page, "Region").GetAttribute("value")), Timeout);
+        Choose(page, "Region", "South Australia");
+        page.WaitForAssertion(() => Assert.Equal("Adelaide", Input(page, "Billing Region").GetAttribute("value")), Timeout);
+
+        page.InvokeAsync(() => Input(page, "Customer Name").Change("x"));
+        page.InvokeAsync(() => Input(page, "Customer Name").Change(""));
+        page.InvokeAsync(() => Input(page, "Email").Change("not an email"));
+        page.WaitForAssertion(() => Assert.Contains("'Company' must not be empty.", page.Find(".mud-dialog").TextContent), Timeout);
+        Assert.Contains("'Email' is not a valid email address.", page.Find(".mud-dialog").TextContent);
+
+        page.InvokeAsync(() => Input(page, "Customer Name").Change("Parkside"));
+        page.InvokeAsync(() => Input(page, "Customer Code").Change("PKM"));
+        page.InvokeAsync(() => Input(page, "Email").Change("a@b.example"));
+        Click(page, "Submit");
+        page.WaitForAssertion(() => Assert.Contains("Customer Failed to Add", page.Markup), Timeout);
+        Assert.NotEmpty(page.FindAll(".mud-dialog"));
+        Assert.DoesNotContain(Store.Customers, c => c.Company == "Parkside");
+    }
+
+    private static void Click(IRenderedComponent<MainLayout> page, string text)
+    {
+        IElement? element = null;
+        page.WaitForAssertion(() => element = page.FindAll("button").First(b => b.TextContent.Trim() == text), Timeout);
+        page.InvokeAsync(() => element!.Click());
+    }
+
+    private static void Choose(IRenderedComponent<MainLayout> page, string label, string item)
+    {
+        page.InvokeAsync(() => page.FindAll(".mud-input-control.mud-select").First(c => c.QuerySelector("label")?.TextContent == label).Click());
+        IElement? element = null;
+        page.WaitForAssertion(() => element = page.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Trim() == item), Timeout);
+        page.InvokeAsync(() => element!.Click());
+        page.WaitForAssertion(() => Assert.Equal(item, Input(page, label).GetAttribute("value")), Timeout);
+    }
+
+    private static IElement? Find(IRenderedComponent<MainLayout> page, string label) =>
+        page.FindAll(".mud-input-control").FirstOrDefault(c => c.QuerySelector("label")?.TextContent == label)?.QuerySelector("input");
+
+    private static IElement Input(IRenderedComponent<MainLayout> page, string label) => Find(page, label)!;
 
     private static List<IElement> Rows(IRenderedComponent<MainLayout> page) => page.FindAll(".mud-table-body tr.mud-table-row").ToList();
 

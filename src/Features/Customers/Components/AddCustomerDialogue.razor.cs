@@ -149,6 +149,8 @@ public class AddCustomerDialogue : ComponentBase
                     formBuilder.AddComponentParameter(46, "Value", _customer.RegionId);
                     formBuilder.AddComponentParameter(47, "ValueChanged", EventCallback.Factory.Create<int>(this, async value => { _customer.RegionId = value; await LoadBillingRegions(); }));
                     formBuilder.AddAttribute(48, "ChildContent", (RenderFragment)RenderRegionItems);
+                    // The field shows the chosen region's name rather than its id.
+                    formBuilder.AddComponentParameter(49, "ToStringFunc", new Func<int, string?>(id => AllowedRegions.FirstOrDefault(x => x.Id == id)?.Name));
                     formBuilder.CloseComponent();
                 }
 
@@ -161,6 +163,7 @@ public class AddCustomerDialogue : ComponentBase
                 formBuilder.AddComponentParameter(60, "Value", _customer.BillingRegionId);
                 formBuilder.AddComponentParameter(61, "ValueChanged", EventCallback.Factory.Create<int>(this, value => _customer.BillingRegionId = value));
                 formBuilder.AddAttribute(62, "ChildContent", (RenderFragment)RenderBillingRegionItems);
+                formBuilder.AddComponentParameter(63, "ToStringFunc", new Func<int, string?>(id => _billingRegions.FirstOrDefault(x => x.Id == id)?.Name));
                 formBuilder.CloseComponent();
 
                 formBuilder.OpenComponent<MudButton>(67);
