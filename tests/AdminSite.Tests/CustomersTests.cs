@@ -94,11 +94,85 @@ public class CustomersTests : AppTestContext
         Assert.DoesNotContain(Store.Customers, c => c.Company == "Parkside");
     }
 
+    [Fact]
+    public void DetailShowsStockEventsAndUsersAndSavesItsEdits()
+    {
+        var page = Detail(1);
+        Assert.Equal("Harbour View Hotel", page.Find("h5").TextContent);
+        page.WaitForAssertion(() => Assert.Contains("BT-01", page.Find(".mud-tabs-panels table").TextContent), Timeout);
+        Assert.NotEmpty(page.FindAll(".mud-treeview-item"));
+
+        OpenTab(page, "Users");
+        Assert.Equal(["Hannah Host", "Ray Porter"], page.FindAll(".mud-table-body tr").Select(r => r.QuerySelector("td")!.TextContent.Trim()));
+
+        OpenTab(page, "Customer Details");
+        Assert.True(Input(page, "Name").HasAttribute("disabled"));
+        Click(page, "Edit");
+        page.InvokeAsync(() => Input(page, "Name").Change("Harbour View Grand"));
+        page.InvokeAsync(() => Input(page, "Customer Code").Change("HVG"));
+        page.InvokeAsync(() => Input(page, "Tags").Input("luxury "));
+        page.InvokeAsync(() => page.FindAll(".mud-switch").First(s => s.TextContent.Contains("On Hold")).QuerySelector("input")!.Change(true));
+        Choose(page, "Billing Region", "Colac");
+        Click(page, "Save Changes");
+
+        page.WaitForAssertion(() => Assert.Contains("Changes saved", page.Markup), Timeout);
+        var saved = StoredCustomer(1);
+        Assert.Equal(("Harbour View Grand", "HVG", "hotel,cbd,luxury", true, 7), (saved.Company, saved.CustomerCode, saved.Tag, saved.OnHold, saved.BillingRegionId));
+        var reread = OpenTab(Detail(1), "Customer Details");
+        Assert.Equal("Colac", Input(reread, "Billing Region").GetAttribute("value"));
+    }
+
+    [Fact]
+    public void DetailSaysAnUnknownCustomerDoesNotExistAndShowsAFailedSave()
+    {
+        var page = OpenTab(Detail(2), "Customer Details");
+        Click(page, "Edit");
+        page.InvokeAsync(() => Input(page, "Customer Code").Change("HVH"));
+        Click(page, "Save Changes");
+        page.WaitForAssertion(() => Assert.Contains("Failed to save changes", page.Markup), Timeout);
+        Assert.Equal("RSS", StoredCustomer(2).CustomerCode);
+
+        var missing = RenderInLayout<Detail>(("Id", "99"));
+        missing.WaitForAssertion(() => Assert.Contains("Customer Doesn't Exist", missing.Markup), Timeout);
+    }
+
+    [Fact]
+    public void StockLevelsFollowTheChosenDateAndTheStockEmailIsRecorded()
+    {
+        var page = Detail(1);
+        var stock = page.FindComponent<AdminSite.Features.Customers.Components.CustomerStockLevelComponent>();
+        page.WaitForAssertion(() => Assert.NotEmpty(stock.FindAll("td")), Timeout);
+        Assert.True(stock.FindAll("button").Single(b => b.TextContent.Contains("Send Email")).HasAttribute("disabled"));
+
+        var before = DateTime.Today.AddDays(-30);
+        page.InvokeAsync(() => stock.FindComponent<MudDatePicker>().Instance.DateChanged.InvokeAsync(before));
+        page.WaitForAssertion(() => Assert.Contains("No stock on site", stock.Markup), Timeout);
+        page.InvokeAsync(() => stock.FindAll("button").Single(b => b.TextContent.Contains("Send Email")).Click());
+
+        page.WaitForAssertion(() => Assert.Single(Store.EmailRequests), Timeout);
+        Assert.Equal((1, before), (Store.EmailRequests[0].CustomerId, Store.EmailRequests[0].DateEffective));
+    }
+
+    private IRenderedComponent<MainLayout> Detail(int id)
+    {
+        var page = RenderInLayout<Detail>(("Id", id.ToString()));
+        page.WaitForAssertion(() => Assert.DoesNotContain("...Loading", page.Find("h5").TextContent), Timeout);
+        return page;
+    }
+
+    private static IRenderedComponent<MainLayout> OpenTab(IRenderedComponent<MainLayout> page, string title)
+    {
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".mud-tab"), t => t.TextContent.Trim() == title), Timeout);
+        page.InvokeAsync(() => page.FindAll(".mud-tab").First(t => t.TextContent.Trim() == title).Click());
+        page.WaitForAssertion(() => Assert.Equal(title, page.Find(".mud-tab-active").TextContent.Trim()), Timeout);
+        return page;
+    }
+
     private static void Click(IRenderedComponent<MainLayout> page, string text)
     {
-        IElement? element = null;
-        page.WaitForAssertion(() => element = page.FindAll("button").First(b => b.TextContent.Trim() == text), Timeout);
-        page.InvokeAsync(() => element!.Click());
+        // The form's validity (and so a Save button's state) settles after the render.
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), b => b.TextContent.Trim() == text && !b.HasAttribute("disabled")), Timeout);
+        page.InvokeAsync(() => page.FindAll("button").First(b => b.TextContent.Trim() == text).Click()).GetAwaiter().GetResult();
     }
 
     private static void Choose(IRenderedComponent<MainLayout> page, string label, string item)
