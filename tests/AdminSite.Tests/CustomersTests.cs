@@ -111,7 +111,7 @@ public class CustomersTests : AppTestContext
         page.InvokeAsync(() => Input(page, "Name").Change("Harbour View Grand"));
         page.InvokeAsync(() => Input(page, "Customer Code").Change("HVG"));
         page.InvokeAsync(() => Input(page, "Tags").Input("luxury "));
-        page.InvokeAsync(() => page.FindAll(".mud-switch").First(s => s.TextContent.Contains("On Hold")).QuerySelector("input")!.Change(true));
+        page.InvokeAsync(() => Switch(page, "On Hold").Change(true));
         Choose(page, "Billing Region", "Colac");
         Click(page, "Save Changes");
 
@@ -152,6 +152,44 @@ public class CustomersTests : AppTestContext
         page.WaitForAssertion(() => Assert.Single(Store.EmailRequests), Timeout);
         Assert.Equal((1, before), (Store.EmailRequests[0].CustomerId, Store.EmailRequests[0].DateEffective));
     }
+
+    [Fact]
+    public void AddUserCreatesAWebUserOfTheCustomer()
+    {
+        var page = OpenTab(Detail(2), "Users");
+        Click(page, "Add User");
+        page.WaitForAssertion(() => Assert.Contains("New Customer User", page.Find(".mud-dialog").TextContent), Timeout);
+        page.InvokeAsync(() => Input(page, "First Name").Input("Wes"));
+        page.InvokeAsync(() => Input(page, "Last Name").Input("Webb"));
+        page.InvokeAsync(() => Switch(page, "Legacy User").Change(false));
+        page.WaitForAssertion(() => Assert.Contains("User is required to be either Legacy user or Customer Web user or both", page.Find(".mud-dialog").TextContent), Timeout);
+        Assert.True(page.FindAll(".mud-dialog button").Single(b => b.TextContent == "Submit").HasAttribute("disabled"));
+
+        page.InvokeAsync(() => Switch(page, "Customer Web User").Change(true));
+        page.InvokeAsync(() => Input(page, "Email").Change("wes@riverside.example"));
+        Click(page, "Submit");
+
+        page.WaitForAssertion(() => Assert.Contains("User Successfully Added", page.Markup), Timeout);
+        var user = Store.Users.Single(u => u.Email == "wes@riverside.example");
+        Assert.Equal(("Wes", "Webb", 2, false, true, true), (user.FirstName, user.Surname, user.CustomerId, user.AccessLH, user.AccessWeb, user.Enabled));
+        page.WaitForAssertion(() => Assert.Contains("Wes Webb", page.Find(".mud-tabs-panels table").TextContent), Timeout);
+    }
+
+    [Fact]
+    public void AddUserChecksTheAccessCodeOfALegacyUser()
+    {
+        var page = OpenTab(Detail(2), "Users");
+        Click(page, "Add User");
+        page.WaitForAssertion(() => Assert.NotNull(Find(page, "First Name")), Timeout);
+        page.InvokeAsync(() => Input(page, "First Name").Input("Lee"));
+        page.InvokeAsync(() => Input(page, "Last Name").Input("Legacy"));
+        Click(page, "Submit");
+        page.WaitForAssertion(() => Assert.Contains("User Failed to Add. Error - AccessCode is required for LH users", page.Markup), Timeout);
+        Assert.DoesNotContain(Store.Users, u => u.FirstName == "Lee");
+    }
+
+    private static IElement Switch(IRenderedComponent<MainLayout> page, string label) =>
+        page.FindAll(".mud-switch").First(s => s.TextContent.Contains(label)).QuerySelector("input")!;
 
     private IRenderedComponent<MainLayout> Detail(int id)
     {
