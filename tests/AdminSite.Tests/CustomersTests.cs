@@ -188,6 +188,75 @@ public class CustomersTests : AppTestContext
         Assert.DoesNotContain(Store.Users, u => u.FirstName == "Lee");
     }
 
+    [Fact]
+    public void UserDetailValidatesTheMobileAndSavesItsEdits()
+    {
+        var page = UserDetail(5);
+        Assert.Equal("Harbour View Hotel", page.FindAll(".mud-breadcrumb-item").Last().TextContent.Trim());
+        Assert.True(Input(page, "Email").HasAttribute("disabled"));
+        Click(page, "Edit");
+        page.InvokeAsync(() => Input(page, "Phone Number").Change("04x"));
+        page.WaitForAssertion(() => Assert.Contains("Mobile number may only contain digits, spaces and a leading +", page.Markup), Timeout);
+        Assert.True(page.FindAll("button").Single(b => b.TextContent.Trim() == "Save Changes").HasAttribute("disabled"));
+
+        page.InvokeAsync(() => Input(page, "Phone Number").Change("0411 222 333"));
+        page.InvokeAsync(() => Input(page, "Surname").Change("Hostess"));
+        Click(page, "Save Changes");
+        page.WaitForAssertion(() => Assert.Contains("User updated successfully.", page.Markup), Timeout);
+        var user = Store.Users.Single(u => u.Id == 5);
+        Assert.Equal(("Hostess", "0411 222 333"), (user.Surname, user.Mobile));
+        Assert.Equal("Hannah Hostess", UserDetail(5).Find("h5").TextContent);
+    }
+
+    [Fact]
+    public void UserDetailGivesATempCodeDisablesEnablesAndResetsThePassword()
+    {
+        var page = UserDetail(5);
+        Click(page, "Generate Temp Code");
+        Click(page, "Generate");
+        page.WaitForAssertion(() => Assert.Contains("Temp Code: ", page.Find(".mud-dialog").TextContent), Timeout);
+        var stored = Store.Users.Single(u => u.Id == 5);
+        Assert.Contains($"Temp Code: {stored.TempCode}", page.Find(".mud-dialog").TextContent);
+        Assert.True(stored.TempCodeExpiry > DateTime.Now);
+        page.InvokeAsync(() => page.Find(".mud-dialog .mud-button-close").Click());
+
+        Click(page, "Edit");
+        Click(page, "Reset Password");
+        Click(page, "Reset Password");
+        page.WaitForAssertion(() => Assert.Contains("Email sent for password reset", page.Markup), Timeout);
+
+        Click(page, "Edit");
+        Click(page, "Disable User");
+        page.WaitForAssertion(() => Assert.Contains("Are you sure you want to disable Hannah Host?", page.Find(".mud-dialog").TextContent), Timeout);
+        Click(page, "Disable");
+        page.WaitForAssertion(() => Assert.Equal("Hannah Host (DISABLED)", page.Find("h5").TextContent.Trim()), Timeout);
+        Assert.False(stored.Enabled);
+        Click(page, "Enable User");
+        Click(page, "Enable");
+        page.WaitForAssertion(() => Assert.Equal("Hannah Host", page.Find("h5").TextContent.Trim()), Timeout);
+        Assert.True(stored.Enabled);
+    }
+
+    [Fact]
+    public void ViewerSeesNoWriteActions()
+    {
+        SignIn("viewer@example.com", "[1]", "read:customers", "read:customerusers");
+        var list = RenderInLayout<List>();
+        list.WaitForAssertion(() => Assert.True(list.FindAll("button").Single(b => b.TextContent.Trim() == "Add Customer").HasAttribute("disabled")), Timeout);
+        var customer = OpenTab(Detail(1), "Customer Details");
+        Assert.DoesNotContain(customer.FindAll("button"), b => b.TextContent.Trim() == "Edit");
+        var user = UserDetail(5);
+        Assert.DoesNotContain(user.FindAll("button"), b => b.TextContent.Trim() is "Edit" or "Generate Temp Code");
+        Assert.Contains("not found", RenderInLayout<AdminSite.Features.CustomerUsers.Detail>(("Id", "99")).WaitForElement(".mud-alert").TextContent);
+    }
+
+    private IRenderedComponent<MainLayout> UserDetail(int id)
+    {
+        var page = RenderInLayout<AdminSite.Features.CustomerUsers.Detail>(("Id", id.ToString()));
+        page.WaitForAssertion(() => Assert.DoesNotContain("...Loading", page.Find("h5").TextContent), Timeout);
+        return page;
+    }
+
     private static IElement Switch(IRenderedComponent<MainLayout> page, string label) =>
         page.FindAll(".mud-switch").First(s => s.TextContent.Contains(label)).QuerySelector("input")!;
 
