@@ -45,6 +45,10 @@ public class CustomersTests : AppTestContext
         page.WaitForAssertion(() => Assert.Equal(["Coastal Retreat", "Harbour View Hotel"], Names(page)), Timeout);
         page.InvokeAsync(() => Input(page, "Tags").Input("hotel "));
         page.WaitForAssertion(() => Assert.Equal(["Coastal Retreat", "Riverside Suites", "Harbour View Hotel"], Names(page)), Timeout);
+        Choose(page, "Billing Region", "Adelaide");
+        page.WaitForAssertion(() => Assert.Equal(["Coastal Retreat"], Names(page)), Timeout);
+        page.InvokeAsync(() => page.FindAll(".mud-toggle-group").Single(g => g.ParentElement!.TextContent.Contains("Test Customer")).QuerySelectorAll(".mud-toggle-item")[1].Click());
+        page.WaitForAssertion(() => Assert.Empty(Rows(page)), Timeout);
     }
 
     [Fact]

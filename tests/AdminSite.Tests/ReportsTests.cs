@@ -1,0 +1,147 @@
+using System.Text;
+using AdminSite.Features.Reports;
+using AdminSite.Services;
+using AdminSite.Shared;
+using AngleSharp.Dom;
+using Bunit.JSInterop.InvocationHandlers.Implementation;
+using MudBlazor;
+
+namespace AdminSite.Tests;
+
+public class ReportsTests : AppTestContext
+{
+    private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
+
+    private readonly BunitJSModuleInterop _download;
+
+    public ReportsTests()
+    {
+        _download = JSInterop.SetupModule("./_content/Packages/downloadFile.js");
+        _download.Setup<bool>("downloadFile", _ => true).SetResult(true);
+    }
+
+    [Fact]
+    public void StockReconciliationRunsForTheChosenPortalAndSavesTheCsv()
+    {
+        var page = Reports("Stock Reconciliation");
+        page.WaitForAssertion(() => Assert.Contains("Harbour View Hub", page.Find(".mud-tabs-panels").TextContent), Timeout);
+        Click(page, "Run Report");
+        page.WaitForAssertion(() => Assert.Equal(7, Rows(page).Count), Timeout);
+        Assert.Contains("Inventory", Rows(page)[0].TextContent);
+        Assert.Contains("Discrepancy", Rows(page)[1].TextContent);
+        Assert.Equal(["Date", "Type", "BT-01", "HT-01", "QS-01", "KS-01", "PC-01", "BM-01"], page.FindAll("thead th").Select(h => h.TextContent.Trim()));
+
+        Click(page, "Save CSV");
+        var (name, csv, _) = Downloaded(page);
+        Assert.StartsWith("RALS_Stock_Reconciliation_R_P1_", name);
+        Assert.StartsWith("Date,Type,BT-01", csv);
+    }
+
+    [Fact]
+    public void StockMovementRunsWithTheChosenBillingRegionCustomerAndMode()
+    {
+        var page = Reports("Stock Movement");
+        Click(page, "Run Report");
+        page.WaitForAssertion(() => Assert.Equal(5, Rows(page).Count), Timeout);
+
+        Choose(page, "Billing Region", "Albury");
+        Click(page, "Run Report");
+        page.WaitForAssertion(() => Assert.Equal(["Riverside Suites"], Names(page)), Timeout);
+
+        Choose(page, "Billing Region", "Melbourne");
+        ChooseCustomer(page, "Harbour", "Harbour View Hotel");
+        page.InvokeAsync(() => page.Find(".mud-switch input").Change(true));
+        Click(page, "Run Report");
+        page.WaitForAssertion(() => Assert.Equal(7, Rows(page).Count), Timeout);
+        Assert.All(Rows(page), r => Assert.Contains("Harbour View Hotel", r.TextContent));
+
+        Click(page, "Save Report");
+        var (name, csv, _) = Downloaded(page);
+        Assert.Matches(@"^LH_Stock_Movement_R-1_C1_.*_Detail\.csv$", name);
+        Assert.StartsWith("Date,Name,Billing Region Id,Code,Type,BT-01", csv);
+    }
+
+    [Fact]
+    public void AuditLogRunsForThePortalOfTheRegionAndSavesTheCsv()
+    {
+        var page = Reports("Audit Log");
+        ChooseCustomer(page, "Trop", "Tropic Lodge");
+        page.InvokeAsync(() => Get<IRegionService>().SetCurrentRegionAsync(2));
+        page.WaitForAssertion(() => Assert.Contains("Parkland Hub", page.Find(".mud-tabs-panels").TextContent), Timeout);
+        ChooseCustomer(page, "Park", "Parkland Motel");
+        Click(page, "Run Report");
+        page.WaitForAssertion(() => Assert.NotEmpty(Rows(page)), Timeout);
+        Assert.All(Rows(page), r => Assert.Contains("Parkland Motel", r.TextContent));
+
+        Click(page, "Save CSV");
+        var (name, csv, _) = Downloaded(page);
+        Assert.StartsWith("RALS_AuditLog_R2_P3_", name);
+        Assert.StartsWith("Date,Time,Level,Customer,Billing Region Id,Description", csv);
+    }
+
+    [Fact]
+    public void CustomerAccrualSavesTheChosenBillingRegionsCsvOrSaysThereIsNoData()
+    {
+        var page = Reports("Customer Accrual");
+        Choose(page, "Billing Region", "Adelaide");
+        Click(page, "Save Report");
+        var (name, csv, type) = Downloaded(page);
+        Assert.EndsWith("_BR3.csv", name);
+        Assert.Equal("text/csv", type);
+        var lines = csv.Trim().Split('\n').Skip(1).ToList();
+        Assert.NotEmpty(lines);
+        Assert.All(lines, l => Assert.Contains(",Adelaide,", l));
+
+        var past = DateTime.Today.AddYears(-1);
+        page.InvokeAsync(() => page.FindComponent<MudDateRangePicker>().Instance.DateRangeChanged.InvokeAsync(new DateRange(past, past.AddDays(1))));
+        Click(page, "Save Report");
+        page.WaitForAssertion(() => Assert.Contains("No data found", page.Markup), Timeout);
+    }
+
+    private IRenderedComponent<MainLayout> Reports(string tab)
+    {
+        var page = RenderInLayout<Details>();
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".mud-tab"), t => t.TextContent.Trim() == tab), Timeout);
+        page.InvokeAsync(() => page.FindAll(".mud-tab").First(t => t.TextContent.Trim() == tab).Click());
+        page.WaitForAssertion(() => Assert.Equal(tab, page.Find(".mud-tab-active").TextContent.Trim()), Timeout);
+        return page;
+    }
+
+    private (string Name, string Text, string ContentType) Downloaded(IRenderedComponent<MainLayout> page)
+    {
+        page.WaitForAssertion(() => Assert.Single(_download.Invocations["downloadFile"]), Timeout);
+        var arguments = _download.Invocations["downloadFile"].Single().Arguments;
+        return ((string)arguments[0]!, Encoding.UTF8.GetString((byte[])arguments[1]!).TrimStart('\uFEFF'), (string)arguments[2]!);
+    }
+
+    private static void Click(IRenderedComponent<MainLayout> page, string text)
+    {
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), b => b.TextContent.Trim() == text), Timeout);
+        page.InvokeAsync(() => page.FindAll("button").First(b => b.TextContent.Trim() == text).Click()).GetAwaiter().GetResult();
+    }
+
+    private static void Choose(IRenderedComponent<MainLayout> page, string label, string item)
+    {
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".mud-input-control.mud-select"), c => c.QuerySelector("label")?.TextContent == label), Timeout);
+        page.InvokeAsync(() => page.FindAll(".mud-input-control.mud-select").First(c => c.QuerySelector("label")?.TextContent == label).Click());
+        PickItem(page, item);
+    }
+
+    private static void ChooseCustomer(IRenderedComponent<MainLayout> page, string search, string item)
+    {
+        page.WaitForAssertion(() => Assert.NotNull(page.Find(".mud-autocomplete input")), Timeout);
+        page.InvokeAsync(() => page.Find(".mud-autocomplete input").Input(search));
+        PickItem(page, item);
+    }
+
+    private static void PickItem(IRenderedComponent<MainLayout> page, string item)
+    {
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".mud-popover-open .mud-list-item"), i => i.TextContent.Trim() == item), Timeout);
+        page.InvokeAsync(() => page.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Trim() == item).Click());
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".mud-popover-open .mud-list-item")), Timeout);
+    }
+
+    private static List<IElement> Rows(IRenderedComponent<MainLayout> page) => page.FindAll(".mud-table-body tr.mud-table-row").ToList();
+
+    private static List<string> Names(IRenderedComponent<MainLayout> page) => Rows(page).Select(r => r.QuerySelector("td")!.TextContent.Trim()).ToList();
+}
