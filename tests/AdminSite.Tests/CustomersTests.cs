@@ -279,28 +279,33 @@ public class CustomersTests : AppTestContext
         return page;
     }
 
-    private static void Click(IRenderedComponent<MainLayout> page, string text)
+    internal static void Click(IRenderedComponent<MainLayout> page, string text)
     {
         // The form's validity (and so a Save button's state) settles after the render.
         page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), b => b.TextContent.Trim() == text && !b.HasAttribute("disabled")), Timeout);
         page.InvokeAsync(() => page.FindAll("button").First(b => b.TextContent.Trim() == text).Click()).GetAwaiter().GetResult();
     }
 
-    private static void Choose(IRenderedComponent<MainLayout> page, string label, string item)
+    internal static void Choose(IRenderedComponent<MainLayout> page, string label, string item)
     {
+        page.WaitForAssertion(() => Assert.NotNull(Find(page, label)), Timeout);
         page.InvokeAsync(() => page.FindAll(".mud-input-control.mud-select").First(c => c.QuerySelector("label")?.TextContent == label).Click());
-        IElement? element = null;
-        page.WaitForAssertion(() => element = page.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Trim() == item), Timeout);
-        page.InvokeAsync(() => element!.Click());
+        PickItem(page, item);
         page.WaitForAssertion(() => Assert.Equal(item, Input(page, label).GetAttribute("value")), Timeout);
     }
 
-    private static IElement? Find(IRenderedComponent<MainLayout> page, string label) =>
+    internal static void PickItem(IRenderedComponent<MainLayout> page, string item)
+    {
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".mud-popover-open .mud-list-item"), i => i.TextContent.Trim() == item), Timeout);
+        page.InvokeAsync(() => page.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Trim() == item).Click());
+    }
+
+    internal static IElement? Find(IRenderedComponent<MainLayout> page, string label) =>
         page.FindAll(".mud-input-control").FirstOrDefault(c => c.QuerySelector("label")?.TextContent == label)?.QuerySelector("input");
 
-    private static IElement Input(IRenderedComponent<MainLayout> page, string label) => Find(page, label)!;
+    internal static IElement Input(IRenderedComponent<MainLayout> page, string label) => Find(page, label)!;
 
-    private static List<IElement> Rows(IRenderedComponent<MainLayout> page) => page.FindAll(".mud-table-body tr.mud-table-row").ToList();
+    internal static List<IElement> Rows(IRenderedComponent<MainLayout> page) => page.FindAll(".mud-table-body tr.mud-table-row").ToList();
 
-    private static List<string> Names(IRenderedComponent<MainLayout> page) => Rows(page).Select(r => r.QuerySelector("td")!.TextContent.Trim()).ToList();
+    internal static List<string> Names(IRenderedComponent<MainLayout> page) => Rows(page).Select(r => r.QuerySelector("td")!.TextContent.Trim()).ToList();
 }

@@ -5,6 +5,7 @@ using AdminSite.Shared;
 using AngleSharp.Dom;
 using Bunit.JSInterop.InvocationHandlers.Implementation;
 using MudBlazor;
+using static AdminSite.Tests.CustomersTests;
 
 namespace AdminSite.Tests;
 
@@ -32,9 +33,7 @@ public class ReportsTests : AppTestContext
         Assert.Equal(["Date", "Type", "BT-01", "HT-01", "QS-01", "KS-01", "PC-01", "BM-01"], page.FindAll("thead th").Select(h => h.TextContent.Trim()));
 
         Click(page, "Save CSV");
-        var (name, csv, _) = Downloaded(page);
-        Assert.StartsWith("RALS_Stock_Reconciliation_R_P1_", name);
-        Assert.StartsWith("Date,Type,BT-01", csv);
+        Assert.Matches(@"^RALS_Stock_Reconciliation_R_P1_.*\.csv Date,Type,BT-01", Downloaded(page));
     }
 
     [Fact]
@@ -56,9 +55,7 @@ public class ReportsTests : AppTestContext
         Assert.All(Rows(page), r => Assert.Contains("Harbour View Hotel", r.TextContent));
 
         Click(page, "Save Report");
-        var (name, csv, _) = Downloaded(page);
-        Assert.Matches(@"^LH_Stock_Movement_R-1_C1_.*_Detail\.csv$", name);
-        Assert.StartsWith("Date,Name,Billing Region Id,Code,Type,BT-01", csv);
+        Assert.Matches(@"^LH_Stock_Movement_R-1_C1_.*_Detail\.csv Date,Name,Billing Region Id,Code,Type,BT-01", Downloaded(page));
     }
 
     [Fact]
@@ -74,9 +71,7 @@ public class ReportsTests : AppTestContext
         Assert.All(Rows(page), r => Assert.Contains("Parkland Motel", r.TextContent));
 
         Click(page, "Save CSV");
-        var (name, csv, _) = Downloaded(page);
-        Assert.StartsWith("RALS_AuditLog_R2_P3_", name);
-        Assert.StartsWith("Date,Time,Level,Customer,Billing Region Id,Description", csv);
+        Assert.Matches(@"^RALS_AuditLog_R2_P3_.*\.csv Date,Time,Level,Customer,Billing Region Id,Description", Downloaded(page));
     }
 
     [Fact]
@@ -85,10 +80,9 @@ public class ReportsTests : AppTestContext
         var page = Reports("Customer Accrual");
         Choose(page, "Billing Region", "Adelaide");
         Click(page, "Save Report");
-        var (name, csv, type) = Downloaded(page);
-        Assert.EndsWith("_BR3.csv", name);
-        Assert.Equal("text/csv", type);
-        var lines = csv.Trim().Split('\n').Skip(1).ToList();
+        var download = Downloaded(page);
+        Assert.Matches(@"_BR3\.csv text/csv Customer Code,", download);
+        var lines = download.Trim().Split('\n').Skip(1).ToList();
         Assert.NotEmpty(lines);
         Assert.All(lines, l => Assert.Contains(",Adelaide,", l));
 
@@ -107,24 +101,13 @@ public class ReportsTests : AppTestContext
         return page;
     }
 
-    private (string Name, string Text, string ContentType) Downloaded(IRenderedComponent<MainLayout> page)
+    /// <summary>The saved file as "name [content type ]text"; the default content type is left out.</summary>
+    private string Downloaded(IRenderedComponent<MainLayout> page)
     {
         page.WaitForAssertion(() => Assert.Single(_download.Invocations["downloadFile"]), Timeout);
         var arguments = _download.Invocations["downloadFile"].Single().Arguments;
-        return ((string)arguments[0]!, Encoding.UTF8.GetString((byte[])arguments[1]!).TrimStart('\uFEFF'), (string)arguments[2]!);
-    }
-
-    private static void Click(IRenderedComponent<MainLayout> page, string text)
-    {
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll("button"), b => b.TextContent.Trim() == text), Timeout);
-        page.InvokeAsync(() => page.FindAll("button").First(b => b.TextContent.Trim() == text).Click()).GetAwaiter().GetResult();
-    }
-
-    private static void Choose(IRenderedComponent<MainLayout> page, string label, string item)
-    {
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".mud-input-control.mud-select"), c => c.QuerySelector("label")?.TextContent == label), Timeout);
-        page.InvokeAsync(() => page.FindAll(".mud-input-control.mud-select").First(c => c.QuerySelector("label")?.TextContent == label).Click());
-        PickItem(page, item);
+        var type = (string)arguments[2]! == "application/octet-stream" ? "" : arguments[2] + " ";
+        return $"{arguments[0]} {type}{Encoding.UTF8.GetString((byte[])arguments[1]!).TrimStart('\uFEFF')}";
     }
 
     private static void ChooseCustomer(IRenderedComponent<MainLayout> page, string search, string item)
@@ -132,16 +115,6 @@ public class ReportsTests : AppTestContext
         page.WaitForAssertion(() => Assert.NotNull(page.Find(".mud-autocomplete input")), Timeout);
         page.InvokeAsync(() => page.Find(".mud-autocomplete input").Input(search));
         PickItem(page, item);
-    }
-
-    private static void PickItem(IRenderedComponent<MainLayout> page, string item)
-    {
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".mud-popover-open .mud-list-item"), i => i.TextContent.Trim() == item), Timeout);
-        page.InvokeAsync(() => page.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Trim() == item).Click());
         page.WaitForAssertion(() => Assert.Empty(page.FindAll(".mud-popover-open .mud-list-item")), Timeout);
     }
-
-    private static List<IElement> Rows(IRenderedComponent<MainLayout> page) => page.FindAll(".mud-table-body tr.mud-table-row").ToList();
-
-    private static List<string> Names(IRenderedComponent<MainLayout> page) => Rows(page).Select(r => r.QuerySelector("td")!.TextContent.Trim()).ToList();
 }
