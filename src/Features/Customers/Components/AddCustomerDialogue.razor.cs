@@ -77,8 +77,8 @@ public class AddCustomerDialogue : ComponentBase
 
             _snackbarService.Add("Customer Added Successfully", Severity.Success);
 
-            // The path is relative, so it resolves against the app's base URI.
             MudDialog.Close(DialogResult.Ok(resp.Id));
+            // The path is relative, so it resolves against the app's base URI.
             _navManager.NavigateTo($"customers/{resp.Id}");
         }
         catch (Exception)
@@ -96,7 +96,7 @@ public class AddCustomerDialogue : ComponentBase
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        // Nothing renders until the cascading region list is present. The region items and the
+        // Nothing renders until the region list parameter is present. The region items and the
         // defaults above both depend on it.
         if (AllowedRegions is null) return;
 
