@@ -188,7 +188,7 @@ public static class ApiCustomers
         return Http.Page(s.Products
             .Where(p => string.IsNullOrEmpty(search) || Http.Contains(p.Description, search) || Http.Contains(p.Sku, search))
             .Select(p => new ListProductResponse { Id = p.Id, Description = p.Description, Sku = p.Sku, Statindex = p.Statindex }),
-            null, false, p => p.Id, r.PageNumber, r.PageSize);
+            r.SortBy, r.SortDescending, p => p.Id, r.PageNumber, r.PageSize);
     }
 
     static GetProductResponse GetProduct(Store s, GetProductRequest r)

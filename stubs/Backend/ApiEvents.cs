@@ -46,7 +46,10 @@ public static class ApiEvents
         };
     }
 
-    /// <summary>Event types match by movement, so Pickup also finds GoodRead events and so on.</summary>
+    /// <summary>
+    /// Event types match by movement, so Pickup also finds GoodRead events and so on. Newest first
+    /// unless a sort is asked for.
+    /// </summary>
     static PagedResponse<ListEventSummaryResponse> List(Store s, ListEventSummaryRequest r)
     {
         var kinds = r.EventTypes?.Select(t => Event.Kind((EventType)t)).ToHashSet();
@@ -59,7 +62,7 @@ public static class ApiEvents
             && (kinds is not { Count: > 0 } || kinds.Contains(e.Movement))
             && (r.PortalId is null || e.PortalId == r.PortalId)
             && (r.RegionId is null || e.RegionId == r.RegionId));
-        return Http.Page(rows.Select(e => Summary(s, e)), r.SortBy, r.SortDescending, e => e.TimeStamp, r.PageNumber, r.PageSize);
+        return Http.Page(rows.Select(e => Summary(s, e)), r.SortBy, r.SortBy is null || r.SortDescending, e => e.TimeStamp, r.PageNumber, r.PageSize);
     }
 
     static GetEventResponse Get(Store s, GetEventRequest r)
@@ -110,7 +113,7 @@ public static class ApiEvents
     }
 
     /// <summary>
-    /// Pickup and return events per day over the last 7 days (oldest first, today last) and the status
+    /// Pickup and return events per day over the last 7 days (today first, as the charts read them) and the status
     /// of every portal reporting one, for the given regions.
     /// </summary>
     static GetDashboardResponse Dashboard(Store s, GetDashboardRequest r)
@@ -118,7 +121,7 @@ public static class ApiEvents
         var first = Http.Now.Date.AddDays(-6);
         var recent = s.Events.Where(e => e.Enabled && r.RegionIds.Contains(e.RegionId) && e.TimeStamp >= first).ToList();
         int[] PerDay(EventType kind) => Enumerable.Range(0, 7)
-            .Select(day => recent.Count(e => e.Movement == kind && e.TimeStamp.Date == first.AddDays(day))).ToArray();
+            .Select(day => recent.Count(e => e.Movement == kind && e.TimeStamp.Date == Http.Now.Date.AddDays(-day))).ToArray();
         return new GetDashboardResponse
         {
             Last7DaysPickupEvents = PerDay(EventType.Pickup),

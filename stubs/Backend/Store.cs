@@ -215,13 +215,14 @@ public class Event
 
     /// <summary>
     /// The movement an event type stands for: device reads count as the pickups and returns the
-    /// search offers (GoodRead as Pickup, GoodRtnRead as Return), and UseInventoryAdjustment as an
-    /// Inventory count.
+    /// search offers (GoodRead as Pickup, GoodRtnRead as Return), a Soil drop-off as a Return, and
+    /// UseInventoryAdjustment as an Inventory count.
     /// </summary>
     public static EventType Kind(EventType type) => type switch
     {
         EventType.GoodRead => EventType.Pickup,
         EventType.GoodRtnRead => EventType.Return,
+        EventType.Soil => EventType.Return,
         EventType.UseInventoryAdjustment => EventType.Inventory,
         _ => type,
     };

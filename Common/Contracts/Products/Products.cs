@@ -36,6 +36,8 @@ public class ListProductRequest
     public int PageSize { get; set; }
     public int PageNumber { get; set; }
     public string? SearchString { get; set; }
+    public string? SortBy { get; set; }
+    public bool SortDescending { get; set; }
 }
 
 public class ListProductResponse

@@ -38,8 +38,9 @@ public partial class Detail : LinenHubComponentBase
     [Parameter]
     public string? Date { get; set; }
 
-    protected override async Task OnInitializedAsync()
+    protected override async Task OnParametersSetAsync()
     {
+        await base.OnParametersSetAsync();
         await GetData();
     }
 
@@ -115,9 +116,9 @@ public partial class Detail : LinenHubComponentBase
     {
         if (Date != null)
         {
-            _date = System.DateTime.Parse(Date);
-            // The route date carries both parts: the full value seeds the date picker and its time
-            // of day seeds the time picker.
+            _date = System.DateTime.Parse(Date).Date;
+            // The route date carries both parts: its day seeds the date picker and its time of day
+            // seeds the time picker.
             _time = System.DateTime.Parse(Date).TimeOfDay;
         }
     }

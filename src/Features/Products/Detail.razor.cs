@@ -38,8 +38,16 @@ public class Detail : ComponentBase
 
         // int.Parse throws on a non-numeric route value such as "/products/abc", so such a URL
         // fails here rather than showing the not-found notice.
-        product = await renneDexDataService.Products
-            .Get(new GetProductRequest() { Id = int.Parse(Id) });
+        // An unknown id comes back as 404, which counts as no product.
+        try
+        {
+            product = await renneDexDataService.Products
+                .Get(new GetProductRequest() { Id = int.Parse(Id) });
+        }
+        catch (Refit.ApiException ex) when (ex.StatusCode == System.Net.HttpStatusCode.NotFound)
+        {
+            product = null;
+        }
 
         // Only a null result sets the flag; it is never reset, so once set it stays set for this
         // component instance even if Id changes to an existing product.

@@ -82,7 +82,9 @@ public class List : LinenHubComponentBase
 			{
 				PageSize = state.PageSize,
 				PageNumber = state.Page + 1,
-				SearchString = _searchString
+				SearchString = _searchString,
+				SortBy = state.SortDefinitions.FirstOrDefault()?.SortBy,
+				SortDescending = state.SortDefinitions.FirstOrDefault()?.Descending ?? false
 			};
 			var results = await LinenHubClient.Products.List(query);
 			if (results.Data is not null)
@@ -204,7 +206,7 @@ public class List : LinenHubComponentBase
 		builder.CloseComponent();
 
 		builder.OpenComponent<PropertyColumn<ListProductResponse, string>>(3);
-		builder.AddAttribute(4, "Property", (Expression<Func<ListProductResponse, string>>)(x => x.Description));
+		builder.AddAttribute(4, "Property", (Expression<Func<ListProductResponse, string>>)(x => x.Sku));
 		builder.AddAttribute(5, "Title", "Product Code");
 		builder.CloseComponent();
 

@@ -1,0 +1,163 @@
+using System.Globalization;
+using AdminSite.Components;
+using AdminSite.Components.Charts;
+using AdminSite.Features.Dashboard;
+using AdminSite.Services;
+using AdminSite.Shared;
+using AngleSharp.Dom;
+using Common.Contracts.Customers;
+using Common.Core.Models;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+using MudExtensions;
+using Store = Backend.Store;
+using Adjustments = AdminSite.Features.Adjustments.Detail;
+using EventDetail = AdminSite.Features.Events.Detail;
+using EventList = AdminSite.Features.Events.List;
+
+namespace AdminSite.Tests;
+
+public class DashboardEventsTests : AppTestContext
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    private Store Store => Backend.Services.GetRequiredService<Store>();
+
+    private static string Chart(IRenderedComponent<MainLayout> page, string title) =>
+        page.FindAll(".chart-container").Single(c => c.TextContent.Contains(title)).TextContent;
+
+    private static List<string> Rows(IRenderedComponent<MainLayout> page) =>
+        page.FindAll(".mud-table-body tr.mud-table-row").Select(r => r.TextContent.Squish()).ToList();
+
+    private static void Click(IRenderedComponent<MainLayout> page, string text)
+    {
+        IElement? button = null;
+        page.WaitForAssertion(() => button = page.FindAll("button").First(b => b.TextContent.Trim() == text), Wait);
+        button!.Click();
+    }
+
+    private static void Pick(IRenderedComponent<MainLayout> page, IElement input, string search, string item)
+    {
+        input.Input(search);
+        page.WaitForAssertion(() => page.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Contains(item)).Click(), Wait);
+    }
+
+    [Fact]
+    public void DashboardShowsTodayAgainstYesterdayPortalsAndNewestEventsFirst()
+    {
+        // A soil drop-off this evening counts as a return.
+        Store.Events.Add(new global::Backend.Event { Id = 500, Type = EventType.Soil, CustomerId = 1, PortalId = 1, RegionId = 1, TimeStamp = DateTime.Today.AddHours(18), Counts = { [0] = 3 } });
+        var page = RenderInLayout<Dashboard>();
+        page.WaitForAssertion(() => Assert.Contains("Harbour View Hub", page.Find(".mud-treeview").TextContent), Wait);
+
+        Assert.Equal(("Pickup Events -25% 3", "Return Events 100% 4", "All Events 16.67% 7"),
+            (Chart(page, "Pickup").Squish(), Chart(page, "Return").Squish(), Chart(page, "All Events").Squish()));
+        Assert.StartsWith($"{DateTime.Today:dd/MM/yyyy} 18:00 Harbour View Hub - (HVH) Harbour View Hotel", page.Find(".mud-treeview-item-content").TextContent.Trim());
+        var portals = page.FindAll(".mud-card").First(c => c.TextContent.Contains("Portal Status")).TextContent;
+        Assert.Contains("Riverside Hub Last known status Door fault", portals.Squish());
+        Assert.Contains("Parkland Hub", portals);
+
+        // South Australia had no return yesterday: the rise from nothing still draws under a culture
+        // whose infinity symbol is not the invariant one.
+        var (culture, threadCulture) = (CultureInfo.CurrentCulture, CultureInfo.DefaultThreadCurrentCulture);
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("en-US");
+        try
+        {
+            page.InvokeAsync(() => Get<IRegionService>().SetCurrentRegionAsync(2));
+            page.WaitForAssertion(() => Assert.Equal("Pickup Events -50% 1", Chart(page, "Pickup").Squish()), Wait);
+            Assert.EndsWith(" 1", Chart(page, "Return").Squish());
+            Assert.DoesNotContain("Harbour View Hub", page.Find(".mud-treeview").TextContent);
+        }
+        finally
+        {
+            (CultureInfo.CurrentCulture, CultureInfo.DefaultThreadCurrentCulture) = (culture, threadCulture);
+        }
+    }
+
+    [Fact]
+    public void EventListIsNewestFirstAndSearchesByCustomerTypeAndDate()
+    {
+        var page = RenderInLayout<EventList>();
+        page.WaitForAssertion(() => Assert.Equal(10, Rows(page).Count), Wait);
+        Assert.Contains("1-10 of 58", page.Find(".mud-table-pagination").TextContent);
+        Assert.Equal($"{DateTime.Today.AddHours(17.75)} Parkland Hub Parkland Motel South Australia Return", Rows(page)[0]);
+
+        var customers = page.FindComponent<MultiSelectAutoComplete<ListCustomersResponse>>();
+        Pick(page, page.Find(".mud-autocomplete input"), "River", "Riverside Suites");
+        page.WaitForAssertion(() => Assert.All(Rows(page), r => Assert.Contains("Riverside Suites", r)), Wait);
+        Assert.Equal("Riverside Suites", page.Find(".mud-expand-panel .mud-chip").TextContent.Trim());
+        Assert.Equal("", page.Find(".mud-autocomplete input").GetAttribute("value") ?? "");
+
+        var types = page.FindComponent<MudSelectExtended<EventType>>();
+        page.InvokeAsync(() => types.Instance.SelectedValuesChanged.InvokeAsync([EventType.Pickup]));
+        var day = DateTime.Today.AddDays(-2);
+        page.InvokeAsync(() => page.FindComponent<MudDateRangePicker>().Instance.DateRangeChanged.InvokeAsync(new DateRange(day, day)));
+        page.WaitForAssertion(() => Assert.Equal($"{day.AddHours(10.25)} Riverside Hub Riverside Suites Victoria Pickup", Assert.Single(Rows(page))), Wait);
+
+        page.InvokeAsync(() => customers.Instance.ValuesChanged.InvokeAsync([]));
+        page.WaitForAssertion(() => Assert.Equal(3, Rows(page).Count), Wait);
+        Assert.All(Rows(page), r => Assert.EndsWith("Pickup", r));
+    }
+
+    [Fact]
+    public void EventDetailShowsTheEventCustomerDeviceAndProducts()
+    {
+        var page = RenderInLayout<EventDetail>(("Id", "8"));
+        page.WaitForAssertion(() => Assert.Contains("Pillowcase", page.Markup), Wait);
+        Assert.Equal("Harbour View Hotel", page.Find("h5").TextContent);
+        Assert.Equal(["/devices/1", "/customers/1"], page.FindAll(".mud-simple-table a").Select(a => a.GetAttribute("href")));
+        Assert.Contains("Pickup", page.Find(".mud-chip").TextContent);
+        Assert.Equal(["BT-01 Bath Towel 16", "HT-01 Hand Towel 10", "QS-01 Queen Sheet 12", "KS-01 King Sheet 14", "PC-01 Pillowcase 10"], Rows(page));
+
+        var missing = RenderInLayout<EventDetail>(("Id", "999"));
+        missing.WaitForAssertion(() => Assert.Contains("Event Doesn't Exist", missing.Markup), Wait);
+    }
+
+    [Fact]
+    public void AdjustmentIsSavedAsAnEventAtTheRoutesDateAndTime()
+    {
+        var at = DateTime.Today.AddDays(-1).AddHours(10.5);
+        var page = RenderInLayout<Adjustments>(("CustomerId", "1"), ("Date", at.ToString("yyyy-MM-ddTHH:mm")));
+        page.WaitForAssertion(() => Assert.Contains($"Current Adjustment {at}", page.Find(".mud-timeline").TextContent.Squish()), Wait);
+        Assert.Equal("Harbour View Hotel", page.Find(".mud-autocomplete input").GetAttribute("value"));
+
+        Click(page, "+ Product Stat");
+        page.WaitForAssertion(() => page.Find(".mud-table .mud-autocomplete input"), Wait);
+        Pick(page, page.Find(".mud-table .mud-autocomplete input"), "Queen", "Queen Sheet - QS-01");
+        page.Find(".mud-table .mud-input-number-control input").Change("-4");
+        Click(page, "Save");
+
+        page.WaitForAssertion(() => Assert.Contains("Adjustment created successfully", page.Markup), Wait);
+        var saved = Store.Events.Last();
+        Assert.Equal((EventType.Adjustment, 1, 1, at), (saved.Type, saved.CustomerId, saved.RegionId, saved.TimeStamp));
+        Assert.Equal(-4, Assert.Single(saved.Counts, c => c.Key == 2).Value);
+        page.WaitForAssertion(() => Assert.Contains("Queen Sheet - -4", page.Find(".mud-timeline").TextContent), Wait);
+        Assert.Empty(page.FindAll(".mud-table .mud-autocomplete"));
+    }
+
+    [Fact]
+    public void AdjustmentRejectsMissingOrZeroLinesAndBilledDates()
+    {
+        var count = Store.Events.Count;
+        var page = RenderInLayout<Adjustments>(("CustomerId", "1"), ("Date", DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd")));
+        page.WaitForAssertion(() => Assert.Contains("Current Adjustment", page.Markup), Wait);
+        Click(page, "Save");
+        page.WaitForAssertion(() => Assert.Contains("No items selected. Please add at least one item.", page.Markup), Wait);
+        Click(page, "+ Product Stat");
+        page.WaitForAssertion(() => Assert.Equal("0", page.Find(".mud-table .mud-input-number-control input").GetAttribute("value")), Wait);
+        Click(page, "Save");
+        page.WaitForAssertion(() => Assert.Contains("Item quantities must be less than zero.", page.Markup), Wait);
+        Assert.Equal(count, Store.Events.Count);
+
+        // An approved pre-billing summary covers a week ago.
+        var billed = RenderInLayout<Adjustments>(("CustomerId", "1"), ("Date", DateTime.Today.AddDays(-8).ToString("yyyy-MM-dd")));
+        billed.WaitForAssertion(() => Assert.Contains("An approved pre-billing summary for the selected date already exists", billed.Markup), Wait);
+        Assert.True(billed.FindAll("button").Single(b => b.TextContent.Trim() == "Save").HasAttribute("disabled"));
+    }
+}
+
+internal static class TextExtensions
+{
+    /// <summary>Text with runs of white space made single spaces.</summary>
+    public static string Squish(this string text) => string.Join(' ', text.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries));
+}
