@@ -1,5 +1,8 @@
 using AdminSite.Features.Products;
+using AdminSite.Services;
 using AdminSite.Shared;
+using AngleSharp.Dom;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Store = Backend.Store;
 
@@ -11,15 +14,121 @@ public class ProductsTests : AppTestContext
 
     private Store Store => Backend.Services.GetRequiredService<Store>();
 
-    [Fact]
-    public void Probe()
+    private static List<string> Rows(IRenderedComponent<MainLayout> page) =>
+        page.FindAll(".mud-table-body tr.mud-table-row").Select(r => r.TextContent.Squish()).ToList();
+
+    private static IElement Button(IRenderedComponent<MainLayout> page, string text)
+    {
+        IElement? button = null;
+        page.WaitForAssertion(() => button = page.FindAll("button").First(b => b.TextContent.Trim() == text), Wait);
+        return button!;
+    }
+
+    private static IElement Field(IRenderedComponent<MainLayout> page, string scope, string label) =>
+        page.FindAll($"{scope} .mud-input-control").First(c => c.TextContent.Trim() == label).QuerySelector("input")!;
+
+    private IRenderedComponent<MainLayout> AddDialog()
     {
         var page = RenderInLayout<List>();
-        page.WaitForAssertion(() => Assert.Contains("Bath Towel", page.Markup), Wait);
-        File.WriteAllText("/tmp/de/products.html", page.Markup);
-        var d = RenderInLayout<Detail>(("Id", "1"));
-        d.WaitForAssertion(() => Assert.Contains("Bath Towel", d.Markup), Wait);
-        var n = RenderInLayout<Detail>(("Id", "99"));
-        n.WaitForAssertion(() => Assert.Contains("Product Not found", n.Markup), Wait);
+        Button(page, "Add Product").Click();
+        page.WaitForAssertion(() => Assert.Contains("New Product", page.Find(".mud-dialog").TextContent), Wait);
+        return page;
+    }
+
+    [Fact]
+    public void ListShowsNameAndCodeSortsSearchesPagesAndReloadsOnRegionChange()
+    {
+        for (var id = 7; id <= 12; id++)
+        {
+            Store.Products.Add(new global::Backend.Product { Id = id, Description = $"Robe {id}", Sku = $"RB-{id:00}", Statindex = id - 1 });
+        }
+        var page = RenderInLayout<List>();
+        page.WaitForAssertion(() => Assert.Equal(10, Rows(page).Count), Wait);
+        Assert.Equal("Bath Towel BT-01", Rows(page)[0]);
+        Assert.Contains("1-10 of 12", page.Find(".mud-table-pagination").TextContent);
+        Assert.Equal("products/1", page.Find(".mud-table-body a").GetAttribute("href"));
+
+        page.InvokeAsync(() => page.FindAll(".sortable-column-header")[1].Click());
+        page.WaitForAssertion(() => Assert.Equal("Bath Mat BM-01", Rows(page)[0]), Wait);
+        page.InvokeAsync(() => page.FindAll(".sortable-column-header")[1].Click());
+        page.WaitForAssertion(() => Assert.Equal("Robe 12 RB-12", Rows(page)[0]), Wait);
+        page.InvokeAsync(() => page.FindAll(".mud-table-pagination-actions button")[2].Click());
+        page.WaitForAssertion(() => Assert.Equal(["Bath Towel BT-01", "Bath Mat BM-01"], Rows(page)), Wait);
+
+        page.Find(".mud-toolbar input").Input("sheet");
+        page.InvokeAsync(() => page.Find(".mud-toolbar input").KeyDown("Enter"));
+        page.WaitForAssertion(() => Assert.Equal(["Queen Sheet QS-01", "King Sheet KS-01"], Rows(page)), Wait);
+
+        Store.Products.Add(new global::Backend.Product { Id = 13, Description = "Flat Sheet", Sku = "FS-01", Statindex = 12 });
+        page.InvokeAsync(() => Get<IRegionService>().SetCurrentRegionAsync(2));
+        page.WaitForAssertion(() => Assert.Equal(3, Rows(page).Count), Wait);
+    }
+
+    [Fact]
+    public void AddProductCreatesItAndOpensItsPage()
+    {
+        var page = AddDialog();
+        page.InvokeAsync(() => Field(page, ".mud-dialog", "Description").Change("Beach Towel"));
+        page.InvokeAsync(() => Field(page, ".mud-dialog", "Product Code").Change("BCH-01"));
+        Button(page, "Submit").Click();
+
+        page.WaitForAssertion(() => Assert.Contains("Product Added Successfully", page.Markup), Wait);
+        var product = Store.Products.Single(p => p.Sku == "BCH-01");
+        Assert.Equal(("Beach Towel", true, 6), (product.Description, product.Enabled, product.Statindex));
+        page.WaitForAssertion(() => Assert.EndsWith($"products/{product.Id}", Get<NavigationManager>().Uri), Wait);
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".mud-dialog")), Wait);
+    }
+
+    [Fact]
+    public void AddProductWithATakenCodeShowsItsErrorNotice()
+    {
+        var page = AddDialog();
+        page.InvokeAsync(() => Field(page, ".mud-dialog", "Description").Change("Another Towel"));
+        page.InvokeAsync(() => Field(page, ".mud-dialog", "Product Code").Change("bt-01"));
+        Button(page, "Submit").Click();
+
+        page.WaitForAssertion(() => Assert.Contains("Product Failed to Add", page.Markup), Wait);
+        Assert.Equal(6, Store.Products.Count);
+        Assert.DoesNotContain("products/", Get<NavigationManager>().Uri);
+    }
+
+    [Fact]
+    public void DetailEditsAndSavesTheProduct()
+    {
+        var page = RenderInLayout<Detail>(("Id", "2"));
+        page.WaitForAssertion(() => Assert.Equal("Hand Towel", page.Find("h5").TextContent), Wait);
+        Assert.True(Field(page, ".mud-tabs-panels", "Name").HasAttribute("readonly"));
+
+        Button(page, "Edit").Click();
+        page.WaitForAssertion(() => Assert.False(Field(page, ".mud-tabs-panels", "Name").HasAttribute("readonly")), Wait);
+        page.InvokeAsync(() => Field(page, ".mud-tabs-panels", "Name").Change("Hand Towel Large"));
+        page.InvokeAsync(() => Field(page, ".mud-tabs-panels", "Product Code").Change("HT-02"));
+        page.WaitForAssertion(() => Assert.False(Button(page, "Save Changes").HasAttribute("disabled")), Wait);
+        Button(page, "Save Changes").Click();
+
+        page.WaitForAssertion(() => Assert.Contains("Product Updated", page.Markup), Wait);
+        var stored = Store.Products.Single(p => p.Id == 2);
+        Assert.Equal(("Hand Towel Large", "HT-02"), (stored.Description, stored.Sku));
+        var reread = RenderInLayout<Detail>(("Id", "2"));
+        reread.WaitForAssertion(() => Assert.Equal("HT-02", Field(reread, ".mud-tabs-panels", "Product Code").GetAttribute("value")), Wait);
+    }
+
+    [Fact]
+    public void DetailOfAnUnknownProductSaysNotFound()
+    {
+        var page = RenderInLayout<Detail>(("Id", "99"));
+        page.WaitForAssertion(() => Assert.Contains("Product Not found", page.Markup), Wait);
+    }
+
+    [Fact]
+    public void ViewerCannotAddOrEditProducts()
+    {
+        SignIn("viewer@example.com", "[1]", "read:products");
+        var list = RenderInLayout<List>();
+        list.WaitForAssertion(() => Assert.True(Button(list, "Add Product").HasAttribute("disabled")), Wait);
+
+        var page = RenderInLayout<Detail>(("Id", "2"));
+        page.WaitForAssertion(() => Assert.Equal("Hand Towel", page.Find("h5").TextContent), Wait);
+        Assert.Empty(page.FindAll(".mud-card-actions button"));
     }
 }
