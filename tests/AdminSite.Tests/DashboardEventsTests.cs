@@ -65,7 +65,7 @@ public class DashboardEventsTests : AppTestContext
         {
             page.InvokeAsync(() => Get<IRegionService>().SetCurrentRegionAsync(2));
             page.WaitForAssertion(() => Assert.Equal("Pickup Events -50% 1", Chart(page, "Pickup").Squish()), Wait);
-            Assert.EndsWith(" 1", Chart(page, "Return").Squish());
+            Assert.Equal("Return Events ∞% 1", Chart(page, "Return").Squish());
             Assert.DoesNotContain("Harbour View Hub", page.Find(".mud-treeview").TextContent);
         }
         finally
@@ -149,10 +149,16 @@ public class DashboardEventsTests : AppTestContext
         page.WaitForAssertion(() => Assert.Contains("Item quantities must be less than zero.", page.Markup), Wait);
         Assert.Equal(count, Store.Events.Count);
 
-        // An approved pre-billing summary covers a week ago.
-        var billed = RenderInLayout<Adjustments>(("CustomerId", "1"), ("Date", DateTime.Today.AddDays(-8).ToString("yyyy-MM-dd")));
-        billed.WaitForAssertion(() => Assert.Contains("An approved pre-billing summary for the selected date already exists", billed.Markup), Wait);
-        Assert.True(billed.FindAll("button").Single(b => b.TextContent.Trim() == "Save").HasAttribute("disabled"));
+        // The page follows a new route: an approved pre-billing summary covers a week ago.
+        page.Render(p => p.Add(l => l.Body, body =>
+        {
+            body.OpenComponent<Adjustments>(0);
+            body.AddAttribute(1, "CustomerId", "1");
+            body.AddAttribute(2, "Date", DateTime.Today.AddDays(-8).ToString("yyyy-MM-dd"));
+            body.CloseComponent();
+        }));
+        page.WaitForAssertion(() => Assert.Contains("An approved pre-billing summary for the selected date already exists", page.Markup), Wait);
+        Assert.True(page.FindAll("button").Single(b => b.TextContent.Trim() == "Save").HasAttribute("disabled"));
     }
 }
 

@@ -27,11 +27,15 @@ public class ProductsTests : AppTestContext
     private static IElement Field(IRenderedComponent<MainLayout> page, string scope, string label) =>
         page.FindAll($"{scope} .mud-input-control").First(c => c.TextContent.Trim() == label).QuerySelector("input")!;
 
-    private IRenderedComponent<MainLayout> AddDialog()
+    /// <summary>Fills the Add Product dialog opened from the list and submits it.</summary>
+    private IRenderedComponent<MainLayout> AddProduct(string description, string sku)
     {
         var page = RenderInLayout<List>();
         Button(page, "Add Product").Click();
         page.WaitForAssertion(() => Assert.Contains("New Product", page.Find(".mud-dialog").TextContent), Wait);
+        page.InvokeAsync(() => Field(page, ".mud-dialog", "Description").Change(description));
+        page.InvokeAsync(() => Field(page, ".mud-dialog", "Product Code").Change(sku));
+        Button(page, "Submit").Click();
         return page;
     }
 
@@ -67,11 +71,7 @@ public class ProductsTests : AppTestContext
     [Fact]
     public void AddProductCreatesItAndOpensItsPage()
     {
-        var page = AddDialog();
-        page.InvokeAsync(() => Field(page, ".mud-dialog", "Description").Change("Beach Towel"));
-        page.InvokeAsync(() => Field(page, ".mud-dialog", "Product Code").Change("BCH-01"));
-        Button(page, "Submit").Click();
-
+        var page = AddProduct("Beach Towel", "BCH-01");
         page.WaitForAssertion(() => Assert.Contains("Product Added Successfully", page.Markup), Wait);
         var product = Store.Products.Single(p => p.Sku == "BCH-01");
         Assert.Equal(("Beach Towel", true, 6), (product.Description, product.Enabled, product.Statindex));
@@ -82,11 +82,7 @@ public class ProductsTests : AppTestContext
     [Fact]
     public void AddProductWithATakenCodeShowsItsErrorNotice()
     {
-        var page = AddDialog();
-        page.InvokeAsync(() => Field(page, ".mud-dialog", "Description").Change("Another Towel"));
-        page.InvokeAsync(() => Field(page, ".mud-dialog", "Product Code").Change("bt-01"));
-        Button(page, "Submit").Click();
-
+        var page = AddProduct("Another Towel", "bt-01");
         page.WaitForAssertion(() => Assert.Contains("Product Failed to Add", page.Markup), Wait);
         Assert.Equal(6, Store.Products.Count);
         Assert.DoesNotContain("products/", Get<NavigationManager>().Uri);
