@@ -39,7 +39,9 @@ public class DashboardEventsTests : AppTestContext
     private static void Pick(IRenderedComponent<MainLayout> page, IElement input, string search, string item)
     {
         input.Input(search);
-        page.WaitForAssertion(() => page.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Contains(item)).Click(), Wait);
+        IElement? option = null;
+        page.WaitForAssertion(() => option = page.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Contains(item)), Wait);
+        option!.Click();
     }
 
     [Fact]
@@ -59,19 +61,15 @@ public class DashboardEventsTests : AppTestContext
 
         // South Australia had no return yesterday: the rise from nothing still draws under a culture
         // whose infinity symbol is not the invariant one.
-        var (culture, threadCulture) = (CultureInfo.CurrentCulture, CultureInfo.DefaultThreadCurrentCulture);
-        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("en-US");
-        try
+        page.InvokeAsync(() =>
         {
-            page.InvokeAsync(() => Get<IRegionService>().SetCurrentRegionAsync(2));
-            page.WaitForAssertion(() => Assert.Equal("Pickup Events -50% 1", Chart(page, "Pickup").Squish()), Wait);
-            Assert.Equal("Return Events ∞% 1", Chart(page, "Return").Squish());
-            Assert.DoesNotContain("Harbour View Hub", page.Find(".mud-treeview").TextContent);
-        }
-        finally
-        {
-            (CultureInfo.CurrentCulture, CultureInfo.DefaultThreadCurrentCulture) = (culture, threadCulture);
-        }
+            // Set inside the call, the culture flows only to the region change it starts.
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            return Get<IRegionService>().SetCurrentRegionAsync(2);
+        });
+        page.WaitForAssertion(() => Assert.Equal("Pickup Events -50% 1", Chart(page, "Pickup").Squish()), Wait);
+        Assert.Equal("Return Events ∞% 1", Chart(page, "Return").Squish());
+        Assert.DoesNotContain("Harbour View Hub", page.Find(".mud-treeview").TextContent);
     }
 
     [Fact]
@@ -80,7 +78,8 @@ public class DashboardEventsTests : AppTestContext
         var page = RenderInLayout<EventList>();
         page.WaitForAssertion(() => Assert.Equal(10, Rows(page).Count), Wait);
         Assert.Contains("1-10 of 58", page.Find(".mud-table-pagination").TextContent);
-        Assert.Equal($"{DateTime.Today.AddHours(17.75)} Parkland Hub Parkland Motel South Australia Return", Rows(page)[0]);
+        var newest = Store.Events.Where(e => e.Enabled).OrderByDescending(e => e.TimeStamp).Take(10).Select(e => e.TimeStamp.ToString());
+        Assert.All(newest.Zip(Rows(page)), time => Assert.StartsWith(time.First, time.Second));
 
         var customers = page.FindComponent<MultiSelectAutoComplete<ListCustomersResponse>>();
         Pick(page, page.Find(".mud-autocomplete input"), "River", "Riverside Suites");

@@ -17,10 +17,13 @@ public class ProductsTests : AppTestContext
     private static List<string> Rows(IRenderedComponent<MainLayout> page) =>
         page.FindAll(".mud-table-body tr.mud-table-row").Select(r => r.TextContent.Squish()).ToList();
 
+    private static IElement FindButton(IRenderedComponent<MainLayout> page, string text) =>
+        page.FindAll("button").First(b => b.TextContent.Trim() == text);
+
     private static IElement Button(IRenderedComponent<MainLayout> page, string text)
     {
         IElement? button = null;
-        page.WaitForAssertion(() => button = page.FindAll("button").First(b => b.TextContent.Trim() == text), Wait);
+        page.WaitForAssertion(() => button = FindButton(page, text), Wait);
         return button!;
     }
 
@@ -99,7 +102,7 @@ public class ProductsTests : AppTestContext
         page.WaitForAssertion(() => Assert.False(Field(page, ".mud-tabs-panels", "Name").HasAttribute("readonly")), Wait);
         page.InvokeAsync(() => Field(page, ".mud-tabs-panels", "Name").Change("Hand Towel Large"));
         page.InvokeAsync(() => Field(page, ".mud-tabs-panels", "Product Code").Change("HT-02"));
-        page.WaitForAssertion(() => Assert.False(Button(page, "Save Changes").HasAttribute("disabled")), Wait);
+        page.WaitForAssertion(() => Assert.False(FindButton(page, "Save Changes").HasAttribute("disabled")), Wait);
         Button(page, "Save Changes").Click();
 
         page.WaitForAssertion(() => Assert.Contains("Product Updated", page.Markup), Wait);
@@ -114,6 +117,9 @@ public class ProductsTests : AppTestContext
     {
         var page = RenderInLayout<Detail>(("Id", "99"));
         page.WaitForAssertion(() => Assert.Contains("Product Not found", page.Markup), Wait);
+        // The layout's region picker finishes loading before the backend goes: a regions call that
+        // fails keeps RegionService's static lock taken for the tests that follow.
+        page.WaitForAssertion(() => page.Find(".mud-appbar .mud-menu"), Wait);
     }
 
     [Fact]
@@ -121,7 +127,7 @@ public class ProductsTests : AppTestContext
     {
         SignIn("viewer@example.com", "[1]", "read:products");
         var list = RenderInLayout<List>();
-        list.WaitForAssertion(() => Assert.True(Button(list, "Add Product").HasAttribute("disabled")), Wait);
+        list.WaitForAssertion(() => Assert.True(FindButton(list, "Add Product").HasAttribute("disabled")), Wait);
 
         var page = RenderInLayout<Detail>(("Id", "2"));
         page.WaitForAssertion(() => Assert.Equal("Hand Towel", page.Find("h5").TextContent), Wait);
