@@ -94,22 +94,37 @@ public class ProductsTests : AppTestContext
     [Fact]
     public void DetailEditsAndSavesTheProduct()
     {
+        var page = EditHandTowel("Hand Towel Large", "HT-02");
+        page.WaitForAssertion(() => Assert.Contains("Product Updated", page.Markup), Wait);
+        var stored = Store.Products.Single(p => p.Id == 2);
+        Assert.Equal(("Hand Towel Large", "HT-02"), (stored.Description, stored.Sku));
+        var reread = RenderInLayout<Detail>(("Id", "2"));
+        reread.WaitForAssertion(() => Assert.Equal("HT-02", Field(reread, ".mud-tabs-panels", "Product Code").GetAttribute("value")), Wait);
+    }
+
+    [Fact]
+    public void DetailShowsAFailedUpdateAndLeavesEditMode()
+    {
+        var page = EditHandTowel("Hand Towel", "BT-01");
+        page.WaitForAssertion(() => Assert.Contains("Product failed to update.", page.Markup), Wait);
+        Assert.Equal("HT-01", Store.Products.Single(p => p.Id == 2).Sku);
+        page.WaitForAssertion(() => Assert.True(Field(page, ".mud-tabs-panels", "Name").HasAttribute("readonly")), Wait);
+    }
+
+    /// <summary>Opens Hand Towel, edits its name and code and saves.</summary>
+    private IRenderedComponent<MainLayout> EditHandTowel(string name, string code)
+    {
         var page = RenderInLayout<Detail>(("Id", "2"));
         page.WaitForAssertion(() => Assert.Equal("Hand Towel", page.Find("h5").TextContent), Wait);
         Assert.True(Field(page, ".mud-tabs-panels", "Name").HasAttribute("readonly"));
 
         Button(page, "Edit").Click();
         page.WaitForAssertion(() => Assert.False(Field(page, ".mud-tabs-panels", "Name").HasAttribute("readonly")), Wait);
-        page.InvokeAsync(() => Field(page, ".mud-tabs-panels", "Name").Change("Hand Towel Large"));
-        page.InvokeAsync(() => Field(page, ".mud-tabs-panels", "Product Code").Change("HT-02"));
+        page.InvokeAsync(() => Field(page, ".mud-tabs-panels", "Name").Change(name));
+        page.InvokeAsync(() => Field(page, ".mud-tabs-panels", "Product Code").Change(code));
         page.WaitForAssertion(() => Assert.False(FindButton(page, "Save Changes").HasAttribute("disabled")), Wait);
         Button(page, "Save Changes").Click();
-
-        page.WaitForAssertion(() => Assert.Contains("Product Updated", page.Markup), Wait);
-        var stored = Store.Products.Single(p => p.Id == 2);
-        Assert.Equal(("Hand Towel Large", "HT-02"), (stored.Description, stored.Sku));
-        var reread = RenderInLayout<Detail>(("Id", "2"));
-        reread.WaitForAssertion(() => Assert.Equal("HT-02", Field(reread, ".mud-tabs-panels", "Product Code").GetAttribute("value")), Wait);
+        return page;
     }
 
     [Fact]
