@@ -113,8 +113,8 @@ public static class ApiEvents
     }
 
     /// <summary>
-    /// Pickup and return events per day over the last 7 days (today first, as the charts read them) and the status
-    /// of every portal reporting one, for the given regions.
+    /// Pickup and return events per day over the last 7 days (today first, as the charts read them)
+    /// and the status of every portal reporting one, for the given regions.
     /// </summary>
     static GetDashboardResponse Dashboard(Store s, GetDashboardRequest r)
     {
