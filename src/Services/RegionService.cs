@@ -41,11 +41,17 @@ public class RegionService : IRegionService
     public async Task<ListRegionResponse> GetCurrentRegionObject()
     {
         await _semaphore.WaitAsync();
-        if (_allRegions == null)
+        try
         {
-            _allRegions = await GetAllRegions();
+            if (_allRegions == null)
+            {
+                _allRegions = await GetAllRegions();
+            }
         }
-        _semaphore.Release();
+        finally
+        {
+            _semaphore.Release();
+        }
         // This runs after the semaphore is released. GetCurrentRegionIdAsync may call
         // SetCurrentRegionAsync, which raises RegionChanged, so that event is never raised while
         // the lock is held.
@@ -78,18 +84,24 @@ public class RegionService : IRegionService
     public async Task<List<ListRegionResponse>?> GetAllowedRegions()
     {
         await _semaphore.WaitAsync();
-        if (_allRegions == null)
+        try
         {
-            _allRegions = await GetAllRegions();
+            if (_allRegions == null)
+            {
+                _allRegions = await GetAllRegions();
+            }
+            if (_allowedRegionsIds == null)
+            {
+                // This must run after _allRegions is loaded, because GetAllowedRegionIds filters
+                // against it. A null result is cached as null, so the claim is read again on the next
+                // call.
+                _allowedRegionsIds = await GetAllowedRegionIds();
+            }
         }
-        if (_allowedRegionsIds == null)
+        finally
         {
-            // This must run after _allRegions is loaded, because GetAllowedRegionIds filters
-            // against it. A null result is cached as null, so the claim is read again on the next
-            // call.
-            _allowedRegionsIds = await GetAllowedRegionIds();
+            _semaphore.Release();
         }
-        _semaphore.Release();
         // When the token has no allowed regions, the list is empty rather than all regions.
         return _allRegions?.Where(r => _allowedRegionsIds != null && _allowedRegionsIds.Contains(r.Id)).ToList();
     }
