@@ -78,9 +78,9 @@ public partial class AddRoleDialog : LinenHubComponentBase
   private Task<IEnumerable<ListPermissionsResponse>> SearchPermissions(string value, CancellationToken cancellationToken)
   {
     // Searches of three characters or fewer return every permission unfiltered, e.g. "rol" lists
-    // all of them while "role" filters by name.
+    // all of them while "role" filters by name. Opening the empty field searches with null.
     return _allPermissions is not null
-            ? Task.FromResult(value.Length <= 3 ? _allPermissions : _allPermissions.Where(x => x.Name.Contains(value, StringComparison.OrdinalIgnoreCase)))
+            ? Task.FromResult((value?.Length ?? 0) <= 3 ? _allPermissions : _allPermissions.Where(x => x.Name.Contains(value, StringComparison.OrdinalIgnoreCase)))
             : Task.FromResult(Enumerable.Empty<ListPermissionsResponse>());
   }
 

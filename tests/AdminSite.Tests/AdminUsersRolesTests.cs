@@ -1,0 +1,190 @@
+using AdminSite.Features.AdminUser.Components;
+using AdminSite.Shared;
+using AngleSharp.Dom;
+using Common.Contracts.Auth.Roles;
+using Common.Contracts.Regions;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+using AdminUsers = AdminSite.Features.AdminUser;
+using Roles = AdminSite.Features.Roles;
+using Store = Backend.Store;
+
+namespace AdminSite.Tests;
+
+public class AdminUsersRolesTests : AppTestContext
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    private Store Store => Backend.Services.GetRequiredService<Store>();
+
+    private Backend.User StoredUser(int id)
+    {
+        lock (Store) return Store.Users.Single(u => u.Id == id);
+    }
+
+    private Backend.Role StoredRole(string name)
+    {
+        lock (Store) return Store.Roles.Single(r => r.Name == name);
+    }
+
+    private static void Click(IRenderedComponent<MainLayout> page, string text)
+    {
+        IElement? element = null;
+        page.WaitForAssertion(() => element = page.FindAll("button:not([disabled])").First(b => b.TextContent.Trim() == text), Wait);
+        page.InvokeAsync(() => element!.Click());
+    }
+
+    private static IElement Input(IRenderedComponent<MainLayout> page, string label) =>
+        page.FindAll(".mud-input-control").First(c => c.QuerySelector("label")?.TextContent.Trim() == label).QuerySelector("input")!;
+
+    private static List<string> Rows(IRenderedComponent<MainLayout> page) =>
+        page.FindAll(".mud-table-body tr.mud-table-row").Select(r => r.TextContent).ToList();
+
+    /// <summary>Types into the autocomplete and picks the first suggestion holding the text.</summary>
+    private static void Pick(IRenderedComponent<MainLayout> page, string search, string item)
+    {
+        page.InvokeAsync(() => page.Find(".mud-autocomplete input").Focus());
+        page.InvokeAsync(() => page.Find(".mud-autocomplete input").Input(search));
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".mud-popover-open .mud-list-item"), i => i.TextContent.Contains(item)), Wait);
+        page.InvokeAsync(() => page.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Contains(item)).Click());
+    }
+
+    private IRenderedComponent<MainLayout> UserDetail(int id)
+    {
+        var page = RenderInLayout<AdminUsers.Detail>(("Id", id.ToString()));
+        page.WaitForAssertion(() => Assert.Contains("User Details", page.Markup), Wait);
+        return page;
+    }
+
+    [Fact]
+    public void UserListSearchesAndFiltersStoredUsers()
+    {
+        var page = RenderInLayout<AdminUsers.List>();
+        page.WaitForAssertion(() => Assert.Equal(3, Rows(page).Count), Wait);
+        Assert.Contains("Alex Admin", Rows(page)[0]);
+        Assert.Equal("adminuser/2", page.Find(".mud-table-body a").GetAttribute("href"));
+
+        page.InvokeAsync(() => page.Find(".mud-toolbar input").Input("viewer"));
+        page.InvokeAsync(() => page.Find(".mud-toolbar input").KeyDown("Enter"));
+        page.WaitForAssertion(() => Assert.Contains("Vera Viewer", Assert.Single(Rows(page))), Wait);
+
+        page.InvokeAsync(() => page.Find(".mud-toolbar input").Input(""));
+        page.InvokeAsync(() => page.FindAll(".mud-toggle-item").Where(t => t.TextContent.Contains("True")).ElementAt(2).Click());
+        page.WaitForAssertion(() => Assert.Equal(2, Rows(page).Count), Wait);
+        Assert.DoesNotContain(Rows(page), r => r.Contains("Sam Staff"));
+    }
+
+    [Fact]
+    public void AddUserCreatesAWebAdminWithRolesAndRegions()
+    {
+        var page = RenderInLayout<AdminUsers.List>();
+        Click(page, "Add User");
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindComponents<AllowedRolesSelect>()), Wait);
+        page.InvokeAsync(() => Input(page, "First Name").Change("Nina"));
+        page.InvokeAsync(() => Input(page, "Last Name").Change("New"));
+        page.InvokeAsync(() => Input(page, "Mobile").Change("0400 000 009"));
+        page.InvokeAsync(() => Input(page, "Email").Change("nina@example.com"));
+        var roles = page.FindComponent<AllowedRolesSelect>().FindComponent<MudSelect<ListRolesResponse>>();
+        page.InvokeAsync(() => roles.Instance.SelectedValuesChanged.InvokeAsync([new ListRolesResponse { Id = "rol_viewer", Name = "Viewer" }]));
+        var regions = page.FindComponent<AllowedRegionsSelect>().FindComponent<MudSelect<ListRegionResponse>>();
+        page.InvokeAsync(() => regions.Instance.SelectedValuesChanged.InvokeAsync([new ListRegionResponse { Id = 2, Name = "South Australia" }]));
+        Click(page, "Submit");
+
+        page.WaitForAssertion(() => Assert.Contains("User Added Successfully", page.Markup), Wait);
+        Backend.User user;
+        lock (Store) user = Store.Users.Single(u => u.Email == "nina@example.com");
+        Assert.Equal(("Nina", "New", "0400 000 009"), (user.FirstName, user.Surname, user.Mobile));
+        Assert.Equal(["Viewer"], user.Roles);
+        Assert.Equal([2], user.AllowedRegionIds);
+        Assert.True(user.AccessWeb && user.Enabled);
+    }
+
+    [Fact]
+    public void UserDetailEditsAndSavesRolesRegionsAndNotifications()
+    {
+        var page = UserDetail(3);
+        Click(page, "Edit");
+        page.InvokeAsync(() => Input(page, "First Name").Change("Veronica"));
+        Pick(page, "Stock", "Stock low");
+        page.InvokeAsync(() => page.FindAll(".mud-tab").First(t => t.TextContent.Trim() == "Permissions").Click());
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindComponents<AllowedRolesSelect>()), Wait);
+        var roles = page.FindComponent<AllowedRolesSelect>().FindComponent<MudSelect<ListRolesResponse>>();
+        page.InvokeAsync(() => roles.Instance.SelectedValuesChanged.InvokeAsync([new ListRolesResponse { Id = "rol_hotel", Name = "Hotel" }]));
+        var regions = page.FindComponent<AllowedRegionsSelect>().FindComponent<MudSelect<ListRegionResponse>>();
+        page.InvokeAsync(() => regions.Instance.SelectedValuesChanged.InvokeAsync([new ListRegionResponse { Id = 1 }, new ListRegionResponse { Id = 2 }]));
+        Click(page, "Save Changes");
+
+        page.WaitForAssertion(() => Assert.Contains("User updated successfully", page.Markup), Wait);
+        var user = StoredUser(3);
+        Assert.Equal("Veronica", user.FirstName);
+        Assert.Equal(["Hotel"], user.Roles);
+        Assert.Equal([1, 2], user.AllowedRegionIds);
+        Assert.Equal([2], user.NotificationIds);
+        Assert.Contains("Veronica Viewer", UserDetail(3).Markup);
+    }
+
+    [Fact]
+    public void TempCodePasswordResetAndDeleteFromTheUserDetail()
+    {
+        var page = UserDetail(2);
+        Click(page, "Generate Temp Code");
+        Click(page, "Generate");
+        page.WaitForAssertion(() => Assert.Contains("Temp Code: " + StoredUser(2).TempCode, page.Markup), Wait);
+        Click(page, "Cancel");
+
+        Click(page, "Edit");
+        Click(page, "Reset Password");
+        page.WaitForAssertion(() => Assert.Contains("Alex will receive a password reset email.", page.Markup), Wait);
+        page.InvokeAsync(() => page.FindAll(".mud-dialog button").Last(b => b.TextContent.Trim() == "Reset Password").Click());
+        page.WaitForAssertion(() => Assert.Contains("Email sent for Password Reset", page.Markup), Wait);
+
+        page = UserDetail(4);
+        Click(page, "Edit");
+        Click(page, "Delete User");
+        page.WaitForAssertion(() => Assert.Contains("Are you sure you want to delete Sam Staff?", page.Markup), Wait);
+        page.InvokeAsync(() => page.FindAll(".mud-dialog button").First(b => b.TextContent.Trim() == "Delete").Click());
+        page.WaitForAssertion(() => Assert.Contains("User deleted", page.Markup), Wait);
+        lock (Store) Assert.DoesNotContain(Store.Users, u => u.Id == 4);
+        page.WaitForAssertion(() => Assert.EndsWith("/adminusers", Get<Microsoft.AspNetCore.Components.NavigationManager>().Uri.TrimEnd('/')), Wait);
+        var list = RenderInLayout<AdminUsers.List>();
+        list.WaitForAssertion(() => Assert.Equal(2, Rows(list).Count), Wait);
+    }
+
+    [Fact]
+    public void RoleListAddsARoleWithItsPermissions()
+    {
+        var page = RenderInLayout<Roles.List>();
+        page.WaitForAssertion(() => Assert.Equal(3, Rows(page).Count), Wait);
+        Assert.Contains("Read-only access", Rows(page)[2]);
+        Click(page, "Add Role");
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".mud-dialog")), Wait);
+        page.InvokeAsync(() => Input(page, "Role Name").Change("Auditor"));
+        page.InvokeAsync(() => Input(page, "Description").Change("Reads reports"));
+        Pick(page, "reports", "Run reports");
+        Click(page, "Submit");
+
+        page.WaitForAssertion(() => Assert.Contains("Role Added Successfully", page.Markup), Wait);
+        var role = StoredRole("Auditor");
+        Assert.Equal("Reads reports", role.Description);
+        Assert.Equal(["read:reports"], role.Permissions);
+        page.WaitForAssertion(() => Assert.EndsWith("roles/" + role.Id, Get<Microsoft.AspNetCore.Components.NavigationManager>().Uri), Wait);
+    }
+
+    [Fact]
+    public void RoleDetailEditsAndSavesNameAndPermissions()
+    {
+        var page = RenderInLayout<Roles.Detail>(("Id", "rol_hotel"));
+        page.WaitForAssertion(() => Assert.Contains("Role Details", page.Markup), Wait);
+        Click(page, "Edit");
+        page.InvokeAsync(() => Input(page, "Name").Change("Hotelier"));
+        Pick(page, "read:dash", "read:dashboard");
+        Click(page, "Save Changes");
+
+        page.WaitForAssertion(() => Assert.Contains("Role Updated", page.Markup), Wait);
+        Assert.Equal(["read:dashboard"], StoredRole("Hotelier").Permissions);
+        Assert.Equal(["Admin", "Hotelier"], StoredUser(2).Roles);
+
+        var unknown = RenderInLayout<Roles.Detail>(("Id", "rol_none"));
+        unknown.WaitForAssertion(() => Assert.Contains("Role not found", unknown.Markup), Wait);
+    }
+}
