@@ -78,6 +78,7 @@ public class AdminUsersRolesTests : AppTestContext
     public void AddUserCreatesAWebAdminWithRolesAndRegions()
     {
         var page = RenderInLayout<AdminUsers.List>();
+        page.WaitForAssertion(() => Assert.Equal(3, Rows(page).Count), Wait);
         Click(page, "Add User");
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindComponents<AllowedRolesSelect>()), Wait);
         page.InvokeAsync(() => Input(page, "First Name").Change("Nina"));
