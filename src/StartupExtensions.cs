@@ -189,7 +189,9 @@ public static class StartupExtensions
             // Sign-out returns to the app root, where Auth.razor's logout callback handling takes
             // over.
             options.ProviderOptions.PostLogoutRedirectUri = builder.HostEnvironment.BaseAddress;
-        });
+            // Roles come in the id token's "role" claim (pages check them with Authorize(Roles)).
+            options.UserOptions.RoleClaim = "role";
+        }).AddAccountClaimsPrincipalFactory<RoleClaimsPrincipalFactory>();
 
         return builder;
     }

@@ -188,4 +188,20 @@ public class AdminUsersRolesTests : AppTestContext
         var unknown = RenderInLayout<Roles.Detail>(("Id", "rol_none"));
         unknown.WaitForAssertion(() => Assert.Contains("Role not found", unknown.Markup), Wait);
     }
+
+    [Fact]
+    public void ViewerCannotChangeUsersOrRoles()
+    {
+        SignIn("viewer@example.com", "[1]", "read:customers", "read:role");
+        var users = RenderInLayout<AdminUsers.List>();
+        users.WaitForAssertion(() => Assert.NotEmpty(Rows(users)), Wait);
+        Assert.DoesNotContain(users.FindAll("button"), b => b.TextContent.Contains("Add User"));
+        Assert.DoesNotContain(UserDetail(3).FindAll("button"), b => b.TextContent.Trim() is "Edit" or "Generate Temp Code");
+
+        var roles = RenderInLayout<Roles.List>();
+        roles.WaitForAssertion(() => Assert.True(roles.FindAll("button").Single(b => b.TextContent.Contains("Add Role")).HasAttribute("disabled")), Wait);
+        var role = RenderInLayout<Roles.Detail>(("Id", "rol_viewer"));
+        role.WaitForAssertion(() => Assert.Contains("Role Details", role.Markup), Wait);
+        Assert.DoesNotContain(role.FindAll("button"), b => b.TextContent.Trim() == "Edit");
+    }
 }

@@ -73,7 +73,7 @@ public class LinenHubComponent : Models.LinenHubComponentBase
             FirstName = _user.FirstName,
             LastName = _user.LastName,
             Mobile = _user.Mobile,
-            NotificationIds = new List<int>()
+            NotificationIds = _selectedNotifications.Select(x => x.Id).ToList()
         };
 
         // A null result is treated as failure, so no success snackbar is shown.
