@@ -8,6 +8,7 @@ using MudBlazor;
 using AdminUsers = AdminSite.Features.AdminUser;
 using Roles = AdminSite.Features.Roles;
 using Store = Backend.Store;
+using static AdminSite.Tests.PageActions;
 
 namespace AdminSite.Tests;
 
@@ -25,28 +26,6 @@ public class AdminUsersRolesTests : AppTestContext
     private Backend.Role StoredRole(string name)
     {
         lock (Store) return Store.Roles.Single(r => r.Name == name);
-    }
-
-    private static void Click(IRenderedComponent<MainLayout> page, string text)
-    {
-        IElement? element = null;
-        page.WaitForAssertion(() => element = page.FindAll("button:not([disabled])").First(b => b.TextContent.Trim() == text), Wait);
-        page.InvokeAsync(() => element!.Click());
-    }
-
-    private static IElement Input(IRenderedComponent<MainLayout> page, string label) =>
-        page.FindAll(".mud-input-control").First(c => c.QuerySelector("label")?.TextContent.Trim() == label).QuerySelector("input")!;
-
-    private static List<string> Rows(IRenderedComponent<MainLayout> page) =>
-        page.FindAll(".mud-table-body tr.mud-table-row").Select(r => r.TextContent).ToList();
-
-    /// <summary>Types into the autocomplete and picks the first suggestion holding the text.</summary>
-    private static void Pick(IRenderedComponent<MainLayout> page, string search, string item)
-    {
-        page.InvokeAsync(() => page.Find(".mud-autocomplete input").Focus());
-        page.InvokeAsync(() => page.Find(".mud-autocomplete input").Input(search));
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".mud-popover-open .mud-list-item"), i => i.TextContent.Contains(item)), Wait);
-        page.InvokeAsync(() => page.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Contains(item)).Click());
     }
 
     private IRenderedComponent<MainLayout> UserDetail(int id)
@@ -203,5 +182,33 @@ public class AdminUsersRolesTests : AppTestContext
         var role = RenderInLayout<Roles.Detail>(("Id", "rol_viewer"));
         role.WaitForAssertion(() => Assert.Contains("Role Details", role.Markup), Wait);
         Assert.DoesNotContain(role.FindAll("button"), b => b.TextContent.Trim() == "Edit");
+    }
+}
+
+/// <summary>What a user does on a rendered page: click, type, pick from an autocomplete.</summary>
+public static class PageActions
+{
+    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    public static void Click(IRenderedComponent<MainLayout> page, string text)
+    {
+        IElement? element = null;
+        page.WaitForAssertion(() => element = page.FindAll("button:not([disabled])").First(b => b.TextContent.Trim() == text), Wait);
+        page.InvokeAsync(() => element!.Click());
+    }
+
+    public static IElement Input(IRenderedComponent<MainLayout> page, string label) =>
+        page.FindAll(".mud-input-control").First(c => c.QuerySelector("label")?.TextContent.Trim() == label).QuerySelector("input")!;
+
+    public static List<string> Rows(IRenderedComponent<MainLayout> page) =>
+        page.FindAll(".mud-table-body tr.mud-table-row").Select(r => r.TextContent).ToList();
+
+    /// <summary>Types into the autocomplete and picks the first suggestion holding the text.</summary>
+    public static void Pick(IRenderedComponent<MainLayout> page, string search, string item)
+    {
+        page.InvokeAsync(() => page.Find(".mud-autocomplete input").Focus());
+        page.InvokeAsync(() => page.Find(".mud-autocomplete input").Input(search));
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".mud-popover-open .mud-list-item"), i => i.TextContent.Contains(item)), Wait);
+        page.InvokeAsync(() => page.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Contains(item)).Click());
     }
 }

@@ -1,7 +1,6 @@
 using System.Net.Http.Headers;
 using AdminSite.Features.Profile;
 using AdminSite.Shared;
-using AngleSharp.Dom;
 using Common.Clients.LinenHub;
 using Common.Core.Models;
 using Microsoft.AspNetCore.Components;
@@ -10,6 +9,8 @@ using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using Notifications = AdminSite.Features.Notifications;
 using Store = Backend.Store;
+
+using static AdminSite.Tests.PageActions;
 
 namespace AdminSite.Tests;
 
@@ -36,16 +37,6 @@ public class NotificationsProfileTests : AppTestContext
     }
 
     private string Uri => Get<NavigationManager>().Uri;
-
-    private static void Click(IRenderedComponent<MainLayout> page, string text)
-    {
-        IElement? element = null;
-        page.WaitForAssertion(() => element = page.FindAll("button:not([disabled])").First(b => b.TextContent.Trim() == text), Wait);
-        page.InvokeAsync(() => element!.Click());
-    }
-
-    private static IElement Input(IRenderedComponent<MainLayout> page, string label) =>
-        page.FindAll(".mud-input-control").First(c => c.QuerySelector("label")?.TextContent.Trim() == label).QuerySelector("input")!;
 
     private IRenderedComponent<MainLayout> OpenAddDialog()
     {
@@ -130,10 +121,7 @@ public class NotificationsProfileTests : AppTestContext
 
         Click(page, "Edit");
         page.InvokeAsync(() => Input(page, "First Name").Change("Alexandra"));
-        page.InvokeAsync(() => page.Find(".mud-autocomplete input").Focus());
-        page.InvokeAsync(() => page.Find(".mud-autocomplete input").Input("Invoice"));
-        page.WaitForAssertion(() => Assert.Single(page.FindAll(".mud-popover-open .mud-list-item")), Wait);
-        page.InvokeAsync(() => page.Find(".mud-popover-open .mud-list-item").Click());
+        Pick(page, "Invoice", "Invoice ready");
         Click(page, "Save Changes");
 
         page.WaitForAssertion(() => Assert.Contains("Profile Updated Successfully", page.Markup), Wait);
