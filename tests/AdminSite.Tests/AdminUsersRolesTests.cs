@@ -80,6 +80,19 @@ public class AdminUsersRolesTests : AppTestContext
     }
 
     [Fact]
+    public void AddUserNeedsStaffOrWebAccess()
+    {
+        var page = RenderInLayout<AdminUsers.List>();
+        page.WaitForAssertion(() => Assert.Equal(3, Rows(page).Count), Wait);
+        Click(page, "Add User");
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindComponents<AllowedRolesSelect>()), Wait);
+        page.InvokeAsync(() => page.FindComponents<MudSwitch<bool?>>()[1].Find("input").Change(false));
+
+        page.WaitForAssertion(() => Assert.Contains("User is required to be either either Staff or Admin Users or both", page.Markup), Wait);
+        Assert.True(page.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Submit").HasAttribute("disabled"));
+    }
+
+    [Fact]
     public void UserDetailEditsAndSavesRolesRegionsAndNotifications()
     {
         var page = UserDetail(3);
@@ -101,6 +114,34 @@ public class AdminUsersRolesTests : AppTestContext
         Assert.Equal([1, 2], user.AllowedRegionIds);
         Assert.Equal([2], user.NotificationIds);
         Assert.Contains("Veronica Viewer", UserDetail(3).Markup);
+    }
+
+    [Fact]
+    public void UserDetailRefusesAWebUserWithoutRolesOrWithAnEmailInUse()
+    {
+        var page = UserDetail(3);
+        Click(page, "Edit");
+        page.InvokeAsync(() => page.FindAll(".mud-tab").First(t => t.TextContent.Trim() == "Permissions").Click());
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindComponents<AllowedRolesSelect>()), Wait);
+        var roles = page.FindComponent<AllowedRolesSelect>().FindComponent<MudSelect<ListRolesResponse>>();
+        page.InvokeAsync(() => roles.Instance.SelectedValuesChanged.InvokeAsync([]));
+        Click(page, "Save Changes");
+        page.WaitForAssertion(() => Assert.Contains("User Failed to Update. Error - Roles is empty for Admin user", page.Markup), Wait);
+        Assert.Equal(["Viewer"], StoredUser(3).Roles);
+
+        page = UserDetail(4);
+        Click(page, "Edit");
+        page.InvokeAsync(() => page.FindComponents<MudSwitch<bool?>>()[1].Find("input").Change(true));
+        page.InvokeAsync(() => Input(page, "Email").Change("admin@example.com"));
+        page.InvokeAsync(() => page.FindAll(".mud-tab").First(t => t.TextContent.Trim() == "Permissions").Click());
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindComponents<AllowedRegionsSelect>()), Wait);
+        var regions = page.FindComponent<AllowedRegionsSelect>().FindComponent<MudSelect<ListRegionResponse>>();
+        page.InvokeAsync(() => regions.Instance.SelectedValuesChanged.InvokeAsync([new ListRegionResponse { Id = 1 }]));
+        roles = page.FindComponent<AllowedRolesSelect>().FindComponent<MudSelect<ListRolesResponse>>();
+        page.InvokeAsync(() => roles.Instance.SelectedValuesChanged.InvokeAsync([new ListRolesResponse { Id = "rol_viewer", Name = "Viewer" }]));
+        Click(page, "Save Changes");
+        page.WaitForAssertion(() => Assert.Contains("admin@example.com is already used", page.Markup), Wait);
+        Assert.False(StoredUser(4).AccessWeb);
     }
 
     [Fact]
@@ -166,6 +207,25 @@ public class AdminUsersRolesTests : AppTestContext
 
         var unknown = RenderInLayout<Roles.Detail>(("Id", "rol_none"));
         unknown.WaitForAssertion(() => Assert.Contains("Role not found", unknown.Markup), Wait);
+    }
+
+    [Fact]
+    public void RolesRefuseATakenOrMissingName()
+    {
+        var page = RenderInLayout<Roles.List>();
+        page.WaitForAssertion(() => Assert.Equal(3, Rows(page).Count), Wait);
+        Click(page, "Add Role");
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".mud-dialog")), Wait);
+        page.InvokeAsync(() => Input(page, "Role Name").Change("viewer"));
+        Click(page, "Submit");
+        page.WaitForAssertion(() => Assert.Contains("Role Failed to Add", page.Markup), Wait);
+        lock (Store) Assert.Equal(3, Store.Roles.Count);
+
+        var detail = RenderInLayout<Roles.Detail>(("Id", "rol_hotel"));
+        Click(detail, "Edit");
+        detail.InvokeAsync(() => Input(detail, "Name").Change(""));
+        detail.WaitForAssertion(() => Assert.True(detail.FindAll("button").Single(b => b.TextContent.Trim() == "Save Changes").HasAttribute("disabled")), Wait);
+        Assert.Contains("Name is required!", detail.Markup);
     }
 
     [Fact]

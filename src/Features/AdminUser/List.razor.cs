@@ -18,7 +18,7 @@ namespace AdminSite.Features.AdminUser
         private List<Common.Contracts.AdminUsers.ListAdminUserResponse> _users = [];
         private int rowsPerPage = 10;
         private string _searchString = "";
-        private IEnumerable<ListRolesResponse> _roles = [];
+        private List<ListRolesResponse> _roles = [];
 
         private CancellationTokenSource _cts = new();
 
