@@ -36,12 +36,23 @@ public class AdminUsersRolesTests : AppTestContext
     }
 
     [Fact]
-    public void UserListSearchesAndFiltersStoredUsers()
+    public void UserListPagesSearchesAndFiltersStoredUsers()
     {
+        lock (Store)
+        {
+            for (var id = 20; id < 30; id++)
+            {
+                Store.Users.Add(new Backend.User { Id = id, Discriminator = "AdminUser", FirstName = "Temp", Surname = $"Staff {id}", AccessLH = true, Enabled = true, CustomerId = 60 });
+            }
+        }
         var page = RenderInLayout<AdminUsers.List>();
-        page.WaitForAssertion(() => Assert.Equal(3, Rows(page).Count), Wait);
+        page.WaitForAssertion(() => Assert.Equal(10, Rows(page).Count), Wait);
         Assert.Contains("Alex Admin", Rows(page)[0]);
         Assert.Equal("adminuser/2", page.Find(".mud-table-body a").GetAttribute("href"));
+        Assert.Contains("1-10 of 13", page.Find(".mud-table-pagination").TextContent);
+        page.InvokeAsync(() => page.FindAll(".mud-table-pagination-actions button")[2].Click());
+        page.WaitForAssertion(() => Assert.Equal(3, Rows(page).Count), Wait);
+        Assert.Contains("Temp Staff 29", Rows(page)[2]);
 
         page.InvokeAsync(() => page.Find(".mud-toolbar input").Input("viewer"));
         page.InvokeAsync(() => page.Find(".mud-toolbar input").KeyDown("Enter"));
@@ -50,7 +61,7 @@ public class AdminUsersRolesTests : AppTestContext
         page.InvokeAsync(() => page.Find(".mud-toolbar input").Input(""));
         page.InvokeAsync(() => page.FindAll(".mud-toggle-item").Where(t => t.TextContent.Contains("True")).ElementAt(2).Click());
         page.WaitForAssertion(() => Assert.Equal(2, Rows(page).Count), Wait);
-        Assert.DoesNotContain(Rows(page), r => r.Contains("Sam Staff"));
+        Assert.All(Rows(page), r => Assert.Contains("@example.com", r));
     }
 
     [Fact]
