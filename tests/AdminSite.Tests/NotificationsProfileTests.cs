@@ -9,7 +9,6 @@ using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using Notifications = AdminSite.Features.Notifications;
 using Store = Backend.Store;
-
 using static AdminSite.Tests.PageActions;
 
 namespace AdminSite.Tests;
