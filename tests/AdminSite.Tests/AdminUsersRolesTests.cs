@@ -7,17 +7,12 @@ using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using AdminUsers = AdminSite.Features.AdminUser;
 using Roles = AdminSite.Features.Roles;
-using Store = Backend.Store;
 using static AdminSite.Tests.PageActions;
 
 namespace AdminSite.Tests;
 
 public class AdminUsersRolesTests : AppTestContext
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
-    private Store Store => Backend.Services.GetRequiredService<Store>();
-
     private Backend.User StoredUser(int id)
     {
         lock (Store) return Store.Users.Single(u => u.Id == id);
@@ -259,15 +254,6 @@ public class AdminUsersRolesTests : AppTestContext
 /// <summary>What a user does on a rendered page: click, type, pick from an autocomplete.</summary>
 public static class PageActions
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
-    public static void Click(IRenderedComponent<MainLayout> page, string text)
-    {
-        IElement? element = null;
-        page.WaitForAssertion(() => element = page.FindAll("button:not([disabled])").First(b => b.TextContent.Trim() == text), Wait);
-        page.InvokeAsync(() => element!.Click());
-    }
-
     public static IElement Input(IRenderedComponent<MainLayout> page, string label) =>
         page.FindAll(".mud-input-control").First(c => c.QuerySelector("label")?.TextContent.Trim() == label).QuerySelector("input")!;
 
@@ -279,7 +265,7 @@ public static class PageActions
     {
         page.InvokeAsync(() => page.Find(".mud-autocomplete input").Focus());
         page.InvokeAsync(() => page.Find(".mud-autocomplete input").Input(search));
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".mud-popover-open .mud-list-item"), i => i.TextContent.Contains(item)), Wait);
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".mud-popover-open .mud-list-item"), i => i.TextContent.Contains(item)), AppTestContext.Wait);
         page.InvokeAsync(() => page.FindAll(".mud-popover-open .mud-list-item").First(i => i.TextContent.Contains(item)).Click());
     }
 }

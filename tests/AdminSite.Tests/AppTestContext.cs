@@ -34,6 +34,11 @@ public abstract class AppTestContext : BunitContext
 
     protected BunitAuthorizationContext Auth { get; }
 
+    /// <summary>How long a test waits for the page to show what it expects.</summary>
+    public static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+    protected global::Backend.Store Store => Backend.Services.GetRequiredService<global::Backend.Store>();
+
     protected AppTestContext()
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
@@ -71,6 +76,15 @@ public abstract class AppTestContext : BunitContext
             }
             builder.CloseComponent();
         }));
+    }
+
+    /// <summary>Clicks the enabled button or open menu item with the text, once the page shows it.</summary>
+    protected static void Click(IRenderedComponent<MainLayout> page, string text)
+    {
+        // The form's validity (and so a Save button's state) settles after the render.
+        const string clickable = "button:not([disabled]), .mud-popover-open .mud-list-item";
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll(clickable), b => b.TextContent.Trim() == text), Wait);
+        page.InvokeAsync(() => page.FindAll(clickable).First(b => b.TextContent.Trim() == text).Click()).GetAwaiter().GetResult();
     }
 
     protected T Get<T>() where T : notnull => Services.GetRequiredService<T>();

@@ -9,7 +9,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using MudExtensions;
-using Store = Backend.Store;
+using static AdminSite.Tests.PageActions;
 
 namespace AdminSite.Tests;
 
@@ -22,20 +22,9 @@ public class BillingWorkflowsTests : AppTestContext
         Services.AddHttpClient(ElsaBackendClient.HttpClientName).ConfigurePrimaryHttpMessageHandler(() => Backend.Server.CreateHandler());
     }
 
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
-    private Store Store => Backend.Services.GetRequiredService<Store>();
-
     private PreBillingSummaryStatus StatusOf(int id)
     {
         lock (Store) return Store.PreBillingSummaries.Single(p => p.Id == id).StatusCode;
-    }
-
-    private static void Click(IRenderedComponent<MainLayout> page, string text)
-    {
-        IElement? element = null;
-        page.WaitForAssertion(() => element = page.FindAll("button, .mud-popover-open .mud-list-item").First(b => b.TextContent.Trim() == text), Wait);
-        element!.Click();
     }
 
     private static void Answer(IRenderedComponent<MainLayout> page, string text)
@@ -43,9 +32,6 @@ public class BillingWorkflowsTests : AppTestContext
         page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".mud-dialog")), Wait);
         page.FindAll(".mud-dialog button").First(b => b.TextContent.Trim() == text).Click();
     }
-
-    private static List<string> Rows(IRenderedComponent<MainLayout> page) =>
-        page.FindAll(".mud-table-body tr.mud-table-row").Select(r => r.TextContent).ToList();
 
     private IRenderedComponent<MainLayout> List()
     {

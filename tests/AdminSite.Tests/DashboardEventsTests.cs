@@ -10,7 +10,6 @@ using Common.Core.Models;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using MudExtensions;
-using Store = Backend.Store;
 using Adjustments = AdminSite.Features.Adjustments.Detail;
 using EventDetail = AdminSite.Features.Events.Detail;
 using EventList = AdminSite.Features.Events.List;
@@ -19,22 +18,11 @@ namespace AdminSite.Tests;
 
 public class DashboardEventsTests : AppTestContext
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
-    private Store Store => Backend.Services.GetRequiredService<Store>();
-
     private static string Chart(IRenderedComponent<MainLayout> page, string title) =>
         page.FindAll(".chart-container").Single(c => c.TextContent.Contains(title)).TextContent;
 
     private static List<string> Rows(IRenderedComponent<MainLayout> page) =>
         page.FindAll(".mud-table-body tr.mud-table-row").Select(r => r.TextContent.Squish()).ToList();
-
-    private static void Click(IRenderedComponent<MainLayout> page, string text)
-    {
-        IElement? button = null;
-        page.WaitForAssertion(() => button = page.FindAll("button").First(b => b.TextContent.Trim() == text), Wait);
-        button!.Click();
-    }
 
     private static void Pick(IRenderedComponent<MainLayout> page, IElement input, string search, string item)
     {

@@ -10,17 +10,13 @@ namespace AdminSite.Tests;
 
 public class DevicesTests : AppTestContext
 {
-    private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
-
-    private global::Backend.Store Store => Backend.Services.GetRequiredService<global::Backend.Store>();
-
     private global::Backend.Device StoredDevice(int id) => Store.Devices.Single(d => d.Id == id);
 
     [Fact]
     public void ListShowsEachDeviceWithItsTypeChipAndLink()
     {
         var page = RenderInLayout<List>();
-        page.WaitForAssertion(() => Assert.Equal(9, Rows(page).Count), Timeout);
+        page.WaitForAssertion(() => Assert.Equal(9, Rows(page).Count), Wait);
 
         var hub = Rows(page).Single(r => r.TextContent.Contains("Harbour View Hub"));
         Assert.Contains("HVH", hub.TextContent);
@@ -29,7 +25,7 @@ public class DevicesTests : AppTestContext
         Assert.Contains("MultiSoil", Rows(page).Single(r => r.TextContent.Contains("Harbour View MultiSoil")).TextContent);
 
         page.InvokeAsync(() => Get<AdminSite.Services.IRegionService>().SetCurrentRegionAsync(2));
-        page.WaitForAssertion(() => Assert.Equal(["Parkland Hub", "Coastal Hub", "Parkland Compact"], Names(page)), Timeout);
+        page.WaitForAssertion(() => Assert.Equal(["Parkland Hub", "Coastal Hub", "Parkland Compact"], Names(page)), Wait);
     }
 
     [Fact]
@@ -40,29 +36,29 @@ public class DevicesTests : AppTestContext
             Store.Devices.Add(new global::Backend.Device { Id = id, Name = $"Zeta Hub {id}", TypeCode = DeviceType.Linen, RegionId = 1, Location = "ZZZ" });
         }
         var page = RenderInLayout<List>();
-        page.WaitForAssertion(() => Assert.Equal(10, Rows(page).Count), Timeout);
+        page.WaitForAssertion(() => Assert.Equal(10, Rows(page).Count), Wait);
         Assert.Contains("1-10 of 12", page.Find(".mud-table-pagination").TextContent);
 
         page.InvokeAsync(() => page.Find(".sortable-column-header").Click());
-        page.WaitForAssertion(() => Assert.Equal("Coastal Hub", Names(page)[0]), Timeout);
+        page.WaitForAssertion(() => Assert.Equal("Coastal Hub", Names(page)[0]), Wait);
         page.InvokeAsync(() => page.Find(".sortable-column-header").Click());
-        page.WaitForAssertion(() => Assert.Equal("Zeta Hub 12", Names(page)[0]), Timeout);
+        page.WaitForAssertion(() => Assert.Equal("Zeta Hub 12", Names(page)[0]), Wait);
 
         page.InvokeAsync(() => page.FindAll(".mud-table-pagination-actions button")[2].Click());
-        page.WaitForAssertion(() => Assert.Equal(["Harbour Compact", "Coastal Hub"], Names(page)), Timeout);
+        page.WaitForAssertion(() => Assert.Equal(["Harbour Compact", "Coastal Hub"], Names(page)), Wait);
         Assert.Contains("11-12 of 12", page.Find(".mud-table-pagination").TextContent);
 
         var search = page.Find(".mud-toolbar input");
         search.Input("harbour");
         page.InvokeAsync(() => page.Find(".mud-toolbar input").KeyDown("Enter"));
-        page.WaitForAssertion(() => Assert.Equal(["Harbour View MultiSoil", "Harbour View Hub", "Harbour Compact"], Names(page)), Timeout);
+        page.WaitForAssertion(() => Assert.Equal(["Harbour View MultiSoil", "Harbour View Hub", "Harbour Compact"], Names(page)), Wait);
     }
 
     [Fact]
     public void UnknownDeviceSaysItDoesNotExist()
     {
         var page = RenderInLayout<Detail>(("Id", "99"));
-        page.WaitForAssertion(() => Assert.Contains("Device does not exist", page.Markup), Timeout);
+        page.WaitForAssertion(() => Assert.Contains("Device does not exist", page.Markup), Wait);
     }
 
     [Fact]
@@ -117,7 +113,7 @@ public class DevicesTests : AppTestContext
         Assert.Equal("main Running 2.3.1", string.Join(" ", page.FindAll(".mud-table-body td").Select(td => td.TextContent.Trim())));
 
         page.InvokeAsync(() => page.Find(".mud-tabs-panels button").Click());
-        page.WaitForAssertion(() => Assert.Contains("Copied to clipboard successfully.", page.Markup), Timeout);
+        page.WaitForAssertion(() => Assert.Contains("Copied to clipboard successfully.", page.Markup), Wait);
         Assert.Equal("fleet/multisoil", JSInterop.Invocations["navigator.clipboard.writeText"].Single().Arguments[0]);
     }
 
@@ -131,7 +127,7 @@ public class DevicesTests : AppTestContext
         Assert.Contains("Power cut reported", page.Find("textarea").TextContent);
 
         page.InvokeAsync(() => page.Find(".mud-tabs-panels button").Click());
-        page.WaitForAssertion(() => Assert.Contains("Nothing to copy to clipboard.", page.Markup), Timeout);
+        page.WaitForAssertion(() => Assert.Contains("Nothing to copy to clipboard.", page.Markup), Wait);
         Assert.Empty(JSInterop.Invocations["navigator.clipboard.writeText"]);
     }
 
@@ -140,7 +136,7 @@ public class DevicesTests : AppTestContext
     {
         StoredDevice(8).FleetStatusData = null;
         var page = RenderInLayout<Detail>(("Id", "8"));
-        page.WaitForAssertion(() => Assert.Contains("Device does not exist", page.Markup), Timeout);
+        page.WaitForAssertion(() => Assert.Contains("Device does not exist", page.Markup), Wait);
     }
 
     [Fact]
@@ -148,7 +144,7 @@ public class DevicesTests : AppTestContext
     {
         var page = Detail(6);
         OpenTab(page, "Recent Events");
-        page.WaitForAssertion(() => Assert.Equal(3, page.FindAll(".mud-treeview-item-content").Count(i => i.TextContent.Contains("Coastal Hub - (CRT) Coastal Retreat"))), Timeout);
+        page.WaitForAssertion(() => Assert.Equal(3, page.FindAll(".mud-treeview-item-content").Count(i => i.TextContent.Contains("Coastal Hub - (CRT) Coastal Retreat"))), Wait);
         Assert.Contains("No recent events", OpenTab(Detail(4), "Recent Events").Markup);
     }
 
@@ -164,9 +160,9 @@ public class DevicesTests : AppTestContext
         page.InvokeAsync(() => Input(page, "Phone Number").Change("03 9999 0001"));
         Click(page, "Save Changes");
 
-        page.WaitForAssertion(() => Assert.Contains("Portal updated successfully.", page.Markup), Timeout);
+        page.WaitForAssertion(() => Assert.Contains("Portal updated successfully.", page.Markup), Wait);
         Assert.Equal(("Harbour View North", "03 9999 0001"), (StoredDevice(1).Name, StoredDevice(1).Phone));
-        page.WaitForAssertion(() => Assert.Equal("Edit", page.Find(".mud-card-actions button").TextContent.Trim()), Timeout);
+        page.WaitForAssertion(() => Assert.Equal("Edit", page.Find(".mud-card-actions button").TextContent.Trim()), Wait);
         Assert.Equal("Harbour View North", Detail(1).Find("h5").TextContent);
     }
 
@@ -179,17 +175,17 @@ public class DevicesTests : AppTestContext
         page.InvokeAsync(() => Input(page, "GPS Latitude").Change("-120"));
         Click(page, "Save Changes");
 
-        page.WaitForAssertion(() => Assert.Contains("Name is required", page.Markup), Timeout);
+        page.WaitForAssertion(() => Assert.Contains("Name is required", page.Markup), Wait);
         Assert.Contains("Latitude must be between -90 and 90", page.Markup);
         Assert.Equal("Harbour View Hub", StoredDevice(1).Name);
-        page.WaitForAssertion(() => Assert.Equal("Harbour View Hub", Input(page, "Portal Name").GetAttribute("value")), Timeout);
+        page.WaitForAssertion(() => Assert.Equal("Harbour View Hub", Input(page, "Portal Name").GetAttribute("value")), Wait);
     }
 
     [Fact]
     public void LinenStationSettingsEditAntennasAndSave()
     {
         var page = OpenTab(Detail(5), "Device Settings");
-        page.WaitForAssertion(() => Assert.Equal("Riverside Station", Input(page, "Device Name").GetAttribute("value")), Timeout);
+        page.WaitForAssertion(() => Assert.Equal("Riverside Station", Input(page, "Device Name").GetAttribute("value")), Wait);
         Assert.Equal("30", Input(page, "Door Timeout").GetAttribute("value"));
         Assert.Equal(["Rfid Antenna 1", "Rfid Antenna 2"], AntennaHeaders(page));
         Assert.Empty(page.FindAll("button").Where(b => b.TextContent.Contains("Add Antenna")));
@@ -197,35 +193,35 @@ public class DevicesTests : AppTestContext
         Click(page, "Edit");
         page.InvokeAsync(() => Input(page, "Door Timeout").Change("45"));
         Click(page, "Add Antenna");
-        page.WaitForAssertion(() => Assert.Equal(3, AntennaHeaders(page).Count), Timeout);
+        page.WaitForAssertion(() => Assert.Equal(3, AntennaHeaders(page).Count), Wait);
         page.InvokeAsync(() => page.FindAll(".mud-card-header").First(h => h.TextContent.Contains("Rfid Antenna 2")).QuerySelector("button")!.Click());
-        page.WaitForAssertion(() => Assert.Equal(2, AntennaHeaders(page).Count), Timeout);
+        page.WaitForAssertion(() => Assert.Equal(2, AntennaHeaders(page).Count), Wait);
         Assert.Null(page.FindAll(".mud-card-header").First(h => h.TextContent.Contains("Rfid Antenna 1")).QuerySelector("button"));
         Click(page, "Save Changes");
 
-        page.WaitForAssertion(() => Assert.Contains("Portal updated successfully.", page.Markup), Timeout);
+        page.WaitForAssertion(() => Assert.Contains("Portal updated successfully.", page.Markup), Wait);
         var saved = JsonSerializer.Deserialize<LinenStationAppSettings>(StoredDevice(5).SettingsData!)!.AppSettings!;
         Assert.Equal(45, saved.MoxaSettings.DoorTimeout);
         Assert.Equal([1, 0], saved.RfidSettings.Antennas.Select(a => a.PortNumber));
         var reread = OpenTab(Detail(5), "Device Settings");
-        reread.WaitForAssertion(() => Assert.Equal("45", Input(reread, "Door Timeout").GetAttribute("value")), Timeout);
+        reread.WaitForAssertion(() => Assert.Equal("45", Input(reread, "Door Timeout").GetAttribute("value")), Wait);
     }
 
     [Fact]
     public void MultiSoilSettingsEditAndSave()
     {
         var page = OpenTab(Detail(4), "Device Settings");
-        page.WaitForAssertion(() => Assert.Equal("http://192.168.10.5:9095", Input(page, "Grpc Address").GetAttribute("value")), Timeout);
+        page.WaitForAssertion(() => Assert.Equal("http://192.168.10.5:9095", Input(page, "Grpc Address").GetAttribute("value")), Wait);
 
         Click(page, "Edit");
         page.InvokeAsync(() => Input(page, "Update Frequency Minutes").Change("30"));
         page.InvokeAsync(() => Input(page, "Default").Change("Debug"));
         Click(page, "Save Changes");
 
-        page.WaitForAssertion(() => Assert.Contains("Portal updated successfully.", page.Markup), Timeout);
+        page.WaitForAssertion(() => Assert.Contains("Portal updated successfully.", page.Markup), Wait);
         var saved = JsonSerializer.Deserialize<MultiSoilAppSettings>(StoredDevice(4).SettingsData!)!;
         Assert.Equal((30, "Debug"), (saved.AppSettings!.UpdateFrequencyMinutes, saved.Logging.LogLevel!.Default));
-        page.WaitForAssertion(() => Assert.True(Input(page, "Default").HasAttribute("readonly")), Timeout);
+        page.WaitForAssertion(() => Assert.True(Input(page, "Default").HasAttribute("readonly")), Wait);
     }
 
     [Fact]
@@ -234,11 +230,11 @@ public class DevicesTests : AppTestContext
         foreach (var id in new[] { 4, 5 })
         {
             var page = OpenTab(Detail(id), "Device Settings");
-            page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".mud-card-actions button")), Timeout);
+            page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".mud-card-actions button")), Wait);
             Click(page, "Edit");
             Store.Devices.Remove(StoredDevice(id));
             Click(page, "Save Changes");
-            page.WaitForAssertion(() => Assert.Contains("Failed to update Portal details.", page.Markup), Timeout);
+            page.WaitForAssertion(() => Assert.Contains("Failed to update Portal details.", page.Markup), Wait);
         }
     }
 
@@ -249,7 +245,7 @@ public class DevicesTests : AppTestContext
         foreach (var id in new[] { 1, 4, 5 })
         {
             var page = OpenTab(Detail(id), "Device Settings");
-            page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".mud-tabs-panels input[type=text]")), Timeout);
+            page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll(".mud-tabs-panels input[type=text]")), Wait);
             Assert.All(page.FindAll(".mud-tabs-panels input[type=text]"), i => Assert.True(i.HasAttribute("readonly")));
             Assert.Empty(page.FindAll(".mud-tabs-panels button").Where(b => b.TextContent.Trim() is "Edit" or "Save Changes"));
         }
@@ -258,19 +254,16 @@ public class DevicesTests : AppTestContext
     private IRenderedComponent<MainLayout> Detail(int id)
     {
         var page = RenderInLayout<Detail>(("Id", id.ToString()));
-        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".mud-skeleton")), Timeout);
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".mud-skeleton")), Wait);
         return page;
     }
 
     private static IRenderedComponent<MainLayout> OpenTab(IRenderedComponent<MainLayout> page, string title)
     {
         page.InvokeAsync(() => page.FindAll(".mud-tab").First(t => t.TextContent.Trim() == title).Click());
-        page.WaitForAssertion(() => Assert.Equal(title, page.Find(".mud-tab-active").TextContent.Trim()), Timeout);
+        page.WaitForAssertion(() => Assert.Equal(title, page.Find(".mud-tab-active").TextContent.Trim()), Wait);
         return page;
     }
-
-    private static void Click(IRenderedComponent<MainLayout> page, string text) =>
-        page.InvokeAsync(() => page.FindAll("button").First(b => b.TextContent.Trim() == text).Click());
 
     private static IElement Input(IRenderedComponent<MainLayout> page, string label) =>
         page.FindAll(".mud-input-control").First(c => c.QuerySelector("label")?.TextContent == label).QuerySelector("input")!;

@@ -8,15 +8,12 @@ using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using Notifications = AdminSite.Features.Notifications;
-using Store = Backend.Store;
 using static AdminSite.Tests.PageActions;
 
 namespace AdminSite.Tests;
 
 public class NotificationsProfileTests : AppTestContext
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
     public NotificationsProfileTests()
     {
         // The profile routes name the caller by the bearer token, as the app's token handler sends it.
@@ -27,8 +24,6 @@ public class NotificationsProfileTests : AppTestContext
             return new LinenHubApiClient(client);
         });
     }
-
-    private Store Store => Backend.Services.GetRequiredService<Store>();
 
     private global::Backend.Notification? StoredNotification(string name)
     {

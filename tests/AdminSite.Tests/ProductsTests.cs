@@ -4,16 +4,11 @@ using AdminSite.Shared;
 using AngleSharp.Dom;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
-using Store = Backend.Store;
 
 namespace AdminSite.Tests;
 
 public class ProductsTests : AppTestContext
 {
-    private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-
-    private Store Store => Backend.Services.GetRequiredService<Store>();
-
     private static List<string> Rows(IRenderedComponent<MainLayout> page) =>
         page.FindAll(".mud-table-body tr.mud-table-row").Select(r => r.TextContent.Squish()).ToList();
 

@@ -11,8 +11,6 @@ namespace AdminSite.Tests;
 
 public class ReportsTests : AppTestContext
 {
-    private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
-
     private readonly BunitJSModuleInterop _download;
 
     public ReportsTests()
@@ -25,9 +23,9 @@ public class ReportsTests : AppTestContext
     public void StockReconciliationRunsForTheChosenPortalAndSavesTheCsv()
     {
         var page = Reports("Stock Reconciliation");
-        page.WaitForAssertion(() => Assert.Contains("Harbour View Hub", page.Find(".mud-tabs-panels").TextContent), Timeout);
+        page.WaitForAssertion(() => Assert.Contains("Harbour View Hub", page.Find(".mud-tabs-panels").TextContent), Wait);
         Click(page, "Run Report");
-        page.WaitForAssertion(() => Assert.Equal(7, Rows(page).Count), Timeout);
+        page.WaitForAssertion(() => Assert.Equal(7, Rows(page).Count), Wait);
         Assert.Contains("Inventory", Rows(page)[0].TextContent);
         Assert.Contains("Discrepancy", Rows(page)[1].TextContent);
         Assert.Equal(["Date", "Type", "BT-01", "HT-01", "QS-01", "KS-01", "PC-01", "BM-01"], page.FindAll("thead th").Select(h => h.TextContent.Trim()));
@@ -41,17 +39,17 @@ public class ReportsTests : AppTestContext
     {
         var page = Reports("Stock Movement");
         Click(page, "Run Report");
-        page.WaitForAssertion(() => Assert.Equal(5, Rows(page).Count), Timeout);
+        page.WaitForAssertion(() => Assert.Equal(5, Rows(page).Count), Wait);
 
         Choose(page, "Billing Region", "Albury");
         Click(page, "Run Report");
-        page.WaitForAssertion(() => Assert.Equal(["Riverside Suites"], Names(page)), Timeout);
+        page.WaitForAssertion(() => Assert.Equal(["Riverside Suites"], Names(page)), Wait);
 
         Choose(page, "Billing Region", "Melbourne");
         ChooseCustomer(page, "Harbour", "Harbour View Hotel");
         page.InvokeAsync(() => page.Find(".mud-switch input").Change(true));
         Click(page, "Run Report");
-        page.WaitForAssertion(() => Assert.Equal(7, Rows(page).Count), Timeout);
+        page.WaitForAssertion(() => Assert.Equal(7, Rows(page).Count), Wait);
         Assert.All(Rows(page), r => Assert.Contains("Harbour View Hotel", r.TextContent));
 
         Click(page, "Save Report");
@@ -64,10 +62,10 @@ public class ReportsTests : AppTestContext
         var page = Reports("Audit Log");
         ChooseCustomer(page, "Trop", "Tropic Lodge");
         page.InvokeAsync(() => Get<IRegionService>().SetCurrentRegionAsync(2));
-        page.WaitForAssertion(() => Assert.Contains("Parkland Hub", page.Find(".mud-tabs-panels").TextContent), Timeout);
+        page.WaitForAssertion(() => Assert.Contains("Parkland Hub", page.Find(".mud-tabs-panels").TextContent), Wait);
         ChooseCustomer(page, "Park", "Parkland Motel");
         Click(page, "Run Report");
-        page.WaitForAssertion(() => Assert.NotEmpty(Rows(page)), Timeout);
+        page.WaitForAssertion(() => Assert.NotEmpty(Rows(page)), Wait);
         Assert.All(Rows(page), r => Assert.Contains("Parkland Motel", r.TextContent));
 
         Click(page, "Save CSV");
@@ -89,22 +87,22 @@ public class ReportsTests : AppTestContext
         var past = DateTime.Today.AddYears(-1);
         page.InvokeAsync(() => page.FindComponent<MudDateRangePicker>().Instance.DateRangeChanged.InvokeAsync(new DateRange(past, past.AddDays(1))));
         Click(page, "Save Report");
-        page.WaitForAssertion(() => Assert.Contains("No data found", page.Markup), Timeout);
+        page.WaitForAssertion(() => Assert.Contains("No data found", page.Markup), Wait);
     }
 
     private IRenderedComponent<MainLayout> Reports(string tab)
     {
         var page = RenderInLayout<Details>();
-        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".mud-tab"), t => t.TextContent.Trim() == tab), Timeout);
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll(".mud-tab"), t => t.TextContent.Trim() == tab), Wait);
         page.InvokeAsync(() => page.FindAll(".mud-tab").First(t => t.TextContent.Trim() == tab).Click());
-        page.WaitForAssertion(() => Assert.Equal(tab, page.Find(".mud-tab-active").TextContent.Trim()), Timeout);
+        page.WaitForAssertion(() => Assert.Equal(tab, page.Find(".mud-tab-active").TextContent.Trim()), Wait);
         return page;
     }
 
     /// <summary>The saved file as "name [content type ]text"; the default content type is left out.</summary>
     private string Downloaded(IRenderedComponent<MainLayout> page)
     {
-        page.WaitForAssertion(() => Assert.Single(_download.Invocations["downloadFile"]), Timeout);
+        page.WaitForAssertion(() => Assert.Single(_download.Invocations["downloadFile"]), Wait);
         var arguments = _download.Invocations["downloadFile"].Single().Arguments;
         var type = (string)arguments[2]! == "application/octet-stream" ? "" : arguments[2] + " ";
         return $"{arguments[0]} {type}{Encoding.UTF8.GetString((byte[])arguments[1]!).TrimStart('\uFEFF')}";
@@ -112,9 +110,9 @@ public class ReportsTests : AppTestContext
 
     private static void ChooseCustomer(IRenderedComponent<MainLayout> page, string search, string item)
     {
-        page.WaitForAssertion(() => Assert.NotNull(page.Find(".mud-autocomplete input")), Timeout);
+        page.WaitForAssertion(() => Assert.NotNull(page.Find(".mud-autocomplete input")), Wait);
         page.InvokeAsync(() => page.Find(".mud-autocomplete input").Input(search));
         PickItem(page, item);
-        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".mud-popover-open .mud-list-item")), Timeout);
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".mud-popover-open .mud-list-item")), Wait);
     }
 }
