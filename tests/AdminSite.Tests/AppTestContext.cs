@@ -78,6 +78,15 @@ public abstract class AppTestContext : BunitContext
         }));
     }
 
+    /// <summary>Opens the address in the app's own router, with its layout and sign-in checks, as the browser does.</summary>
+    protected IRenderedComponent<MainLayout> RenderRoute(string uri)
+    {
+        Get<NavigationManager>().NavigateTo(uri);
+        var app = Render<App>();
+        app.WaitForAssertion(() => app.FindComponent<MainLayout>(), Wait);
+        return app.FindComponent<MainLayout>();
+    }
+
     /// <summary>Clicks the enabled button or open menu item with the text, once the page shows it.</summary>
     protected static void Click(IRenderedComponent<MainLayout> page, string text)
     {

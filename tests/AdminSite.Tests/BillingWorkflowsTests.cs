@@ -174,6 +174,16 @@ public class BillingWorkflowsTests : AppTestContext
     }
 
     [Fact]
+    public void MakeAdjustmentsOpensTheAdjustmentsPageForTheSummarysCustomerAndStartDate()
+    {
+        var link = Detail(2).FindAll("a").Single(a => a.TextContent.Trim() == "Make Adjustments").GetAttribute("href")!;
+
+        var page = RenderRoute(link);
+        page.WaitForAssertion(() => Assert.Equal("Harbour View Hotel", page.Find(".mud-autocomplete input").GetAttribute("value")), Wait);
+        Assert.Equal(DateTime.Today.AddDays(-6).ToString("d"), page.Find(".mud-picker input").GetAttribute("value"));
+    }
+
+    [Fact]
     public void ApprovingOnTheDetailRecordsAWorkflowInstanceThatTheInstancePagesShow()
     {
         var page = Detail(2);

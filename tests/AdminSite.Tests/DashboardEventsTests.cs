@@ -7,10 +7,10 @@ using AdminSite.Shared;
 using AngleSharp.Dom;
 using Common.Contracts.Customers;
 using Common.Core.Models;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using MudExtensions;
-using Adjustments = AdminSite.Features.Adjustments.Detail;
 using EventDetail = AdminSite.Features.Events.Detail;
 using EventList = AdminSite.Features.Events.List;
 
@@ -104,7 +104,7 @@ public class DashboardEventsTests : AppTestContext
     public void AdjustmentIsSavedAsAnEventAtTheRoutesDateAndTime()
     {
         var at = DateTime.Today.AddDays(-1).AddHours(10.5);
-        var page = RenderInLayout<Adjustments>(("CustomerId", "1"), ("Date", at.ToString("yyyy-MM-ddTHH:mm")));
+        var page = RenderRoute($"/adjustments/1/{at:yyyy-MM-ddTHH:mm}");
         page.WaitForAssertion(() => Assert.Contains($"Current Adjustment {at}", page.Find(".mud-timeline").TextContent.Squish()), Wait);
         Assert.Equal("Harbour View Hotel", page.Find(".mud-autocomplete input").GetAttribute("value"));
 
@@ -126,7 +126,7 @@ public class DashboardEventsTests : AppTestContext
     public void AdjustmentRejectsMissingOrZeroLinesAndBilledDates()
     {
         var count = Store.Events.Count;
-        var page = RenderInLayout<Adjustments>(("CustomerId", "1"), ("Date", DateTime.Today.AddDays(-1).ToString("yyyy-MM-dd")));
+        var page = RenderRoute($"/adjustments/1/{DateTime.Today.AddDays(-1):yyyy-MM-dd}");
         page.WaitForAssertion(() => Assert.Contains("Current Adjustment", page.Markup), Wait);
         Click(page, "Save");
         page.WaitForAssertion(() => Assert.Contains("No items selected. Please add at least one item.", page.Markup), Wait);
@@ -137,13 +137,7 @@ public class DashboardEventsTests : AppTestContext
         Assert.Equal(count, Store.Events.Count);
 
         // The page follows a new route: an approved pre-billing summary covers a week ago.
-        page.Render(p => p.Add(l => l.Body, body =>
-        {
-            body.OpenComponent<Adjustments>(0);
-            body.AddAttribute(1, "CustomerId", "1");
-            body.AddAttribute(2, "Date", DateTime.Today.AddDays(-8).ToString("yyyy-MM-dd"));
-            body.CloseComponent();
-        }));
+        page.InvokeAsync(() => Get<NavigationManager>().NavigateTo($"/adjustments/1/{DateTime.Today.AddDays(-8):yyyy-MM-dd}"));
         page.WaitForAssertion(() => Assert.Contains("An approved pre-billing summary for the selected date already exists", page.Markup), Wait);
         Assert.True(page.FindAll("button").Single(b => b.TextContent.Trim() == "Save").HasAttribute("disabled"));
     }

@@ -33,7 +33,7 @@ public partial class Detail : LinenHubComponentBase
     private DateTime? DateTime => _time == null ? null : _date?.Add((TimeSpan)_time);
 
     [Parameter]
-    public string? CustomerId { get; set; }
+    public int? CustomerId { get; set; }
 
     [Parameter]
     public string? Date { get; set; }
@@ -102,7 +102,7 @@ public partial class Detail : LinenHubComponentBase
     {
         if (CustomerId != null)
         {
-            var customers = await LinenHubClient.Customers.List(new ListCustomersRequest {Id = int.Parse(CustomerId)});
+            var customers = await LinenHubClient.Customers.List(new ListCustomersRequest {Id = CustomerId});
             if (customers.Data != null)
             {
                 // A lookup with no match still yields a non-null customer, so the editing card is
