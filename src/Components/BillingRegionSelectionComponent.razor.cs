@@ -44,6 +44,9 @@ namespace AdminSite.Components
                 foreach (var billingRegion in BillingRegions)
                 {
                     items.OpenComponent<MudSelectItem<Common.Contracts.BillingRegions.ListBillingRegionResponse>>(9);
+                    // The select looks an item up by the value it first had, so a reloaded list must
+                    // not hand a shown item another region.
+                    items.SetKey(billingRegion);
                     items.AddComponentParameter(10, "Value", billingRegion);
                     items.AddAttribute(11, "ChildContent", (RenderFragment)(text => text.AddContent(12, billingRegion?.Name)));
                     items.CloseComponent();

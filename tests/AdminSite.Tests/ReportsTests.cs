@@ -1,4 +1,5 @@
 using System.Text;
+using AdminSite.Components;
 using AdminSite.Features.Reports;
 using AdminSite.Services;
 using AdminSite.Shared;
@@ -88,6 +89,22 @@ public class ReportsTests : AppTestContext
         page.InvokeAsync(() => page.FindComponent<MudDateRangePicker>().Instance.DateRangeChanged.InvokeAsync(new DateRange(past, past.AddDays(1))));
         Click(page, "Save Report");
         page.WaitForAssertion(() => Assert.Contains("No data found", page.Markup), Wait);
+    }
+
+    [Fact]
+    public void BillingRegionFieldShowsTheChosenBillingRegionAfterTheRegionChanges()
+    {
+        var page = Reports("Stock Movement");
+        Choose(page, "Billing Region", "Cairns");
+
+        page.InvokeAsync(() => Get<IRegionService>().SetCurrentRegionAsync(1));
+        page.WaitForAssertion(() => Assert.Equal(3, page.FindComponent<BillingRegionSelectionComponent>().Instance.BillingRegions.Count), Wait);
+        page.WaitForAssertion(() =>
+        {
+            // The field shows its text box, or, in its place, the chosen item as the list draws it.
+            var field = page.FindAll(".mud-input-control.mud-select").First(c => c.QuerySelector("label")?.TextContent == "Billing Region");
+            Assert.Equal("Cairns", field.QuerySelector("input[type=text]")?.GetAttribute("value") ?? field.QuerySelector("div.mud-input-slot")!.TextContent.Trim());
+        }, Wait);
     }
 
     private IRenderedComponent<MainLayout> Reports(string tab)
