@@ -18,7 +18,7 @@ public static class ApiCustomers
 
         api.MapGet("/billingregions", (HttpContext c, Store s) => Http.Run(s, () => ListBillingRegions(s, Http.Query<ListBillingRegionRequest>(c))));
 
-        api.MapGet("/customers", (HttpContext c, Store s) => Http.Run(s, () => ListCustomers(s, Http.Query<ListCustomersRequest>(c))));
+        api.MapGet("/customers", (HttpContext c, Store s) => Http.Run(s, () => ListCustomers(s, Http.Query<ListCustomersRequest>(c), c)));
         api.MapGet("/customers/{id}", (HttpContext c, Store s) => Http.Run(s, () => GetCustomer(s, Http.Query<GetCustomerRequest>(c))));
         api.MapPost("/customers", (CreateCustomerRequest r, Store s) => Http.Run(s, () => CreateCustomer(s, r)));
         api.MapPut("/customers/{id}", (HttpContext c, UpdateCustomerRequest r, Store s) => Http.Run(s, () => UpdateCustomer(s, Http.Route(r, c))));
@@ -39,13 +39,14 @@ public static class ApiCustomers
             .Select(b => new ListBillingRegionResponse { Id = b.Id, Name = b.Name }),
         null, false, b => b.Name, 1, 0);
 
-    static PagedResponse<ListCustomersResponse> ListCustomers(Store s, ListCustomersRequest r)
+    static PagedResponse<ListCustomersResponse> ListCustomers(Store s, ListCustomersRequest r, HttpContext context)
     {
+        var inRegion = Http.InRegion(context, s, r.RegionId);
         var search = r.SearchString?.Trim();
         var tags = r.Tags.Where(t => !string.IsNullOrWhiteSpace(t)).Select(t => t.Trim()).ToList();
         var rows = s.Customers.Where(c =>
             (r.Id is null || c.Id == r.Id)
-            && (r.RegionId is null || c.RegionId == r.RegionId)
+            && inRegion(c.RegionId)
             && (string.IsNullOrEmpty(search) || Http.Contains(c.Company, search) || Http.Contains(c.CustomerCode, search) || Http.Contains(c.Email, search) || Http.Contains(c.Tag, search))
             && (r.Enabled is null || c.Enabled == r.Enabled)
             && (r.IsStaff is null || c.IsStaff == r.IsStaff)

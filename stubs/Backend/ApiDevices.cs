@@ -13,7 +13,7 @@ public static class ApiDevices
 {
     public static void Map(RouteGroupBuilder api)
     {
-        api.MapGet("/devices", (HttpContext c, Store s) => Http.Run(s, () => List(s, Http.Query<ListDeviceRequest>(c))));
+        api.MapGet("/devices", (HttpContext c, Store s) => Http.Run(s, () => List(s, Http.Query<ListDeviceRequest>(c), c)));
         api.MapGet("/devices/{id}", (HttpContext c, Store s) => Http.Run(s, () => Get(s, Http.Query<GetDeviceRequest>(c))));
         api.MapGet("/devices/{id}/status", (HttpContext c, Store s) => Http.Run(s, () => GetStatus(s, Http.Query<GetDeviceStatusRequest>(c))));
         api.MapGet("/devices/{id}/settings", (HttpContext c, Store s) => Http.Run(s, () => GetSettings(s, Http.Query<GetDeviceSettingsRequest>(c))));
@@ -23,11 +23,12 @@ public static class ApiDevices
 
     public static Device Device(Store s, int id) => s.Devices.FirstOrDefault(x => x.Id == id) ?? throw ApiError.NotFound("Device", id);
 
-    static PagedResponse<ListDeviceResponse> List(Store s, ListDeviceRequest r)
+    static PagedResponse<ListDeviceResponse> List(Store s, ListDeviceRequest r, HttpContext context)
     {
+        var inRegion = Http.InRegion(context, s, r.RegionId);
         var search = r.SearchString?.Trim();
         return Http.Page(s.Devices
-            .Where(d => (r.RegionId is null || d.RegionId == r.RegionId)
+            .Where(d => inRegion(d.RegionId)
                 && (string.IsNullOrEmpty(search) || Http.Contains(d.Name, search) || Http.Contains(d.Location, search) || Http.Contains(d.ComputerName, search)))
             .Select(d => new ListDeviceResponse { Id = d.Id, Name = d.Name, Location = d.Location, TypeCode = (int)d.TypeCode }),
             r.SortBy, r.SortDescending, d => d.Id, r.PageNumber, r.PageSize);

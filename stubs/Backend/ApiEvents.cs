@@ -13,12 +13,12 @@ public static class ApiEvents
 {
     public static void Map(RouteGroupBuilder api)
     {
-        api.MapGet("/events", (HttpContext c, Store s) => Http.Run(s, () => List(s, Http.Query<ListEventSummaryRequest>(c))));
+        api.MapGet("/events", (HttpContext c, Store s) => Http.Run(s, () => List(s, Http.Query<ListEventSummaryRequest>(c), c)));
         api.MapGet("/events/{id}", (HttpContext c, Store s) => Http.Run(s, () => Get(s, Http.Query<GetEventRequest>(c))));
         api.MapPost("/adjustments", (CreateAdjustmentRequest r, Store s) => Http.Run(s, () => CreateAdjustment(s, r)));
         api.MapGet("/dashboard", (HttpContext c, Store s) => Http.Run(s, () => Dashboard(s, Http.Query<GetDashboardRequest>(c))));
 
-        api.MapGet("/prebillingsummaries", (HttpContext c, Store s) => Http.Run(s, () => ListSummaries(s, Http.Query<ListPreBillingSummariesRequest>(c))));
+        api.MapGet("/prebillingsummaries", (HttpContext c, Store s) => Http.Run(s, () => ListSummaries(s, Http.Query<ListPreBillingSummariesRequest>(c), c)));
         api.MapGet("/prebillingsummaries/{id}", (HttpContext c, Store s) => Http.Run(s, () => GetSummary(s, Http.Query<GetPreBillingSummaryRequest>(c))));
         api.MapPatch("/prebillingsummaries/{id}", (HttpContext c, PatchPreBillingSummaryRequest r, Store s) => Http.Run(s, () => PatchSummary(s, Http.Route(r, c))));
         api.MapPost("/prebillingsummaries/bulkapprove", (BulkApprovePreBillingSummaryRequest r, Store s) => Http.Run(s, () => BulkApprove(s, r)));
@@ -50,8 +50,9 @@ public static class ApiEvents
     /// Event types match by movement, so Pickup also finds GoodRead events and so on. Newest first
     /// unless a sort is asked for.
     /// </summary>
-    static PagedResponse<ListEventSummaryResponse> List(Store s, ListEventSummaryRequest r)
+    static PagedResponse<ListEventSummaryResponse> List(Store s, ListEventSummaryRequest r, HttpContext context)
     {
+        var inRegion = Http.InRegion(context, s, r.RegionId);
         var kinds = r.EventTypes?.Select(t => Event.Kind((EventType)t)).ToHashSet();
         var rows = s.Events.Where(e =>
             (r.CustomerId is null || e.CustomerId == r.CustomerId)
@@ -61,7 +62,7 @@ public static class ApiEvents
             && (r.Enabled is null || e.Enabled == r.Enabled)
             && (kinds is not { Count: > 0 } || kinds.Contains(e.Movement))
             && (r.PortalId is null || e.PortalId == r.PortalId)
-            && (r.RegionId is null || e.RegionId == r.RegionId));
+            && inRegion(e.RegionId));
         return Http.Page(rows.Select(e => Summary(s, e)), r.SortBy, r.SortBy is null || r.SortDescending, e => e.TimeStamp, r.PageNumber, r.PageSize);
     }
 
@@ -138,8 +139,9 @@ public static class ApiEvents
     static PreBillingSummary PreBillingSummary(Store s, int id) =>
         s.PreBillingSummaries.FirstOrDefault(x => x.Id == id) ?? throw ApiError.NotFound("Pre-billing summary", id);
 
-    static PagedResponse<ListPreBillingSummariesResponse> ListSummaries(Store s, ListPreBillingSummariesRequest r)
+    static PagedResponse<ListPreBillingSummariesResponse> ListSummaries(Store s, ListPreBillingSummariesRequest r, HttpContext context)
     {
+        var inRegion = Http.InRegion(context, s, r.RegionId);
         var rows = s.PreBillingSummaries.Where(p =>
         {
             var customer = s.Customers.FirstOrDefault(c => c.Id == p.CustomerId);
@@ -152,7 +154,7 @@ public static class ApiEvents
                 && (r.IsEmpty is null || p.LineItems.All(l => l.Quantity == 0) == r.IsEmpty)
                 && (r.FilterStartDate is null || p.StatementDate >= r.FilterStartDate.Value.Date)
                 && (r.FilterEndDate is null || p.StatementDate <= Http.EndOf(r.FilterEndDate.Value))
-                && (r.RegionId is null || customer?.RegionId == r.RegionId);
+                && inRegion(customer?.RegionId);
         });
         return Http.Page(rows.Select(p =>
         {

@@ -15,9 +15,9 @@ public static class ApiReports
     public static void Map(RouteGroupBuilder api)
     {
         api.MapGet("/reports/auditlog", (HttpContext c, Store s) => Http.Run(s, () => AuditLog(s, Http.Query<AuditLogRequest>(c), c)));
-        api.MapGet("/reports/customersinvoiceaccrual", (HttpContext c, Store s) => Http.Run(s, () => Accrual(s, Http.Query<CustomersInvoiceAccrualRequest>(c))));
-        api.MapGet("/reports/stockmovement", (HttpContext c, Store s) => Http.Run(s, () => StockMovement(s, Http.Query<StockMovementRequest>(c), false)));
-        api.MapGet("/reports/stockmovement/detailed", (HttpContext c, Store s) => Http.Run(s, () => StockMovement(s, Http.Query<StockMovementRequest>(c), true)));
+        api.MapGet("/reports/customersinvoiceaccrual", (HttpContext c, Store s) => Http.Run(s, () => Accrual(s, Http.Query<CustomersInvoiceAccrualRequest>(c), c)));
+        api.MapGet("/reports/stockmovement", (HttpContext c, Store s) => Http.Run(s, () => StockMovement(s, Http.Query<StockMovementRequest>(c), false, c)));
+        api.MapGet("/reports/stockmovement/detailed", (HttpContext c, Store s) => Http.Run(s, () => StockMovement(s, Http.Query<StockMovementRequest>(c), true, c)));
         api.MapGet("/reports/stock", (HttpContext c, Store s) => Http.Run(s, () => StockRec(s, Http.Query<StockReportRequest>(c))));
     }
 
@@ -51,6 +51,7 @@ public static class ApiReports
     /// </summary>
     static AuditLogResponse AuditLog(Store s, AuditLogRequest r, HttpContext context)
     {
+        var inRegion = Http.InRegion(context, s, r.RegionId);
         var device = ApiDevices.Device(s, r.PortalId);
         var (from, to) = Range(r.FromDate, r.ToDate, "FromDate", "ToDate");
         var site = s.Customers.FirstOrDefault(c => c.CustomerCode == device.Location);
@@ -65,7 +66,7 @@ public static class ApiReports
                 && (r.CustomerId is null || x.Customer?.Id == r.CustomerId)
                 && (r.AuditCode is null || x.Code == r.AuditCode)
                 && (string.IsNullOrEmpty(r.Description) || Http.Contains(x.Text, r.Description))
-                && (r.RegionId is null || r.RegionId <= 0 || device.RegionId == r.RegionId)
+                && inRegion(device.RegionId)
                 && (r.BillingRegionId is null || x.Customer?.BillingRegionId == r.BillingRegionId)
                 && (r.LogSeverity <= 0 || x.Level <= r.LogSeverity));
         var sorted = (r.SortAsc ? entries.OrderBy(x => x.TimeStamp) : entries.OrderByDescending(x => x.TimeStamp)).ToList();
@@ -93,14 +94,15 @@ public static class ApiReports
 
     /// <summary>
     /// Pickups not yet billed (outside every approved pre-billing summary), per customer and product,
-    /// for the customers of the billing region (staff customers are not billed).
+    /// for the customers of the billing region in the caller's regions (staff customers are not billed).
     /// </summary>
-    static CustomersInvoiceAccrualResponse Accrual(Store s, CustomersInvoiceAccrualRequest r)
+    static CustomersInvoiceAccrualResponse Accrual(Store s, CustomersInvoiceAccrualRequest r, HttpContext context)
     {
+        var inRegion = Http.InRegion(context, s, null);
         var to = Http.EndOf(r.EndDate);
         Http.Check((to < r.StartDate, "EndDate", "The end date is before the start date"));
         var rows = new List<CustomersInvoiceAccrualResponse.AccrualData>();
-        foreach (var customer in s.Customers.Where(c => !c.IsStaff && (r.BillingRegionId is null || c.BillingRegionId == r.BillingRegionId)).OrderBy(c => c.CustomerCode))
+        foreach (var customer in s.Customers.Where(c => !c.IsStaff && inRegion(c.RegionId) && (r.BillingRegionId is null || c.BillingRegionId == r.BillingRegionId)).OrderBy(c => c.CustomerCode))
         {
             var totals = Sum(s, s.Events.Where(e => e.Enabled && e.CustomerId == customer.Id && e.Movement == EventType.Pickup
                 && e.TimeStamp >= r.StartDate && e.TimeStamp <= to && !ApiEvents.Billed(s, customer.Id, e.TimeStamp)));
@@ -121,13 +123,14 @@ public static class ApiReports
     /// Pickups and returns per customer over the period; the detailed report splits them per customer
     /// and day.
     /// </summary>
-    static StockMovementResponse StockMovement(Store s, StockMovementRequest r, bool detailed)
+    static StockMovementResponse StockMovement(Store s, StockMovementRequest r, bool detailed, HttpContext context)
     {
+        var inRegion = Http.InRegion(context, s, r.RegionId);
         var (from, to) = Range(r.StartDate, r.EndDate, "StartDate", "EndDate");
         var events = s.Events.Where(e => e.Enabled && (e.Movement == EventType.Pickup || e.Movement == EventType.Return)
             && e.TimeStamp >= from && e.TimeStamp <= to
             && (r.CustomerId is null || e.CustomerId == r.CustomerId)
-            && (r.RegionId is null || r.RegionId <= 0 || e.RegionId == r.RegionId)
+            && inRegion(e.RegionId)
             && (r.BillingRegionId is null || s.Customers.Any(c => c.Id == e.CustomerId && c.BillingRegionId == r.BillingRegionId)));
         var groups = events.GroupBy(e => (e.CustomerId, Day: detailed ? e.TimeStamp.Date : (DateTime?)null)).OrderBy(g => g.Key.Day).ThenBy(g => g.Key.CustomerId);
         return new StockMovementResponse

@@ -181,6 +181,16 @@ public static class Http
         return new PagedResponse<T> { Data = page, TotalCount = all.Count };
     }
 
+    /// <summary>
+    /// Whether a row of the region is answered: the region the request names, else the signed-in
+    /// caller's allowed regions (every region when no one is signed in).
+    /// </summary>
+    public static Func<int?, bool> InRegion(HttpContext context, Store store, int? regionId)
+    {
+        List<int>? allowed = regionId > 0 ? [regionId.Value] : Auth.Caller(context, store)?.AllowedRegionIds;
+        return id => allowed is null || (id is not null && allowed.Contains(id.Value));
+    }
+
     /// <summary>Now as a wall-clock time without a zone, like the stored times.</summary>
     public static DateTime Now => DateTime.SpecifyKind(DateTime.Now, DateTimeKind.Unspecified);
 

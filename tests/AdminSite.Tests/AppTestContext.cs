@@ -1,3 +1,4 @@
+using System.Net.Http.Headers;
 using System.Security.Claims;
 using AdminSite.DataServices.Interfaces;
 using AdminSite.Services;
@@ -62,6 +63,14 @@ public abstract class AppTestContext : BunitContext
         Auth.SetClaims(new Claim("name", email), new Claim("https://rennedex.io/allowedRegions", allowedRegions));
         Auth.SetPolicies(policies);
     }
+
+    /// <summary>Sends the user's bearer token with every API call, as the app's token handler does.</summary>
+    protected void SendTokenOf(string email) => Services.AddScoped<ILinenHubApiClient>(_ =>
+    {
+        var client = Backend.CreateClient();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", global::Backend.Auth.IssueAccessToken(Backend.Services, email));
+        return new LinenHubApiClient(client);
+    });
 
     /// <summary>Renders the main layout around a page with its route parameters, as the router does.</summary>
     protected IRenderedComponent<MainLayout> RenderInLayout<TPage>(params (string Name, object? Value)[] parameters)

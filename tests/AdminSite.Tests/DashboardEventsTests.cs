@@ -101,6 +101,20 @@ public class DashboardEventsTests : AppTestContext
     }
 
     [Fact]
+    public void AllRegionsShowOnlyTheSignedInUsersRegions()
+    {
+        SignIn("viewer@example.com", "[1]", "read:dashboard", "read:customers");
+        SendTokenOf("viewer@example.com");
+
+        var page = RenderInLayout<Dashboard>();
+        page.WaitForAssertion(() => Assert.Contains("Harbour View Hub", page.Find(".mud-treeview").TextContent), Wait);
+        Assert.DoesNotContain("Parkland Hub", page.Find(".mud-treeview").TextContent);
+
+        var customers = RenderInLayout<AdminSite.Features.Customers.List>();
+        customers.WaitForAssertion(() => Assert.Equal(["Riverside Suites", "Harbour View Hotel"], CustomersTests.Names(customers)), Wait);
+    }
+
+    [Fact]
     public void AdjustmentIsSavedAsAnEventAtTheRoutesDateAndTime()
     {
         var at = DateTime.Today.AddDays(-1).AddHours(10.5);

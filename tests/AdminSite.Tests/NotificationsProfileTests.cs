@@ -1,11 +1,8 @@
-using System.Net.Http.Headers;
 using AdminSite.Features.Profile;
 using AdminSite.Shared;
-using Common.Clients.LinenHub;
 using Common.Core.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
-using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using Notifications = AdminSite.Features.Notifications;
 using static AdminSite.Tests.PageActions;
@@ -17,12 +14,7 @@ public class NotificationsProfileTests : AppTestContext
     public NotificationsProfileTests()
     {
         // The profile routes name the caller by the bearer token, as the app's token handler sends it.
-        Services.AddScoped<ILinenHubApiClient>(_ =>
-        {
-            var client = Backend.CreateClient();
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", global::Backend.Auth.IssueAccessToken(Backend.Services, "admin@example.com"));
-            return new LinenHubApiClient(client);
-        });
+        SendTokenOf("admin@example.com");
     }
 
     private global::Backend.Notification? StoredNotification(string name)

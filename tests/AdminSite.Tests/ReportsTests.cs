@@ -61,6 +61,8 @@ public class ReportsTests : AppTestContext
     public void AuditLogRunsForThePortalOfTheRegionAndSavesTheCsv()
     {
         var page = Reports("Audit Log");
+        // The first portals are in before the region changes, so they can't land over the new ones.
+        page.WaitForAssertion(() => Assert.Contains("Harbour View Hub", page.Find(".mud-tabs-panels").TextContent), Wait);
         ChooseCustomer(page, "Trop", "Tropic Lodge");
         page.InvokeAsync(() => Get<IRegionService>().SetCurrentRegionAsync(2));
         page.WaitForAssertion(() => Assert.Contains("Parkland Hub", page.Find(".mud-tabs-panels").TextContent), Wait);
