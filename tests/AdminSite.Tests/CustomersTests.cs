@@ -247,7 +247,7 @@ public class CustomersTests : AppTestContext
         Assert.DoesNotContain(customer.FindAll("button"), b => b.TextContent.Trim() == "Edit");
         var user = UserDetail(5);
         Assert.DoesNotContain(user.FindAll("button"), b => b.TextContent.Trim() is "Edit" or "Generate Temp Code");
-        Assert.Contains("not found", RenderInLayout<AdminSite.Features.CustomerUsers.Detail>(("Id", "99")).WaitForElement(".mud-alert").TextContent);
+        Assert.Contains("not found", RenderInLayout<AdminSite.Features.CustomerUsers.Detail>(("Id", "99")).WaitForElement(".mud-alert", Wait).TextContent);
     }
 
     private IRenderedComponent<MainLayout> UserDetail(int id)

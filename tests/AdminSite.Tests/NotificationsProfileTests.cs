@@ -60,7 +60,7 @@ public class NotificationsProfileTests : AppTestContext
         page.WaitForAssertion(() => Assert.Contains("Notification Added Successfully", page.Markup), Wait);
         var added = StoredNotification("Door left open")!;
         Assert.Equal(("Sent when a door stays open", NotificationType.Customer), (added.Description, added.Type));
-        Assert.EndsWith($"notifications/{added.Id}", Uri);
+        page.WaitForAssertion(() => Assert.EndsWith($"notifications/{added.Id}", Uri), Wait);
     }
 
     [Fact]

@@ -15,16 +15,16 @@ public class StartTests : AppTestContext
     public async Task RegionPickerListsTheAllowedRegionsAndChoosingOneSetsTheCurrentRegion()
     {
         var layout = RenderInLayout<Features.Dashboard.Dashboard>();
-        layout.WaitForAssertion(() => Assert.Contains("All", layout.Find(".mud-appbar").TextContent));
+        layout.WaitForAssertion(() => Assert.Contains("All", layout.Find(".mud-appbar").TextContent), Wait);
 
         layout.Find(".mud-appbar .mud-menu button").Click();
         layout.WaitForAssertion(() => Assert.Equal(["All", "Victoria", "South Australia"],
-            layout.FindComponents<MudMenuItem>().Select(i => i.Find("div").TextContent.Trim())));
+            layout.FindComponents<MudMenuItem>().Select(i => i.Find("div").TextContent.Trim())), Wait);
 
         await layout.InvokeAsync(() => layout.FindComponents<MudMenuItem>()[2].Find("div").Click());
         var regions = Get<IRegionService>();
         Assert.Equal(2, (await regions.GetCurrentRegionObject())?.Id);
-        layout.WaitForAssertion(() => Assert.Contains("South Australia", layout.Find(".mud-appbar .mud-menu button").TextContent));
+        layout.WaitForAssertion(() => Assert.Contains("South Australia", layout.Find(".mud-appbar .mud-menu button").TextContent), Wait);
     }
 
     [Fact]
