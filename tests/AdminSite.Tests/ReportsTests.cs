@@ -104,8 +104,8 @@ public class ReportsTests : AppTestContext
         page.WaitForAssertion(() =>
         {
             // The field shows its text box, or, in its place, the chosen item as the list draws it.
-            var field = page.FindAll(".mud-input-control.mud-select").First(c => c.QuerySelector("label")?.TextContent == "Billing Region");
-            Assert.Equal("Cairns", field.QuerySelector("input[type=text]")?.GetAttribute("value") ?? field.QuerySelector("div.mud-input-slot")!.TextContent.Trim());
+            var input = Input(page, "Billing Region");
+            Assert.Equal("Cairns", input.GetAttribute("type") == "text" ? input.GetAttribute("value") : input.NextElementSibling!.TextContent.Trim());
         }, Wait);
     }
 
