@@ -72,6 +72,10 @@ public abstract class AppTestContext : BunitContext
         return new LinenHubApiClient(client);
     });
 
+    /// <summary>Sends every API call through a gateway that answers the given path with a plain-text error.</summary>
+    protected void FailWithTextError(Func<string?> path) =>
+        Services.AddScoped<ILinenHubApiClient>(_ => new LinenHubApiClient(Backend.CreateDefaultClient(new TextErrorGateway(path))));
+
     /// <summary>Renders the main layout around a page with its route parameters, as the router does.</summary>
     protected IRenderedComponent<MainLayout> RenderInLayout<TPage>(params (string Name, object? Value)[] parameters)
         where TPage : IComponent

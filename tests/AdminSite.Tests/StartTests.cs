@@ -6,6 +6,7 @@ using AdminSite.Shared;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using MudBlazor;
+using Refit;
 
 namespace AdminSite.Tests;
 
@@ -45,6 +46,19 @@ public class StartTests : AppTestContext
 
         Assert.Equal(2, (await regions.GetCurrentRegionObject())?.Id);
         Assert.False(regions.IsAllRegionSelected());
+    }
+
+    [Fact]
+    public async Task RegionServiceAnswersAgainAfterTheRegionsCallFailed()
+    {
+        string? failing = "/api/regions";
+        FailWithTextError(() => failing);
+        var regions = Get<IRegionService>();
+        await Assert.ThrowsAsync<ApiException>(() => regions.GetCurrentRegionObject());
+        await Assert.ThrowsAsync<ApiException>(() => regions.GetAllowedRegions().WaitAsync(Wait));
+
+        failing = null;
+        Assert.Equal([1, 2], (await regions.GetAllowedRegions().WaitAsync(Wait))!.Select(r => r.Id));
     }
 
     [Fact]
