@@ -156,7 +156,7 @@ public class LinenHubComponentBase : ComponentBase, IDisposable
 
     /// <summary>
     /// Stays silent when the response has no body or its errors list deserialises to null. An empty
-    /// errors list still shows the snackbar. Invalid JSON makes Deserialize throw.
+    /// errors list still shows the snackbar. A body that is not JSON shows the default error.
     /// </summary>
     protected void ShowErrors(ApiException ex)
     {
@@ -170,7 +170,16 @@ public class LinenHubComponentBase : ComponentBase, IDisposable
             PropertyNameCaseInsensitive = true 
         };
         
-        var error = JsonSerializer.Deserialize<LinenHubProblemDetails>(ex.Content, options);
+        LinenHubProblemDetails? error;
+        try
+        {
+            error = JsonSerializer.Deserialize<LinenHubProblemDetails>(ex.Content, options);
+        }
+        catch (JsonException)
+        {
+            ShowDefaultError(ex.Message);
+            return;
+        }
         if (error?.Errors is null)
         {
             return;

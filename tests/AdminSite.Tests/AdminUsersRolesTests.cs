@@ -151,6 +151,15 @@ public class AdminUsersRolesTests : AppTestContext
     }
 
     [Fact]
+    public void UserDetailShowsAnErrorPageThatIsNotJson()
+    {
+        FailWithTextError(() => "/api/adminusers/3");
+        var page = RenderInLayout<AdminUsers.Detail>(("Id", "3"));
+        page.WaitForAssertion(() => Assert.Contains("User not found", page.Markup), Wait);
+        Assert.Contains("Something went wrong with the request - Response status code does not indicate success: 502", page.Markup);
+    }
+
+    [Fact]
     public void TempCodePasswordResetAndDeleteFromTheUserDetail()
     {
         var page = UserDetail(2);
