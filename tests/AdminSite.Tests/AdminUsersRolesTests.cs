@@ -59,8 +59,8 @@ public class AdminUsersRolesTests : AppTestContext
         Assert.All(Rows(page), r => Assert.Contains("@example.com", r));
     }
 
-    [Fact]
-    public void AddUserCreatesAWebAdminWithRolesAndRegions()
+    /// <summary>Opens Add User from the list and fills in Nina, a web admin of South Australia with the roles given.</summary>
+    private IRenderedComponent<MainLayout> AddWebUser(string email, params ListRolesResponse[] roles)
     {
         var page = RenderInLayout<AdminUsers.List>();
         page.WaitForAssertion(() => Assert.Equal(3, Rows(page).Count), Wait);
@@ -69,11 +69,18 @@ public class AdminUsersRolesTests : AppTestContext
         page.InvokeAsync(() => Input(page, "First Name").Change("Nina"));
         page.InvokeAsync(() => Input(page, "Last Name").Change("New"));
         page.InvokeAsync(() => Input(page, "Mobile").Change("0400 000 009"));
-        page.InvokeAsync(() => Input(page, "Email").Change("nina@example.com"));
-        var roles = page.FindComponent<AllowedRolesSelect>().FindComponent<MudSelect<ListRolesResponse>>();
-        page.InvokeAsync(() => roles.Instance.SelectedValuesChanged.InvokeAsync([new ListRolesResponse { Id = "rol_viewer", Name = "Viewer" }]));
+        page.InvokeAsync(() => Input(page, "Email").Change(email));
+        var select = page.FindComponent<AllowedRolesSelect>().FindComponent<MudSelect<ListRolesResponse>>();
+        page.InvokeAsync(() => select.Instance.SelectedValuesChanged.InvokeAsync(roles));
         var regions = page.FindComponent<AllowedRegionsSelect>().FindComponent<MudSelect<ListRegionResponse>>();
         page.InvokeAsync(() => regions.Instance.SelectedValuesChanged.InvokeAsync([new ListRegionResponse { Id = 2, Name = "South Australia" }]));
+        return page;
+    }
+
+    [Fact]
+    public void AddUserCreatesAWebAdminWithRolesAndRegions()
+    {
+        var page = AddWebUser("nina@example.com", new ListRolesResponse { Id = "rol_viewer", Name = "Viewer" });
         Click(page, "Submit");
 
         page.WaitForAssertion(() => Assert.Contains("User Added Successfully", page.Markup), Wait);
@@ -96,6 +103,39 @@ public class AdminUsersRolesTests : AppTestContext
 
         page.WaitForAssertion(() => Assert.Contains("User is required to be either either Staff or Admin Users or both", page.Markup), Wait);
         Assert.True(page.FindAll(".mud-dialog button").Single(b => b.TextContent.Trim() == "Submit").HasAttribute("disabled"));
+    }
+
+    [Fact]
+    public void AddUserThatIsRefusedKeepsTheDialogAndItsInput()
+    {
+        var page = AddWebUser("admin@example.com");
+        Click(page, "Submit");
+        page.WaitForAssertion(() => Assert.Contains("User Failed to Add. Error - Roles is empty for Admin user", page.Markup), Wait);
+        Assert.Equal("Nina", Input(page, "First Name").GetAttribute("value"));
+
+        var roles = page.FindComponent<AllowedRolesSelect>().FindComponent<MudSelect<ListRolesResponse>>();
+        page.InvokeAsync(() => roles.Instance.SelectedValuesChanged.InvokeAsync([new ListRolesResponse { Id = "rol_viewer", Name = "Viewer" }]));
+        Click(page, "Submit");
+        page.WaitForAssertion(() => Assert.Contains("admin@example.com is already used", page.Markup), Wait);
+        Assert.Equal("admin@example.com", Input(page, "Email").GetAttribute("value"));
+        lock (Store) Assert.DoesNotContain(Store.Users, u => u.FirstName == "Nina");
+    }
+
+    [Fact]
+    public void AddUserWithStaffAndWebAccessKeepsTheChosenStaffRegion()
+    {
+        var page = AddWebUser("nina@example.com", new ListRolesResponse { Id = "rol_viewer", Name = "Viewer" });
+        page.InvokeAsync(() => page.FindComponents<MudSwitch<bool?>>()[0].Find("input").Change(true));
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindComponents<MudSelect<int>>()), Wait);
+        page.InvokeAsync(() => Input(page, "Access Code").Change("5150"));
+        page.InvokeAsync(() => page.FindComponent<MudSelect<int>>().Instance.ValueChanged.InvokeAsync(60));
+        Click(page, "Submit");
+
+        page.WaitForAssertion(() => Assert.Contains("User Added Successfully", page.Markup), Wait);
+        Backend.User user;
+        lock (Store) user = Store.Users.Single(u => u.Email == "nina@example.com");
+        Assert.True(user.AccessLH && user.AccessWeb);
+        Assert.Equal(60, user.CustomerId);
     }
 
     [Fact]

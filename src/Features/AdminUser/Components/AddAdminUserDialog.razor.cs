@@ -115,9 +115,10 @@ public partial class AddAdminUserDialog : LinenHubComponentBase
 
             if (_user.AccessWeb == true) {
 
-                // Web access overrides the staff customer set above, so a user with both switches
-                // on is saved with customer 59, not the selected region.
-                _user.CustomerId = 59;
+                // A web-only user is saved with customer 59; a staff user keeps the region selected
+                // above.
+                if (_user.AccessLH != true)
+                    _user.CustomerId = 59;
 
                 if (string.IsNullOrEmpty(_user.Email))
                     throw new Exception("Email is required for Web users");
@@ -134,6 +135,9 @@ public partial class AddAdminUserDialog : LinenHubComponentBase
             if (result is not null)
             {
                 _snackbarService.Add("User Added Successfully", Severity.Success);
+                // Only a created user closes the dialog; after a failure it stays open with the
+                // input, next to the error.
+                MudDialog.Close(DialogResult.Ok(true));
 
             }
 
@@ -142,11 +146,6 @@ public partial class AddAdminUserDialog : LinenHubComponentBase
         {
             _snackbarService.Add("User Failed to Add. Error - " + ex.Message, Severity.Error, config => { config.VisibleStateDuration = 10000; });
         }
-
-        // Runs after both success and the catch block, so the dialog always closes with an Ok
-        // result, even when creation failed or validation threw; the snackbar is the only signal
-        // of failure.
-        MudDialog.Close(DialogResult.Ok(true));
 
     }
 
