@@ -134,6 +134,7 @@ public static class ApiUsers
             CustomerName = CustomerName(s, u.CustomerId),
             AllowedRegionIds = u.AllowedRegionIds.Select(x => x.ToString()).ToList(),
             Roles = u.Roles.ToList(),
+            Notifications = s.Notifications.Where(n => u.NotificationIds.Contains(n.Id)).Select(Row).ToList(),
         };
     }
 

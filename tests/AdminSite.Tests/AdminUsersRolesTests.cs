@@ -158,8 +158,21 @@ public class AdminUsersRolesTests : AppTestContext
         Assert.Equal("Veronica", user.FirstName);
         Assert.Equal(["Hotel"], user.Roles);
         Assert.Equal([1, 2], user.AllowedRegionIds);
-        Assert.Equal([2], user.NotificationIds);
+        Assert.Equal([1, 2], user.NotificationIds);
         Assert.Contains("Veronica Viewer", UserDetail(3).Markup);
+    }
+
+    [Fact]
+    public void UserDetailSaveKeepsTheNotificationsLeftAlone()
+    {
+        var page = UserDetail(2);
+        Click(page, "Edit");
+        page.InvokeAsync(() => Input(page, "Surname").Change("Adams"));
+        Click(page, "Save Changes");
+
+        page.WaitForAssertion(() => Assert.Contains("User updated successfully", page.Markup), Wait);
+        Assert.Equal("Adams", StoredUser(2).Surname);
+        Assert.Equal([1, 2], StoredUser(2).NotificationIds);
     }
 
     [Fact]

@@ -1,3 +1,5 @@
+using Common.Contracts.Notifications;
+
 namespace Common.Contracts.AdminUsers;
 
 public static class Permissions
@@ -62,6 +64,7 @@ public class GetAdminUserResponse
     public string? CustomerName { get; set; }
     public List<string>? AllowedRegionIds { get; set; }
     public List<string>? Roles { get; set; }
+    public List<ListNotificationResponse> Notifications { get; set; } = new();
 }
 
 public class ListAdminUserRequest

@@ -63,7 +63,7 @@ namespace AdminSite.Features.AdminUser
         private List<ListRolesResponse> _allRoles = new List<ListRolesResponse>();
 
         /// <summary>
-        /// GetData never sets this list. SaveChanges sends exactly what is held here as
+        /// GetData loads this list from the user. SaveChanges sends exactly what is held here as
         /// NotificationIds.
         /// </summary>
         private IEnumerable<ListNotificationResponse> _selectedNotifications = new List<ListNotificationResponse>();
@@ -134,6 +134,7 @@ namespace AdminSite.Features.AdminUser
           // deferred, so it is evaluated each time it is read until SelectedRolesChanged replaces
           // it with a concrete list.
           _userRoles = _allRoles.Where(r => _user.Roles != null && _user.Roles.Contains(r.Name ?? ""));
+          _selectedNotifications = _user.Notifications;
 
           // A null AccessWeb counts as false. All three conditions must hold for the account to
           // count as a web admin.
