@@ -187,6 +187,8 @@ public class AdminUsersRolesTests : AppTestContext
         Click(page, "Save Changes");
         page.WaitForAssertion(() => Assert.Contains("User Failed to Update. Error - Roles is empty for Admin user", page.Markup), Wait);
         Assert.Equal(["Viewer"], StoredUser(3).Roles);
+        Assert.Empty(roles.Instance.SelectedValues!);
+        Assert.False(roles.Instance.Disabled);
 
         page = UserDetail(4);
         Click(page, "Edit");
@@ -201,6 +203,8 @@ public class AdminUsersRolesTests : AppTestContext
         Click(page, "Save Changes");
         page.WaitForAssertion(() => Assert.Contains("admin@example.com is already used", page.Markup), Wait);
         Assert.False(StoredUser(4).AccessWeb);
+        Assert.Contains(page.FindAll(".mud-tab"), t => t.TextContent.Trim() == "Permissions");
+        Assert.Contains(page.FindAll("button"), b => b.TextContent.Trim() == "Save Changes");
     }
 
     [Fact]

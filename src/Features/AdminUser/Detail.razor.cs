@@ -179,8 +179,8 @@ namespace AdminSite.Features.AdminUser
         private bool formIsValid = false;
 
         /// <summary>
-        /// The rules below are checked after the request is built. A failure throws, shows a
-        /// snackbar and still falls through to the reload.
+        /// The rules below are checked after the request is built. A failure throws and shows a
+        /// snackbar; the page stays in edit mode with the edits.
         /// </summary>
         private async Task SaveChanges()
         {
@@ -247,6 +247,9 @@ namespace AdminSite.Features.AdminUser
                 if (result != null)
                 {
                     SnackbarService.Add("User updated successfully", Severity.Success);
+                    // Only a saved user is reloaded from the server, which leaves edit mode; after
+                    // a failure the unsaved edits stay to be put right.
+                    await GetData();
 
                 }
             }
@@ -259,10 +262,6 @@ namespace AdminSite.Features.AdminUser
                     options.VisibleStateDuration = 10000;
                 });
             }
-
-            // Always reloads from the server, whether the save worked or not. Unsaved edits are
-            // replaced and edit mode is switched off.
-            await GetData();
         }
 
         private async Task InvokeChangePasswordModal()
