@@ -91,11 +91,11 @@ namespace AdminSite.Features.AdminUser
                 try
                 {
                     await GetData();
-                    // The customer crumb is added only when the user is linked to a customer and
-                    // that customer has a name.
-                    if (_user?.CustomerId != null && !string.IsNullOrEmpty(_user.CustomerName))
+                    // The customer crumb is added only on the first load, when the user is linked to
+                    // a customer and that customer has a name.
+                    if (firstLoad && _user?.CustomerId != null && !string.IsNullOrEmpty(_user.CustomerName))
                     {
-                      _breadCrumbs.Add(new BreadcrumbItem(_user.CustomerName, $"/adminuser/{_user.Id}", false));
+                      _breadCrumbs.Add(new BreadcrumbItem(_user.CustomerName, $"/customers/{_user.CustomerId}", false));
                     }
                 }
                 catch
@@ -581,10 +581,9 @@ namespace AdminSite.Features.AdminUser
                     // SaveChanges.
                     item.AddComponentParameter(73, "Required", _user!.AccessWeb ?? false);
                     item.AddComponentParameter(74, "RequiredError", "Email is required!");
-                    // Linked to _isAdminUser rather than edit mode. For a linked web admin the
-                    // email stays locked even in edit mode, and otherwise it is editable outside
-                    // edit mode too.
-                    item.AddComponentParameter(75, "Disabled", _isAdminUser);
+                    // Locked outside edit mode like the other fields. For a linked web admin the
+                    // email stays locked even in edit mode.
+                    item.AddComponentParameter(75, "Disabled", !_editMode || _isAdminUser);
                     item.AddComponentParameter(76, "Label", "Email");
                     item.AddComponentParameter(77, "Variant", Variant.Outlined);
                     item.AddComponentParameter(78, "Value", _user!.Email);
