@@ -66,9 +66,9 @@ public partial class Detail : LinenHubComponentBase
 
     private async Task SaveChanges()
     {
-        // This reports a failure but does not stop the save; the update still runs below.
+        // An invalid form reports a failure and sends nothing to the server.
         if (!_formIsValid) NotifyFailure();
-        if (_role == null)
+        else if (_role == null)
             NotifyFailure();
         else
         {
