@@ -59,8 +59,8 @@ public class AdminUsersRolesTests : AppTestContext
         Assert.All(Rows(page), r => Assert.Contains("@example.com", r));
     }
 
-    [Fact]
-    public void AddUserCreatesAWebAdminWithRolesAndRegions()
+    /// <summary>Opens Add User from the list and fills in Nina, a web admin of South Australia with the roles given.</summary>
+    private IRenderedComponent<MainLayout> AddWebUser(string email, params ListRolesResponse[] roles)
     {
         var page = RenderInLayout<AdminUsers.List>();
         page.WaitForAssertion(() => Assert.Equal(3, Rows(page).Count), Wait);
@@ -69,11 +69,18 @@ public class AdminUsersRolesTests : AppTestContext
         page.InvokeAsync(() => Input(page, "First Name").Change("Nina"));
         page.InvokeAsync(() => Input(page, "Last Name").Change("New"));
         page.InvokeAsync(() => Input(page, "Mobile").Change("0400 000 009"));
-        page.InvokeAsync(() => Input(page, "Email").Change("nina@example.com"));
-        var roles = page.FindComponent<AllowedRolesSelect>().FindComponent<MudSelect<ListRolesResponse>>();
-        page.InvokeAsync(() => roles.Instance.SelectedValuesChanged.InvokeAsync([new ListRolesResponse { Id = "rol_viewer", Name = "Viewer" }]));
+        page.InvokeAsync(() => Input(page, "Email").Change(email));
+        var select = page.FindComponent<AllowedRolesSelect>().FindComponent<MudSelect<ListRolesResponse>>();
+        page.InvokeAsync(() => select.Instance.SelectedValuesChanged.InvokeAsync(roles));
         var regions = page.FindComponent<AllowedRegionsSelect>().FindComponent<MudSelect<ListRegionResponse>>();
         page.InvokeAsync(() => regions.Instance.SelectedValuesChanged.InvokeAsync([new ListRegionResponse { Id = 2, Name = "South Australia" }]));
+        return page;
+    }
+
+    [Fact]
+    public void AddUserCreatesAWebAdminWithRolesAndRegions()
+    {
+        var page = AddWebUser("nina@example.com", new ListRolesResponse { Id = "rol_viewer", Name = "Viewer" });
         Click(page, "Submit");
 
         page.WaitForAssertion(() => Assert.Contains("User Added Successfully", page.Markup), Wait);
@@ -99,6 +106,39 @@ public class AdminUsersRolesTests : AppTestContext
     }
 
     [Fact]
+    public void AddUserThatIsRefusedKeepsTheDialogAndItsInput()
+    {
+        var page = AddWebUser("admin@example.com");
+        Click(page, "Submit");
+        page.WaitForAssertion(() => Assert.Contains("User Failed to Add. Error - Roles is empty for Admin user", page.Markup), Wait);
+        Assert.Equal("Nina", Input(page, "First Name").GetAttribute("value"));
+
+        var roles = page.FindComponent<AllowedRolesSelect>().FindComponent<MudSelect<ListRolesResponse>>();
+        page.InvokeAsync(() => roles.Instance.SelectedValuesChanged.InvokeAsync([new ListRolesResponse { Id = "rol_viewer", Name = "Viewer" }]));
+        Click(page, "Submit");
+        page.WaitForAssertion(() => Assert.Contains("admin@example.com is already used", page.Markup), Wait);
+        Assert.Equal("admin@example.com", Input(page, "Email").GetAttribute("value"));
+        lock (Store) Assert.DoesNotContain(Store.Users, u => u.FirstName == "Nina");
+    }
+
+    [Fact]
+    public void AddUserWithStaffAndWebAccessKeepsTheChosenStaffRegion()
+    {
+        var page = AddWebUser("nina@example.com", new ListRolesResponse { Id = "rol_viewer", Name = "Viewer" });
+        page.InvokeAsync(() => page.FindComponents<MudSwitch<bool?>>()[0].Find("input").Change(true));
+        page.WaitForAssertion(() => Assert.NotEmpty(page.FindComponents<MudSelect<int>>()), Wait);
+        page.InvokeAsync(() => Input(page, "Access Code").Change("5150"));
+        page.InvokeAsync(() => page.FindComponent<MudSelect<int>>().Instance.ValueChanged.InvokeAsync(60));
+        Click(page, "Submit");
+
+        page.WaitForAssertion(() => Assert.Contains("User Added Successfully", page.Markup), Wait);
+        Backend.User user;
+        lock (Store) user = Store.Users.Single(u => u.Email == "nina@example.com");
+        Assert.True(user.AccessLH && user.AccessWeb);
+        Assert.Equal(60, user.CustomerId);
+    }
+
+    [Fact]
     public void UserDetailEditsAndSavesRolesRegionsAndNotifications()
     {
         var page = UserDetail(3);
@@ -118,8 +158,21 @@ public class AdminUsersRolesTests : AppTestContext
         Assert.Equal("Veronica", user.FirstName);
         Assert.Equal(["Hotel"], user.Roles);
         Assert.Equal([1, 2], user.AllowedRegionIds);
-        Assert.Equal([2], user.NotificationIds);
+        Assert.Equal([1, 2], user.NotificationIds);
         Assert.Contains("Veronica Viewer", UserDetail(3).Markup);
+    }
+
+    [Fact]
+    public void UserDetailSaveKeepsTheNotificationsLeftAlone()
+    {
+        var page = UserDetail(2);
+        Click(page, "Edit");
+        page.InvokeAsync(() => Input(page, "Surname").Change("Adams"));
+        Click(page, "Save Changes");
+
+        page.WaitForAssertion(() => Assert.Contains("User updated successfully", page.Markup), Wait);
+        Assert.Equal("Adams", StoredUser(2).Surname);
+        Assert.Equal([1, 2], StoredUser(2).NotificationIds);
     }
 
     [Fact]
@@ -134,6 +187,8 @@ public class AdminUsersRolesTests : AppTestContext
         Click(page, "Save Changes");
         page.WaitForAssertion(() => Assert.Contains("User Failed to Update. Error - Roles is empty for Admin user", page.Markup), Wait);
         Assert.Equal(["Viewer"], StoredUser(3).Roles);
+        Assert.Empty(roles.Instance.SelectedValues!);
+        Assert.False(roles.Instance.Disabled);
 
         page = UserDetail(4);
         Click(page, "Edit");
@@ -148,6 +203,17 @@ public class AdminUsersRolesTests : AppTestContext
         Click(page, "Save Changes");
         page.WaitForAssertion(() => Assert.Contains("admin@example.com is already used", page.Markup), Wait);
         Assert.False(StoredUser(4).AccessWeb);
+        Assert.Contains(page.FindAll(".mud-tab"), t => t.TextContent.Trim() == "Permissions");
+        Assert.Contains(page.FindAll("button"), b => b.TextContent.Trim() == "Save Changes");
+    }
+
+    [Fact]
+    public void UserDetailShowsAnErrorPageThatIsNotJson()
+    {
+        FailWithTextError(() => "/api/adminusers/3");
+        var page = RenderInLayout<AdminUsers.Detail>(("Id", "3"));
+        page.WaitForAssertion(() => Assert.Contains("User not found", page.Markup), Wait);
+        Assert.Contains("Something went wrong with the request - Response status code does not indicate success: 502", page.Markup);
     }
 
     [Fact]

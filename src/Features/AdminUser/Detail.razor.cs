@@ -63,7 +63,7 @@ namespace AdminSite.Features.AdminUser
         private List<ListRolesResponse> _allRoles = new List<ListRolesResponse>();
 
         /// <summary>
-        /// GetData never sets this list. SaveChanges sends exactly what is held here as
+        /// GetData loads this list from the user. SaveChanges sends exactly what is held here as
         /// NotificationIds.
         /// </summary>
         private IEnumerable<ListNotificationResponse> _selectedNotifications = new List<ListNotificationResponse>();
@@ -91,11 +91,11 @@ namespace AdminSite.Features.AdminUser
                 try
                 {
                     await GetData();
-                    // The customer crumb is added only when the user is linked to a customer and
-                    // that customer has a name.
-                    if (_user?.CustomerId != null && !string.IsNullOrEmpty(_user.CustomerName))
+                    // The customer crumb is added only on the first load, when the user is linked to
+                    // a customer and that customer has a name.
+                    if (firstLoad && _user?.CustomerId != null && !string.IsNullOrEmpty(_user.CustomerName))
                     {
-                      _breadCrumbs.Add(new BreadcrumbItem(_user.CustomerName, $"/adminuser/{_user.Id}", false));
+                      _breadCrumbs.Add(new BreadcrumbItem(_user.CustomerName, $"/customers/{_user.CustomerId}", false));
                     }
                 }
                 catch
@@ -134,6 +134,7 @@ namespace AdminSite.Features.AdminUser
           // deferred, so it is evaluated each time it is read until SelectedRolesChanged replaces
           // it with a concrete list.
           _userRoles = _allRoles.Where(r => _user.Roles != null && _user.Roles.Contains(r.Name ?? ""));
+          _selectedNotifications = _user.Notifications;
 
           // A null AccessWeb counts as false. All three conditions must hold for the account to
           // count as a web admin.
@@ -178,8 +179,8 @@ namespace AdminSite.Features.AdminUser
         private bool formIsValid = false;
 
         /// <summary>
-        /// The rules below are checked after the request is built. A failure throws, shows a
-        /// snackbar and still falls through to the reload.
+        /// The rules below are checked after the request is built. A failure throws and shows a
+        /// snackbar; the page stays in edit mode with the edits.
         /// </summary>
         private async Task SaveChanges()
         {
@@ -246,6 +247,9 @@ namespace AdminSite.Features.AdminUser
                 if (result != null)
                 {
                     SnackbarService.Add("User updated successfully", Severity.Success);
+                    // Only a saved user is reloaded from the server, which leaves edit mode; after
+                    // a failure the unsaved edits stay to be put right.
+                    await GetData();
 
                 }
             }
@@ -258,10 +262,6 @@ namespace AdminSite.Features.AdminUser
                     options.VisibleStateDuration = 10000;
                 });
             }
-
-            // Always reloads from the server, whether the save worked or not. Unsaved edits are
-            // replaced and edit mode is switched off.
-            await GetData();
         }
 
         private async Task InvokeChangePasswordModal()
@@ -581,10 +581,9 @@ namespace AdminSite.Features.AdminUser
                     // SaveChanges.
                     item.AddComponentParameter(73, "Required", _user!.AccessWeb ?? false);
                     item.AddComponentParameter(74, "RequiredError", "Email is required!");
-                    // Linked to _isAdminUser rather than edit mode. For a linked web admin the
-                    // email stays locked even in edit mode, and otherwise it is editable outside
-                    // edit mode too.
-                    item.AddComponentParameter(75, "Disabled", _isAdminUser);
+                    // Locked outside edit mode like the other fields. For a linked web admin the
+                    // email stays locked even in edit mode.
+                    item.AddComponentParameter(75, "Disabled", !_editMode || _isAdminUser);
                     item.AddComponentParameter(76, "Label", "Email");
                     item.AddComponentParameter(77, "Variant", Variant.Outlined);
                     item.AddComponentParameter(78, "Value", _user!.Email);
