@@ -32,6 +32,16 @@ public class DashboardEventsTests : AppTestContext
         option!.Click();
     }
 
+    /// <summary>Adds an adjustment line of queen sheets with the count and saves.</summary>
+    private static void SaveQueenSheets(IRenderedComponent<MainLayout> page, string count)
+    {
+        Click(page, "+ Product Stat");
+        page.WaitForAssertion(() => page.Find(".mud-table .mud-autocomplete input"), Wait);
+        Pick(page, page.Find(".mud-table .mud-autocomplete input"), "Queen", "Queen Sheet - QS-01");
+        page.Find(".mud-table .mud-input-number-control input").Change(count);
+        Click(page, "Save");
+    }
+
     [Fact]
     public void DashboardShowsTodayAgainstYesterdayPortalsAndNewestEventsFirst()
     {
@@ -122,15 +132,12 @@ public class DashboardEventsTests : AppTestContext
         page.WaitForAssertion(() => Assert.Contains($"Current Adjustment {at}", page.Find(".mud-timeline").TextContent.Squish()), Wait);
         Assert.Equal("Harbour View Hotel", page.Find(".mud-autocomplete input").GetAttribute("value"));
 
-        Click(page, "+ Product Stat");
-        page.WaitForAssertion(() => page.Find(".mud-table .mud-autocomplete input"), Wait);
-        Pick(page, page.Find(".mud-table .mud-autocomplete input"), "Queen", "Queen Sheet - QS-01");
-        page.Find(".mud-table .mud-input-number-control input").Change("-4");
-        Click(page, "Save");
+        SaveQueenSheets(page, "-4");
 
         page.WaitForAssertion(() => Assert.Contains("Adjustment created successfully", page.Markup), Wait);
         var saved = Store.Events.Last();
-        Assert.Equal((EventType.Adjustment, 1, 1, at), (saved.Type, saved.CustomerId, saved.RegionId, saved.TimeStamp));
+        // Saved by the signed-in admin@example.com, user 2.
+        Assert.Equal((EventType.Adjustment, 1, 1, at, 2), (saved.Type, saved.CustomerId, saved.RegionId, saved.TimeStamp, saved.UserId));
         Assert.Equal(-4, Assert.Single(saved.Counts, c => c.Key == 2).Value);
         page.WaitForAssertion(() => Assert.Contains("Queen Sheet - -4", page.Find(".mud-timeline").TextContent), Wait);
         Assert.Empty(page.FindAll(".mud-table .mud-autocomplete"));
@@ -148,12 +155,33 @@ public class DashboardEventsTests : AppTestContext
         page.WaitForAssertion(() => Assert.Equal("0", page.Find(".mud-table .mud-input-number-control input").GetAttribute("value")), Wait);
         Click(page, "Save");
         page.WaitForAssertion(() => Assert.Contains("Item quantities must be less than zero.", page.Markup), Wait);
+        page.Find(".mud-table .mud-input-number-control input").Change("-1");
+        Click(page, "Save");
+        page.WaitForAssertion(() => Assert.Contains("No product selected. Please select a product for each item.", page.Markup), Wait);
         Assert.Equal(count, Store.Events.Count);
 
         // The page follows a new route: an approved pre-billing summary covers a week ago.
         page.InvokeAsync(() => Get<NavigationManager>().NavigateTo($"/adjustments/1/{DateTime.Today.AddDays(-8):yyyy-MM-dd}"));
         page.WaitForAssertion(() => Assert.Contains("An approved pre-billing summary for the selected date already exists", page.Markup), Wait);
         Assert.True(page.FindAll("button").Single(b => b.TextContent.Trim() == "Save").HasAttribute("disabled"));
+    }
+
+    [Fact]
+    public void AdjustmentIsSavedForTheCustomerDateAndTimePickedOverTheRoutes()
+    {
+        var at = DateTime.Today.AddDays(-2).AddHours(9.25);
+        var page = RenderRoute($"/adjustments/1/{DateTime.Today.AddDays(-1):yyyy-MM-dd}");
+        page.WaitForAssertion(() => Assert.Contains("Current Adjustment", page.Markup), Wait);
+        Pick(page, page.Find(".mud-autocomplete input"), "River", "Riverside Suites");
+        page.InvokeAsync(() => page.FindComponent<MudDatePicker>().Instance.DateChanged.InvokeAsync(at.Date));
+        page.InvokeAsync(() => page.FindComponent<MudTimePicker>().Instance.TimeChanged.InvokeAsync(at.TimeOfDay));
+        page.WaitForAssertion(() => Assert.Contains($"Current Adjustment {at}", page.Find(".mud-timeline").TextContent.Squish()), Wait);
+
+        SaveQueenSheets(page, "-2");
+
+        page.WaitForAssertion(() => Assert.Contains("Adjustment created successfully", page.Markup), Wait);
+        var saved = Store.Events.Last();
+        Assert.Equal((2, at), (saved.CustomerId, saved.TimeStamp));
     }
 }
 

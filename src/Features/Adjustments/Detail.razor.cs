@@ -1,6 +1,8 @@
+using AdminSite.DataServices.Interfaces;
 using AdminSite.Features.Adjustments.Components;
 using AdminSite.Features.Reports.Models;
 using AdminSite.Models;
+using Common.Contracts.AdminUsers;
 using Common.Contracts.Customers;
 using Common.Contracts.Events;
 using Common.Contracts.PreBillingSummaries;
@@ -38,9 +40,16 @@ public partial class Detail : LinenHubComponentBase
     [Parameter]
     public string? Date { get; set; }
 
+    [Inject]
+    public required IUserService UserService { get; set; }
+
     protected override async Task OnParametersSetAsync()
     {
         await base.OnParametersSetAsync();
+        // The route seeds the customer, date and time; the reloads after a pick or a save keep
+        // what the user chose.
+        SetDates();
+        await UpdateSelectedCustomer();
         await GetData();
     }
 
@@ -48,8 +57,6 @@ public partial class Detail : LinenHubComponentBase
     {
         // Any reload, including the one after a successful save, discards the unsaved rows.
         _adjustmentStats = [];
-        SetDates();
-        await UpdateSelectedCustomer();
 
         if (_selectedCustomer != null)
         {
@@ -188,16 +195,26 @@ public partial class Detail : LinenHubComponentBase
                 AddSnackbar("Item quantities must be less than zero.", Severity.Error);
                 return;
             }
+
+            if (_adjustmentStats.Any(stat => stat.Product == null))
+            {
+                AddSnackbar("No product selected. Please select a product for each item.", Severity.Error);
+                return;
+            }
             
             //createAdjustment
             if (_selectedCustomer != null && _date != null && _time != null) 
             {
+                // The adjustment is attributed to the signed-in user, found by the email they
+                // signed in with.
+                var email = await UserService.GetEmailAsync();
+                var users = await LinenHubClient.AdminUsers.List(new ListAdminUserRequest { SearchString = email });
                 await LinenHubClient.Adjustments.Create(new()
                 {
                     TimeStamp = _date.Value.Add((TimeSpan)_time),
                     RegionId = _selectedCustomer.RegionId,
                     CustomerId = _selectedCustomer.Id,
-                    UserId = 1,
+                    UserId = users.Data!.First(user => user.Email == email).Id,
                     TypeCode = EventType.Adjustment,
                     ProductStats = _adjustmentStats.ToDictionary(x => x.Product?.Statindex ?? 0, x => x.Quantity),
                 });
