@@ -221,6 +221,10 @@ public partial class Detail : LinenHubComponentBase
                 AddSnackbar("Adjustment created successfully", Severity.Success);
                 await GetData();
             }
+            else
+            {
+                AddSnackbar("Please select a customer, date and time.", Severity.Error);
+            }
         }
         catch (Exception)
         {
