@@ -54,6 +54,7 @@ namespace AdminSite.Features.Dashboard
             Last7DaysPickupEvents = _dashboardData?.Last7DaysPickupEvents;
             // The dropoff series is charted as return events.
             Last7DaysSoilEvents = _dashboardData?.Last7DaysDropoffEvents;
+            Last7DaysAllEvents = null;
             
             //Validate array
             if (Last7DaysPickupEvents == null || Last7DaysSoilEvents == null || Last7DaysPickupEvents.Length != Last7DaysSoilEvents.Length)
@@ -91,8 +92,7 @@ namespace AdminSite.Features.Dashboard
                 _events = (eventResult.Data).ToList();
 
             // Must run after the dashboard data is set, since the combined series is derived from
-            // it. If either series is missing or the lengths differ, the combined array keeps its
-            // earlier value.
+            // it. If either series is missing or the lengths differ, the combined array is null.
             SumEvents();
         }
 
