@@ -15,9 +15,7 @@ namespace AdminSite.Features.Reports.Models
         {
             get
             {
-                // This format puts colons in the file name, which some file systems reject, and it
-                // keeps the time of day, unlike the other reports.
-                return $"LH_CustomerAccrual_{FromDate:yyyy-MM-ddTHH:mm:ss}-{ToDate:yyyy-MM-ddTHH:mm:ss}_BR{BillingRegionId}.csv";
+                return $"LH_CustomerAccrual_{FromDate:yyyy-MM-dd}-{ToDate:yyyy-MM-dd}_BR{BillingRegionId}.csv";
             }
         }
 
