@@ -106,11 +106,6 @@ namespace AdminSite.Features.PreBillingSummaries
 
             if (answer.GetValueOrDefault() && Id != null && _preBillingSummary != null)
             {
-                // The local status flips to Approved before either call runs and is not reverted
-                // in the catch, so after a failure the page still shows Approved until it is
-                // reloaded.
-                _preBillingSummary.StatusCode = PreBillingSummaryStatus.Approved;
-
                 try
                 {
                     // The workflow is started before the status is patched; if the patch then
@@ -124,6 +119,8 @@ namespace AdminSite.Features.PreBillingSummaries
                         StatusCode = PreBillingSummaryStatus.Approved
                     });
 
+                    // The local status flips to Approved only once both calls succeeded.
+                    _preBillingSummary.StatusCode = PreBillingSummaryStatus.Approved;
                     SnackbarService.Add("Pre-Billing Summary Approved.", Severity.Success);
                 }
                 catch
@@ -148,10 +145,6 @@ namespace AdminSite.Features.PreBillingSummaries
 
             if (answer.GetValueOrDefault() && Id != null && _preBillingSummary != null)
             {
-                // As with approval, the local status changes first and stays Void even if the
-                // patch throws.
-                _preBillingSummary.StatusCode = PreBillingSummaryStatus.Void;
-
                 try
                 {
                     await LinenHubClient.PreBillingSummaries.Patch(new PatchPreBillingSummaryRequest()
@@ -159,6 +152,8 @@ namespace AdminSite.Features.PreBillingSummaries
                         Id = int.Parse(Id),
                         StatusCode = PreBillingSummaryStatus.Void
                     });
+                    // As with approval, the local status changes only once the patch succeeded.
+                    _preBillingSummary.StatusCode = PreBillingSummaryStatus.Void;
 
                     // Unlike approval, the parent is only notified when the patch succeeds.
                     await StateChanged.InvokeAsync();
