@@ -56,8 +56,8 @@ namespace AdminSite.Features.PreBillingSummaries
         private async Task<GridData<ListPreBillingSummariesResponse>> ServerReload(
             GridState<ListPreBillingSummariesResponse> state)
         {
-            // An ApiException, or a response with no data, falls through to an empty grid with
-            // zero total items instead of surfacing an error.
+            // An ApiException shows its errors; it, or a response with no data, falls through to an
+            // empty grid with zero total items.
             try
             {
                 // Let's wait to process requests until the application is ready and Region State has been fetched.
@@ -75,8 +75,9 @@ namespace AdminSite.Features.PreBillingSummaries
                     return new GridData<ListPreBillingSummariesResponse>()
                         { TotalItems = response.TotalCount, Items = response.Data };
             }
-            catch (ApiException _)
+            catch (ApiException ex)
             {
+                ShowErrors(ex);
             }
             
             // Return empty grid if no data is returned.
