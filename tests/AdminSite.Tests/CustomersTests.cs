@@ -186,6 +186,12 @@ public class CustomersTests : AppTestContext
         Click(page, "Submit");
         page.WaitForAssertion(() => Assert.Contains("User Failed to Add. Error - AccessCode is required for LH users", page.Markup), Wait);
         Assert.DoesNotContain(Store.Users, u => u.FirstName == "Lee");
+
+        // The dialog stays open with the entries, so adding the code completes the user.
+        Assert.NotEmpty(page.FindAll(".mud-dialog"));
+        page.InvokeAsync(() => Input(page, "Access Code").Change("4242"));
+        Click(page, "Submit");
+        page.WaitForAssertion(() => Assert.Equal(("Legacy", "4242"), Store.Users.Where(u => u.FirstName == "Lee").Select(u => (u.Surname, u.AccessCode)).Single()), Wait);
     }
 
     [Fact]

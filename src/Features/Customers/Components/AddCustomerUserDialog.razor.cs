@@ -68,9 +68,8 @@ namespace AdminSite.Features.Customers.Components
 
         /// <summary>
         /// Checks the access rules again, because the disabled Submit button only reflects the last
-        /// render. Validation failures and API failures both end in the error snackbar. The dialog
-        /// then closes with Ok(true) either way, so the caller cannot tell success from failure by
-        /// the result.
+        /// render. Validation failures and API failures both end in the error snackbar and leave the
+        /// dialog open with the entered values; only a created user closes it with Ok(true).
         /// </summary>
         private async Task SubmitAsync()
         {
@@ -95,10 +94,11 @@ namespace AdminSite.Features.Customers.Components
                 string response = await ExecuteTaskWithApiErrorHandlingAsync(
                     lhClient.CustomerUsers.Create(user));
                 // A null response is treated as failure with no message here, so only a non-null
-                // response shows the success toast.
+                // response shows the success toast and closes the dialog.
                 if (response != null)
                 {
                     snackbarService.Add("User Successfully Added", Severity.Success);
+                    MudDialog.Close(DialogResult.Ok(true));
                 }
             }
             catch (Exception ex)
@@ -107,8 +107,6 @@ namespace AdminSite.Features.Customers.Components
                 // read.
                 snackbarService.Add("User Failed to Add. Error - " + ex.Message, Severity.Error, config => { config.VisibleStateDuration = 10000; });
             }
-
-            MudDialog.Close(DialogResult.Ok(true));
         }
 
         private void Cancel()
