@@ -157,6 +157,8 @@ public class CustomersTests : AppTestContext
     public void AddUserCreatesAWebUserOfTheCustomer()
     {
         var page = OpenTab(Detail(2), "Users");
+        page.InvokeAsync(() => Switch(page, "Include Disabled").Change(true));
+        page.WaitForAssertion(() => Assert.Equal(["Rita Clerk"], Names(page)), Wait);
         Click(page, "Add User");
         page.WaitForAssertion(() => Assert.Contains("New Customer User", page.Find(".mud-dialog").TextContent), Wait);
         page.InvokeAsync(() => Input(page, "First Name").Input("Wes"));
@@ -172,7 +174,8 @@ public class CustomersTests : AppTestContext
         page.WaitForAssertion(() => Assert.Contains("User Successfully Added", page.Markup), Wait);
         var user = Store.Users.Single(u => u.Email == "wes@riverside.example");
         Assert.Equal(("Wes", "Webb", 2, false, true, true), (user.FirstName, user.Surname, user.CustomerId, user.AccessLH, user.AccessWeb, user.Enabled));
-        page.WaitForAssertion(() => Assert.Contains("Wes Webb", page.Find(".mud-tabs-panels table").TextContent), Wait);
+        // The reloaded list still shows the disabled user, as the switch says.
+        page.WaitForAssertion(() => Assert.Equal(["Rita Clerk", "Wes Webb"], Names(page)), Wait);
     }
 
     [Fact]

@@ -48,8 +48,9 @@ public partial class Detail : LinenHubComponentBase
         {
             showDisabled = value;
             // When disabled users are shown, filteredUsers points at the same list as allUsers.
-            // Otherwise only enabled users are kept.
-            filteredUsers = showDisabled ? allUsers : allUsers.Where(user => user.Enabled).ToList();
+            // Otherwise only enabled users are kept, minus those with web access whose
+            // Discriminator is "AdminUser".
+            filteredUsers = showDisabled ? allUsers : allUsers.Where(user => user.Enabled && (!user.AccessWeb.GetValueOrDefault() || user.Discriminator != "AdminUser")).ToList();
         }
     }
 
@@ -103,9 +104,8 @@ public partial class Detail : LinenHubComponentBase
         if (customerUsersResponseData != null)
             allUsers = customerUsersResponseData.ToList();
 
-        // The first view shows enabled users, minus those with web access whose Discriminator is
-        // "AdminUser".
-        filteredUsers = allUsers.Where(user => user.Enabled && (!user.AccessWeb.GetValueOrDefault() || user.Discriminator != "AdminUser")).ToList();
+        // The reloaded users are filtered as the include-disabled switch still shows.
+        IncludeDisabled = showDisabled;
     }
 
     private async Task UpdateBillingRegions()
