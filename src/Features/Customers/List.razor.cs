@@ -149,9 +149,14 @@ public partial class List : LinenHubComponentBase
                 };
             }
         }
-        catch
+        catch (OperationCanceledException)
         {
-            // ignored
+            // ignored: a newer search cancelled this request.
+        }
+        catch (Exception e)
+        {
+            // A failed call is reported, so it does not pass for an empty result.
+            ShowDefaultError(e.Message);
         }
         
         return new GridData<ListCustomersResponse>

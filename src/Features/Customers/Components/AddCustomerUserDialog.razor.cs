@@ -48,8 +48,8 @@ namespace AdminSite.Features.Customers.Components
         }
 
         /// <summary>
-        /// Sets validationErrorMessage as a side effect. It is called while the action buttons
-        /// render, so this is what makes the red message in RenderFields show or clear.
+        /// Sets validationErrorMessage as a side effect. RenderFields calls it before it shows the
+        /// red message, and the action buttons call it again, so both follow the current switches.
         /// </summary>
         private bool ValidateAccessFields()
         {
@@ -231,7 +231,7 @@ namespace AdminSite.Features.Customers.Components
                 builder.CloseComponent();
             }
 
-            if (!string.IsNullOrEmpty(validationErrorMessage))
+            if (!ValidateAccessFields())
             {
                 builder.OpenComponent<MudText>(46);
                 builder.AddAttribute(47, "Color", Color.Error);
