@@ -92,8 +92,8 @@ public partial class Detail : ComponentBase
         // Passing null as noText hides the No button, so the box offers Yes or cancel; cancelling
         // yields a null result, which the check below treats as "do not delete".
         var result = await this.dialogService.ShowMessageBox(
-            "Are you sure you want to delete this notification?",
             "Delete Notification",
+            "Are you sure you want to delete this notification?",
             yesText: "Yes",
             noText: null,
             null);

@@ -31,8 +31,8 @@ public class LinenHubComponent : Models.LinenHubComponentBase
     private IEnumerable<ListNotificationResponse> _selectedNotifications = new List<ListNotificationResponse>();
 
     /// <summary>
-    /// If the profile call throws, the catch swallows the error and _user stays null, so the page
-    /// keeps showing the spinner.
+    /// If the profile call throws, the catch shows the error; _user stays null, so the page keeps
+    /// showing the spinner.
     /// </summary>
     protected override async Task OnInitializedAsync()
     {
@@ -45,9 +45,9 @@ public class LinenHubComponent : Models.LinenHubComponentBase
             _selectedNotifications = _user.Notifications;
                
         }
-        catch 
+        catch (Exception e)
         {
-            
+            ShowDefaultError(e.Message);
         }
         
     }
