@@ -157,6 +157,8 @@ public class CustomersTests : AppTestContext
     public void AddUserCreatesAWebUserOfTheCustomer()
     {
         var page = OpenTab(Detail(2), "Users");
+        page.InvokeAsync(() => Switch(page, "Include Disabled").Change(true));
+        page.WaitForAssertion(() => Assert.Equal(["Rita Clerk"], Names(page)), Wait);
         Click(page, "Add User");
         page.WaitForAssertion(() => Assert.Contains("New Customer User", page.Find(".mud-dialog").TextContent), Wait);
         page.InvokeAsync(() => Input(page, "First Name").Input("Wes"));
@@ -172,7 +174,8 @@ public class CustomersTests : AppTestContext
         page.WaitForAssertion(() => Assert.Contains("User Successfully Added", page.Markup), Wait);
         var user = Store.Users.Single(u => u.Email == "wes@riverside.example");
         Assert.Equal(("Wes", "Webb", 2, false, true, true), (user.FirstName, user.Surname, user.CustomerId, user.AccessLH, user.AccessWeb, user.Enabled));
-        page.WaitForAssertion(() => Assert.Contains("Wes Webb", page.Find(".mud-tabs-panels table").TextContent), Wait);
+        // The reloaded list still shows the disabled user, as the switch says.
+        page.WaitForAssertion(() => Assert.Equal(["Rita Clerk", "Wes Webb"], Names(page)), Wait);
     }
 
     [Fact]
@@ -186,6 +189,12 @@ public class CustomersTests : AppTestContext
         Click(page, "Submit");
         page.WaitForAssertion(() => Assert.Contains("User Failed to Add. Error - AccessCode is required for LH users", page.Markup), Wait);
         Assert.DoesNotContain(Store.Users, u => u.FirstName == "Lee");
+
+        // The dialog stays open with the entries, so adding the code completes the user.
+        Assert.NotEmpty(page.FindAll(".mud-dialog"));
+        page.InvokeAsync(() => Input(page, "Access Code").Change("4242"));
+        Click(page, "Submit");
+        page.WaitForAssertion(() => Assert.Equal(("Legacy", "4242"), Store.Users.Where(u => u.FirstName == "Lee").Select(u => (u.Surname, u.AccessCode)).Single()), Wait);
     }
 
     [Fact]
