@@ -1,7 +1,11 @@
 using System.Text.Json;
 using AdminSite.Features.Devices;
+using AdminSite.Features.Devices.Components.Detail.Tabs;
+using AdminSite.Features.Devices.Components.Detail.Tabs.Settings;
 using AdminSite.Shared;
 using AngleSharp.Dom;
+using Common.Clients.LinenHub;
+using Common.Contracts.Devices;
 using Common.Core.Models;
 using Common.Core.Models.AppSettings;
 using Microsoft.Extensions.DependencyInjection;
@@ -118,6 +122,30 @@ public class DevicesTests : AppTestContext
     }
 
     [Fact]
+    public void ADeviceWithoutAnyReleaseShowsEmptyReleases()
+    {
+        var status = JsonSerializer.Deserialize<BalenaCloudSDK.Model.Device>(StoredDevice(4).FleetStatusData!)!;
+        status.ShouldBeRunningRelease = null;
+        status.IsRunningRelease = [];
+        status.Fleet![0].RunningRelease = [];
+        StoredDevice(4).FleetStatusData = JsonSerializer.Serialize(status);
+        Assert.Contains("CURRENT RELEASE: TARGET RELEASE: IS ACTIVE:", Detail(4).Find(".mud-tabs-panels").TextContent);
+    }
+
+    [Fact]
+    public void GeneralTabsShowADeviceHandedInAfterTheirFirstRender()
+    {
+        var client = Get<ILinenHubApiClient>();
+        var hub = Render<LinenHubGeneral>(p => p.Add(x => x.Device, null));
+        hub.Render(p => p.Add(x => x.Device, client.Devices.Get(new GetDeviceRequest { Id = 1 }).GetAwaiter().GetResult()));
+        Assert.Contains("Portal is Ready as at 08:30", hub.Markup);
+
+        var device = Render<DeviceGeneral>(p => p.Add(x => x.Device, null));
+        device.Render(p => p.Add(x => x.Device, client.Devices.GetStatus(new GetDeviceStatusRequest { Id = 4 }).GetAwaiter().GetResult()));
+        Assert.Contains("Memory (~1450 MB/3.8 GB)", device.Markup);
+    }
+
+    [Fact]
     public void CopyingAMissingValueSaysNothingToCopy()
     {
         var status = JsonSerializer.Deserialize<BalenaCloudSDK.Model.Device>(StoredDevice(7).FleetStatusData!)!;
@@ -222,6 +250,19 @@ public class DevicesTests : AppTestContext
         var saved = JsonSerializer.Deserialize<MultiSoilAppSettings>(StoredDevice(4).SettingsData!)!;
         Assert.Equal((30, "Debug"), (saved.AppSettings!.UpdateFrequencyMinutes, saved.Logging.LogLevel!.Default));
         page.WaitForAssertion(() => Assert.True(Input(page, "Default").HasAttribute("readonly")), Wait);
+    }
+
+    [Fact]
+    public void MultiSoilSettingsWithoutALoggingSectionKeepTheSpinner()
+    {
+        var settings = JsonSerializer.Deserialize<MultiSoilAppSettings>(StoredDevice(4).SettingsData!)!;
+        settings.Logging = null!;
+        StoredDevice(4).SettingsData = JsonSerializer.Serialize(settings);
+        var page = OpenTab(Detail(4), "Device Settings");
+        // The first render shows the spinner before the settings arrive; the next follows their load.
+        var tab = page.FindComponent<MultiSoilSettings>();
+        tab.WaitForState(() => tab.RenderCount > 1, Wait);
+        Assert.NotNull(tab.Find(".mud-progress-circular"));
     }
 
     [Fact]

@@ -46,11 +46,11 @@ public class DeviceGeneral : ComponentBase
     [Parameter] public Device? Device { get; set; }
     #endregion
 
-    protected override void OnInitialized()
+    protected override void OnParametersSet()
     {
-        // This runs once per component instance, so the cached usage, release and uptime fields
-        // are not recomputed if a different Device is passed in later. When Device is null, every
-        // field keeps its default.
+        // This runs on every parameter set, so the cached usage, release and uptime fields follow
+        // a Device that is passed in after the first render. While Device is null, every field
+        // keeps its value.
         if (Device is null) return;
 
         _cpuUsage = Device.CpuUsage ?? 0;
@@ -75,7 +75,7 @@ public class DeviceGeneral : ComponentBase
             // without the pin.
             if (Device.Fleet?.Count > 0 )
             {
-                _shouldBeRunningRelease = Device.Fleet[0].RunningRelease[0].Version;
+                _shouldBeRunningRelease = Device.Fleet[0].RunningRelease?.FirstOrDefault()?.Version ?? "";
             }
         }
 
@@ -197,7 +197,7 @@ public class DeviceGeneral : ComponentBase
             AddItem(grid, 1, 3, item => AddText(item, 0, text =>
             {
                 text.AddContent(0, "CURRENT RELEASE: ");
-                text.AddContent(1, Device?.IsRunningRelease?[0]?.Version);
+                text.AddContent(1, Device?.IsRunningRelease?.FirstOrDefault()?.Version);
             }));
             AddItem(grid, 2, 3, item => AddText(item, 0, text =>
             {
@@ -278,10 +278,10 @@ public class DeviceGeneral : ComponentBase
             });
             AddItem(grid, 1, 6, item =>
             {
-                // These read the fields cached in OnInitialized, but the memory label reads
+                // These read the fields cached in OnParametersSet, but the memory label reads
                 // MemoryUsage from Device directly, in MB.
                 AddUsageBar(item, 0, null, $"CPU (~{_cpuUsage}%)", _cpuUsage);
-                AddUsageBar(item, 1, "mt-2", $"Temperature (~{_temperature}%)", _temperature);
+                AddUsageBar(item, 1, "mt-2", $"Temperature (~{_temperature}°C)", _temperature);
                 AddUsageBar(item, 2, "mt-2", $"Memory (~{Device?.MemoryUsage} MB/{_memoryTotalGb} GB)", _memory);
                 AddUsageBar(item, 3, "mt-2", $"Storage (~{_storageUsageGb} GB/{_storageTotalGb} GB)", _storage);
             });
@@ -306,10 +306,10 @@ public class DeviceGeneral : ComponentBase
             // A new color is picked on every render, so service tags change color whenever the row
             // re-renders.
             cell.AddAttribute(2, "style", $"background-color: {GetRandomColorCode()}; color: white");
-            cell.CloseElement();
             // Each nullable hop yields null rather than throwing, and AddContent renders null as
             // empty text.
             cell.AddContent(3, image?.Images?[0]?.IsABuildOfService?[0]?.ServiceName);
+            cell.CloseElement();
         }));
         row.CloseComponent();
 

@@ -29,9 +29,10 @@ public class LinenHubGeneral : ComponentBase
 
 
     /// <summary>
-    /// Runs once per component instance, so a later change to Device does not re-read the status.
+    /// Runs on every parameter set, so a Device set after the first render, or changed to another,
+    /// has its status read.
     /// </summary>
-    protected override void OnInitialized()
+    protected override void OnParametersSet()
     {
         // With no status data the page still renders, with an empty alert and null status
         // sections.

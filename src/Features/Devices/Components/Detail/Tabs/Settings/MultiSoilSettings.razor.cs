@@ -96,7 +96,7 @@ namespace AdminSite.Features.Devices.Components.Detail.Tabs.Settings
             // dereference these members directly. Loki.LogLevel, Loki.Grpc and Loki.StaticLabels
             // are not checked and must be non-null once Loki is.
             if (_multiSoilAppSettings == null
-                || _multiSoilAppSettings.Logging.LogLevel == null
+                || _multiSoilAppSettings.Logging?.LogLevel == null
                 || _multiSoilAppSettings.Loki == null
                 || _multiSoilAppSettings.AppSettings == null)
             {
