@@ -65,10 +65,14 @@ public partial class Detail : LinenHubComponentBase
             _deviceStatus = deviceStatusResponse;
             StateHasChanged();
         }
-        catch
+        catch (Exception e)
         {
-            // Every failure, including network errors, is shown as "Device does not exist".
-            _doesNotExist = true;
+            // A non-numeric id or an id the server does not know is shown as "Device does not
+            // exist"; any other failure, such as a network or server error, shows its message.
+            if (e is FormatException or Refit.ApiException { StatusCode: System.Net.HttpStatusCode.NotFound })
+                _doesNotExist = true;
+            else
+                ShowDefaultError(e.Message);
         }
     }
 
