@@ -1,4 +1,6 @@
+using System.Reflection;
 using AdminSite.Features.Products;
+using AdminSite.Features.Products.Components;
 using AdminSite.Services;
 using AdminSite.Shared;
 using AngleSharp.Dom;
@@ -85,6 +87,23 @@ public class ProductsTests : AppTestContext
         Assert.Equal(6, Store.Products.Count);
         Assert.DoesNotContain("products/", Get<NavigationManager>().Uri);
     }
+
+    [Fact]
+    public void AddProductDialogLetsGoOfTheRegionServiceOnceClosed()
+    {
+        var page = RenderInLayout<List>();
+        Button(page, "Add Product").Click();
+        page.WaitForAssertion(() => Assert.Contains("New Product", page.Find(".mud-dialog").TextContent), Wait);
+        Assert.Contains(RegionChangedHandlers(), h => h.Target is AddProductDialog);
+
+        Button(page, "Cancel").Click();
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".mud-dialog")), Wait);
+        Assert.DoesNotContain(RegionChangedHandlers(), h => h.Target is AddProductDialog);
+    }
+
+    private Delegate[] RegionChangedHandlers() =>
+        ((Delegate?)typeof(RegionService).GetField("RegionChanged", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .GetValue(Get<IRegionService>()))?.GetInvocationList() ?? [];
 
     [Fact]
     public void DetailEditsAndSavesTheProduct()

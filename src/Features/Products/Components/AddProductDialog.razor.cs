@@ -13,7 +13,7 @@ using MudBlazor;
 namespace AdminSite.Features.Products.Components;
 
 [Authorize]
-public class AddProductDialog : ComponentBase
+public class AddProductDialog : ComponentBase, IDisposable
 {
     private const string ProductIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 1L3 5v6c0 5.55 3.84 10.74 9 12 5.16-1.26 9-6.45 9-12V5l-9-4zm-2 16l-4-4 1.41-1.41L10 14.17l6.59-6.59L18 9l-8 8z\"/>";
 
@@ -70,6 +70,11 @@ public class AddProductDialog : ComponentBase
         StateHasChanged();
     }
 
+    /// <summary>
+    /// Detaches the handler so the region service no longer holds the dialog once it closes.
+    /// </summary>
+    public void Dispose() => _regionService.RegionChanged -= RegionServiceOnPropertyChanged;
+
     private async Task SubmitAsync()
     {
         // Every product created through this dialog is saved as enabled; the form has no field for
@@ -88,10 +93,11 @@ public class AddProductDialog : ComponentBase
         {
             _snackbarService.Add("Product Failed to Add", Severity.Error);
             _open = false;
+            MudDialog.Close(DialogResult.Ok(false));
+            return;
         }
 
-        // Runs on both success and failure, so the dialog always closes after a submit attempt and
-        // reports Ok(true) either way.
+        // Runs only after a successful create; a failure closes the dialog above with Ok(false).
         MudDialog.Close(DialogResult.Ok(true));
     }
 
