@@ -36,9 +36,8 @@ public class Detail : ComponentBase
         // false.
         if (Id == null) return;
 
-        // int.Parse throws on a non-numeric route value such as "/products/abc", so such a URL
-        // fails here rather than showing the not-found notice.
-        // An unknown id comes back as 404, which counts as no product.
+        // An unknown id comes back as 404, which counts as no product, as does a non-numeric route
+        // value such as "/products/abc", on which int.Parse throws.
         try
         {
             product = await renneDexDataService.Products
@@ -48,13 +47,14 @@ public class Detail : ComponentBase
         {
             product = null;
         }
-
-        // Only a null result sets the flag; it is never reset, so once set it stays set for this
-        // component instance even if Id changes to an existing product.
-        if (product is null)
+        catch (FormatException)
         {
-            notFound = true;
+            product = null;
         }
+
+        // A null result sets the flag and a found one clears it, so when Id changes to an existing
+        // product in this component instance, the product shows.
+        notFound = product is null;
         
         // Forces a re-render so the fetched product or the not-found notice appears.
         StateHasChanged();
@@ -90,9 +90,10 @@ public class Detail : ComponentBase
         }
         catch
         {
-            // The failure path leaves edit mode through tc, but the edited values stay in product,
-            // so the read-only fields keep showing the unsaved text.
+            // The failure path leaves edit mode through tc and reads the product back, so the
+            // read-only fields show the saved values instead of the unsaved text.
             tc();
+            product = await renneDexDataService.Products.Get(new GetProductRequest() { Id = product.Id });
             return;
         }
 

@@ -86,7 +86,7 @@ public class List : LinenHubComponentBase
 				SortBy = state.SortDefinitions.FirstOrDefault()?.SortBy,
 				SortDescending = state.SortDefinitions.FirstOrDefault()?.Descending ?? false
 			};
-			var results = await LinenHubClient.Products.List(query);
+			var results = await LinenHubClient.Products.List(query, _cts.Token);
 			if (results.Data is not null)
 			{
 				var data = new GridData<ListProductResponse>()
@@ -97,12 +97,16 @@ public class List : LinenHubComponentBase
 				return data;
 			}
 		}
-		catch (ApiException)
+		catch (ApiException ex)
+		{
+			ShowErrors(ex);
+		}
+		catch (OperationCanceledException)
 		{
 		}
 
-		// Reached when the call throws an ApiException or returns null Data. The grid then shows
-		// zero rows instead of surfacing an error.
+		// Reached when the call fails, is cancelled by a newer search or returns null Data. The grid
+		// then shows zero rows; a failure shows its errors.
 		return new GridData<ListProductResponse>() { TotalItems = 0, Items = new List<ListProductResponse>() };
 	}
 
