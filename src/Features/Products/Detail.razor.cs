@@ -90,10 +90,9 @@ public class Detail : ComponentBase
         }
         catch
         {
-            // The failure path leaves edit mode through tc and reads the product back, so the
-            // read-only fields show the saved values instead of the unsaved text.
+            // The failure path leaves edit mode through tc, but the edited values stay in product,
+            // so the read-only fields keep showing the unsaved text.
             tc();
-            product = await renneDexDataService.Products.Get(new GetProductRequest() { Id = product.Id });
             return;
         }
 
