@@ -1,4 +1,3 @@
-using Blazor.DownloadFileFast.Extensions;
 using Blazored.LocalStorage;
 using Elsa.Api.Client.Options;
 using Elsa.Studio.Core.BlazorWasm.Extensions;

@@ -3,7 +3,6 @@ using System.Security.Claims;
 using AdminSite.DataServices.Interfaces;
 using AdminSite.Services;
 using AdminSite.Shared;
-using Blazor.DownloadFileFast.Extensions;
 using Blazored.LocalStorage;
 using Common.Clients.LinenHub;
 using Microsoft.AspNetCore.Components;

@@ -1,9 +1,8 @@
 // Stand-in for the Blazor.DownloadFileFast package, which no registry here serves: registers the download service.
 using Blazor.DownloadFileFast.Interfaces;
 using Blazor.DownloadFileFast.Services;
-using Microsoft.Extensions.DependencyInjection;
 
-namespace Blazor.DownloadFileFast.Extensions;
+namespace Microsoft.Extensions.DependencyInjection;
 
 public static class ServiceCollectionExtensions
 {
