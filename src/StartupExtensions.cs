@@ -61,9 +61,9 @@ public static class StartupExtensions
             var httpClient = serviceProvider.GetRequiredService<IHttpClientFactory>().CreateClient("LinenHub");
             // Requests then pass through the interceptor, which also drives the loading bar
             // registered above.
-            var interceptor = httpClient.EnableIntercept(serviceProvider);
+            var interceptedClient = httpClient.EnableIntercept(serviceProvider);
 
-            return new LinenHubApiClient(interceptor);
+            return new LinenHubApiClient(interceptedClient);
         });
 
         // ---------- ELSA WORKFLOW AREA
@@ -80,9 +80,9 @@ public static class StartupExtensions
         builder.Services.AddScoped<IWorkflowService, WorkflowService>(serviceProvider =>
         {
             var httpClient = serviceProvider.GetRequiredService<IHttpClientFactory>().CreateClient("Workflows");
-            var interceptor = httpClient.EnableIntercept(serviceProvider);
+            var interceptedClient = httpClient.EnableIntercept(serviceProvider);
 
-            return new WorkflowService(interceptor);
+            return new WorkflowService(interceptedClient);
         });
         // ---------- ENDL ELSA WORKFLOW AREA
 

@@ -102,12 +102,12 @@ namespace AdminSite.Components
                                     // children.
                                     if (item.EventSummary != null)
                                     {
-                                        foreach (var dt in item.EventSummary)
+                                        foreach (var entry in item.EventSummary)
                                         {
                                             itemBuilder.OpenComponent<MudTreeViewItem<string>>(30);
                                             // Each summary entry becomes a child rendered as "Key:
                                             // Value".
-                                            itemBuilder.AddAttribute(31, "Value", $"{dt.Key}: {dt.Value}");
+                                            itemBuilder.AddAttribute(31, "Value", $"{entry.Key}: {entry.Value}");
                                             itemBuilder.CloseComponent();
                                         }
                                     }

@@ -42,7 +42,7 @@ public class NotificationsProfileTests : AppTestContext
 
     private IRenderedComponent<MainLayout> Profile()
     {
-        var page = RenderInLayout<LinenHubComponent>();
+        var page = RenderInLayout<Profile>();
         page.WaitForAssertion(() => Assert.Contains("User Details", page.Markup), Wait);
         return page;
     }
@@ -145,7 +145,7 @@ public class NotificationsProfileTests : AppTestContext
 
     /// <summary>Routes to the profile page as App's AuthorizeRouteView does.</summary>
     private IRenderedComponent<AuthorizeRouteView> RouteToProfile() => Render<AuthorizeRouteView>(p => p
-        .Add(x => x.RouteData, new RouteData(typeof(LinenHubComponent), new Dictionary<string, object?>()))
+        .Add(x => x.RouteData, new RouteData(typeof(Profile), new Dictionary<string, object?>()))
         .Add(x => x.DefaultLayout, typeof(MainLayout))
         .Add(x => x.NotAuthorized, _ => b => b.AddContent(0, "Refused")));
 

@@ -231,7 +231,7 @@ public partial class Detail : LinenHubComponentBase
             BackdropClick = false
         };
         parameters.Add("User", user);
-        var dialog = await DialogService.Show<ResetPasswordCustomerTenantDialogue>("Change Password for User", parameters, options).Result;
+        var dialog = await DialogService.Show<ResetPasswordCustomerWebUserDialogue>("Change Password for User", parameters, options).Result;
         // No reload here; the password change does not alter the fields shown.
         editMode = false;
     }

@@ -70,7 +70,7 @@ public class Detail : ComponentBase
         // disabled while the form is invalid, so this mainly covers a stale click.
         if (product is null || !formIsValid)
         {
-            tc();
+            ShowUpdateFailed();
             return;
         }
 
@@ -90,9 +90,9 @@ public class Detail : ComponentBase
         }
         catch
         {
-            // The failure path leaves edit mode through tc, but the edited values stay in product,
+            // The failure path leaves edit mode through ShowUpdateFailed, but the edited values stay in product,
             // so the read-only fields keep showing the unsaved text.
-            tc();
+            ShowUpdateFailed();
             return;
         }
 
@@ -305,7 +305,7 @@ public class Detail : ComponentBase
     /// <summary>
     /// Shared failure handler: reports the failed update and leaves edit mode.
     /// </summary>
-    private void tc()
+    private void ShowUpdateFailed()
     {
         snackbar.Add("Product failed to update.", Severity.Error);
         editMode = false;

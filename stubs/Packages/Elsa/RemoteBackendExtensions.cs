@@ -23,10 +23,10 @@ public static class RemoteBackendExtensions
         var url = backendOptions.Url.ToString();
         var baseAddress = new Uri(url.EndsWith('/') ? url : url + "/");
 
-        var httpClient = services.AddHttpClient(ElsaBackendClient.HttpClientName, client => client.BaseAddress = baseAddress);
+        var clientBuilder = services.AddHttpClient(ElsaBackendClient.HttpClientName, client => client.BaseAddress = baseAddress);
         if (clientOptions.AuthenticationHandler is { } handlerType)
         {
-            httpClient.AddHttpMessageHandler(sp => (DelegatingHandler)sp.GetRequiredService(handlerType));
+            clientBuilder.AddHttpMessageHandler(sp => (DelegatingHandler)sp.GetRequiredService(handlerType));
         }
 
         services.AddScoped<ElsaBackendClient>();

@@ -58,7 +58,7 @@ public class AddCustomerDialogue : ComponentBase
         _customer.BillingRegionId = _billingRegions.FirstOrDefault()?.Id ?? 0;
     }
 
-    private void RegionServiceOnPropertyChanged(object? sender, RegionChangedEventArgs e)
+    private void RegionServiceOnRegionChanged(object? sender, RegionChangedEventArgs e)
     {
         CheckRegion();
         StateHasChanged();
@@ -102,13 +102,13 @@ public class AddCustomerDialogue : ComponentBase
 
         // The dialog's title ("Add Customer") comes from DialogService.Show.
         builder.OpenComponent<MudDialog>(0);
-        builder.AddAttribute(8, "DialogContent", (RenderFragment)(drawerBuilder =>
+        builder.AddAttribute(8, "DialogContent", (RenderFragment)(contentBuilder =>
         {
-            drawerBuilder.OpenComponent<MudForm>(16);
-            drawerBuilder.AddComponentParameter(17, "Model", _customer);
+            contentBuilder.OpenComponent<MudForm>(16);
+            contentBuilder.AddComponentParameter(17, "Model", _customer);
             // The validator's ValidateValue supplies per-field messages to the form.
-            drawerBuilder.AddComponentParameter(18, "Validation", (Func<object, string, Task<IEnumerable<string>>>)_validator.ValidateValue);
-            drawerBuilder.AddAttribute(19, "ChildContent", (RenderFragment)(formBuilder =>
+            contentBuilder.AddComponentParameter(18, "Validation", (Func<object, string, Task<IEnumerable<string>>>)_validator.ValidateValue);
+            contentBuilder.AddAttribute(19, "ChildContent", (RenderFragment)(formBuilder =>
             {
                 formBuilder.OpenComponent<MudTextField<string>>(20);
                 formBuilder.AddComponentParameter(21, "Class", "mt-3");
@@ -181,7 +181,7 @@ public class AddCustomerDialogue : ComponentBase
                 formBuilder.AddAttribute(79, "ChildContent", (RenderFragment)(buttonBuilder => buttonBuilder.AddContent(80, "Submit")));
                 formBuilder.CloseComponent();
             }));
-            drawerBuilder.CloseComponent();
+            contentBuilder.CloseComponent();
         }));
         builder.CloseComponent();
     }

@@ -61,11 +61,11 @@ public class AddProductDialog : ComponentBase, IDisposable
     protected override void OnInitialized()
     {
         // The handler re-renders the dialog whenever the cascaded region service reports a change.
-        _regionService.RegionChanged += RegionServiceOnPropertyChanged;
+        _regionService.RegionChanged += RegionServiceOnRegionChanged;
 
     }
 
-    private void RegionServiceOnPropertyChanged(object sender, Services.RegionChangedEventArgs e)
+    private void RegionServiceOnRegionChanged(object sender, Services.RegionChangedEventArgs e)
     {
         StateHasChanged();
     }
@@ -73,7 +73,7 @@ public class AddProductDialog : ComponentBase, IDisposable
     /// <summary>
     /// Detaches the handler so the region service no longer holds the dialog once it closes.
     /// </summary>
-    public void Dispose() => _regionService.RegionChanged -= RegionServiceOnPropertyChanged;
+    public void Dispose() => _regionService.RegionChanged -= RegionServiceOnRegionChanged;
 
     private async Task SubmitAsync()
     {

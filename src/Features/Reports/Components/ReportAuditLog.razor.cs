@@ -157,8 +157,8 @@ public class ReportAuditLog : LinenHubComponentBase
     {
         // The value is null only when no report has been run since the last clear. RunReport sets
         // _auditLogData to null at its start, so a run still in progress also lands here.
-        var response = _auditLogData?.ToCSVBytes();
-        if (response is null)
+        var bytes = _auditLogData?.ToCSVBytes();
+        if (bytes is null)
         {
             SnackbarService.Add("No data to save", Severity.Error);
             return;
@@ -166,7 +166,7 @@ public class ReportAuditLog : LinenHubComponentBase
 
         // The file name comes from the filter, so it is fixed when Save is clicked, not when the
         // report was run.
-        await BlazorDownloadFileService.DownloadFileAsync(_reportFilter.DefaultFilename, response);
+        await BlazorDownloadFileService.DownloadFileAsync(_reportFilter.DefaultFilename, bytes);
     }
 
     /// <summary>

@@ -15,7 +15,7 @@ namespace AdminSite.Features.Profile;
 [Authorize(Roles = "Hotel")]
 [Authorize(Roles = "Admin")]
 [Route("/profile")]
-public class LinenHubComponent : Models.LinenHubComponentBase
+public class Profile : Models.LinenHubComponentBase
 {
     private bool _editMode = false;
     private bool _formIsValid = false;
