@@ -1,5 +1,6 @@
 using Blazored.LocalStorage;
 using Common.Clients.LinenHub;
+using AdminSite.Models;
 using Common.Contracts.Regions;
 using Microsoft.AspNetCore.Components.Authorization;
 using System.Linq;
@@ -29,14 +30,14 @@ public class RegionService : IRegionService
     public RegionService(IServiceProvider serviceProvider)
     {
         this._serviceProvider = serviceProvider;
-        this._currentRegionId = -1;
+        this._currentRegionId = (int)RegionConstants.All;
     }
 
     public event EventHandler<RegionChangedEventArgs>? RegionChanged;
 
     public bool IsAllRegionSelected()
     {
-        return _currentRegionId == -1;
+        return _currentRegionId == (int)RegionConstants.All;
     }
     public async Task<ListRegionResponse> GetCurrentRegionObject()
     {
@@ -137,10 +138,10 @@ public class RegionService : IRegionService
         {
             // Writes -1 back to storage and raises RegionChanged, so a first read with nothing
             // stored also notifies listeners.
-            await SetCurrentRegionAsync(-1);
+            await SetCurrentRegionAsync((int)RegionConstants.All);
         }
         // The stored choice is the current one, so IsAllRegionSelected agrees with it after a reload.
-        return _currentRegionId = result ?? -1;
+        return _currentRegionId = result ?? (int)RegionConstants.All;
     }
 
     private void RegionStateChanged()

@@ -358,7 +358,7 @@ namespace AdminSite.Features.AdminUser
             }
 
             builder.OpenComponent<MudBreadcrumbs>(13);
-            builder.AddComponentParameter(14, "Class", "pt-0 pb-2");
+            builder.AddComponentParameter(14, "Class", UiConstants.BreadCrumbStyle);
             builder.AddComponentParameter(15, "Items", _breadCrumbs);
             builder.CloseComponent();
 

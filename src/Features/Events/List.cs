@@ -115,7 +115,7 @@ namespace AdminSite.Features.Events
 		protected override void BuildRenderTree(RenderTreeBuilder builder)
 		{
 			builder.OpenComponent<MudBreadcrumbs>(0);
-			builder.AddComponentParameter(1, "Class", "pt-0 pb-2");
+			builder.AddComponentParameter(1, "Class", UiConstants.BreadCrumbStyle);
 			builder.AddComponentParameter(2, "Items", _breadCrumbs);
 			builder.CloseComponent();
 
@@ -134,7 +134,7 @@ namespace AdminSite.Features.Events
 			builder.AddComponentParameter(13, "Virtualize", true);
 			builder.AddComponentParameter(14, "MultiSelection", false);
 			builder.AddComponentParameter(15, "Filterable", false);
-			builder.AddComponentParameter(16, "Height", "calc(100vh - 23rem)");
+			builder.AddComponentParameter(16, "Height", UiConstants.HeightCalc);
 			builder.AddComponentParameter(17, "SortMode", SortMode.Single);
 			builder.AddComponentParameter(18, "Class", "flex-grow-1");
 			builder.AddComponentParameter(19, "Hover", true);

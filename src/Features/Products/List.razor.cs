@@ -118,7 +118,7 @@ public class List : LinenHubComponentBase
 			return;
 
 		builder.OpenComponent<MudBreadcrumbs>(0);
-		builder.AddAttribute(1, "Class", "pt-0 pb-2");
+		builder.AddAttribute(1, "Class", UiConstants.BreadCrumbStyle);
 		builder.AddAttribute(2, "Items", _breadCrumbs);
 		builder.CloseComponent();
 
@@ -129,7 +129,7 @@ public class List : LinenHubComponentBase
 		builder.AddAttribute(5, "FixedHeader", true);
 		builder.AddAttribute(6, "FixedFooter", true);
 		builder.AddAttribute(7, "Virtualize", true);
-		builder.AddAttribute(8, "Height", "calc(100vh - 23rem)");
+		builder.AddAttribute(8, "Height", UiConstants.HeightCalc);
 		builder.AddAttribute(9, "MultiSelection", true);
 		builder.AddAttribute(10, "Hover", true);
 		builder.AddAttribute(11, "RowsPerPage", _rowsPerPage);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using AdminSite.Features.Reports.Components;
+using AdminSite.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
@@ -28,7 +29,7 @@ namespace AdminSite.Features.Reports
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenComponent<MudBreadcrumbs>(0);
-            builder.AddComponentParameter(1, "Class", "pt-0 pb-2");
+            builder.AddComponentParameter(1, "Class", UiConstants.BreadCrumbStyle);
             builder.AddComponentParameter(2, "Items", _breadCrumbs);
             builder.CloseComponent();
 
