@@ -49,8 +49,7 @@ namespace AdminSite.Components
             if (!string.IsNullOrEmpty(SelectedPortal?.Name))
             {
                 builder.OpenComponent<MudMenu>(0);
-                // EndIcon takes raw SVG path markup, not an icon name.
-                builder.AddAttribute(1, "EndIcon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M7.41 8.59L12 13.17l4.59-4.58L18 10l-6 6-6-6 1.41-1.41z\"/>");
+                builder.AddAttribute(1, "EndIcon", Icons.Material.Filled.KeyboardArrowDown);
                 builder.AddAttribute(2, "Label", SelectedPortal.Name);
                 builder.AddAttribute(3, "Color", Color.Primary);
                 builder.AddAttribute(4, "Variant", Variant.Outlined);

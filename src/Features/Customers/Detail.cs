@@ -17,7 +17,7 @@ public partial class Detail : LinenHubComponentBase
     /// <summary>
     /// SVG path markup, used as the icon for each user's details link.
     /// </summary>
-    private const string DetailsIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M8.59 16.59L13.17 12 8.59 7.41 10 6l6 6-6 6-1.41-1.41z\"/>";
+    private const string DetailsIcon = Icons.Material.Filled.KeyboardArrowRight;
 
     private UpdateCustomerRequest updateCustomerRequest = new();
     private GetCustomerResponse? customer;

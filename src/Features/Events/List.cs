@@ -194,7 +194,7 @@ namespace AdminSite.Features.Events
 					{
 						stack.OpenComponent<MudIconButton>(58);
 						stack.AddComponentParameter(59, "Variant", Variant.Filled);
-						stack.AddComponentParameter(60, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M8.59 16.59L13.17 12 8.59 7.41 10 6l6 6-6 6-1.41-1.41z\"/>");
+						stack.AddComponentParameter(60, "Icon", Icons.Material.Filled.KeyboardArrowRight);
 						stack.AddComponentParameter(61, "Size", Size.Medium);
 						stack.AddComponentParameter(62, "Color", Color.Primary);
 						stack.AddComponentParameter(63, "Class", "ma-2");

@@ -287,7 +287,7 @@ public class Detail : ComponentBase
         {
             item.OpenComponent<MudButton>(93);
             item.AddComponentParameter(94, "Variant", Variant.Outlined);
-            item.AddComponentParameter(95, "StartIcon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M15.41 16.59L10.83 12l4.58-4.59L14 6l-6 6 6 6 1.41-1.41z\"/>");
+            item.AddComponentParameter(95, "StartIcon", Icons.Material.Filled.KeyboardArrowLeft);
             item.AddComponentParameter(96, "Size", Size.Medium);
             item.AddComponentParameter(97, "Color", Color.Default);
             item.AddComponentParameter(98, "Class", "ma-2");

@@ -18,9 +18,9 @@ namespace AdminSite.Features.Products;
 [Route("/products")]
 public class List : LinenHubComponentBase
 {
-	private const string SearchIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M15.5 14h-.79l-.28-.27C15.41 12.59 16 11.11 16 9.5 16 5.91 13.09 3 9.5 3S3 5.91 3 9.5 5.91 16 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z\"/>";
-	private const string AddIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>";
-	private const string OpenIcon = "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M8.59 16.59L13.17 12 8.59 7.41 10 6l6 6-6 6-1.41-1.41z\"/>";
+	private const string SearchIcon = Icons.Material.Filled.Search;
+	private const string AddIcon = Icons.Material.Filled.Add;
+	private const string OpenIcon = Icons.Material.Filled.KeyboardArrowRight;
 
 	private int _rowsPerPage = 10;
 	private string _searchString = "";

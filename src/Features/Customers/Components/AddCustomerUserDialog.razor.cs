@@ -29,7 +29,7 @@ namespace AdminSite.Features.Customers.Components
         [Inject] public required ISnackbar snackbarService { get; set; }
         [Inject] public required AuthenticationStateProvider authenticationStateProvider { get; set; }
 
-        private const string DialogIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 1L3 5v6c0 5.55 3.84 10.74 9 12 5.16-1.26 9-6.45 9-12V5l-9-4zm-2 16l-4-4 1.41-1.41L10 14.17l6.59-6.59L18 9l-8 8z\"/>";
+        private const string DialogIcon = Icons.Material.Filled.VerifiedUser;
 
         CreateCustomerUserRequest user = new CreateCustomerUserRequest();
         string validationErrorMessage = string.Empty;

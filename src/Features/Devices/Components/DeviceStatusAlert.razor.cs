@@ -107,7 +107,7 @@ namespace AdminSite.Features.Devices.Components
         {
             builder.OpenComponent<MudAlert>(0);
             // The icon is passed as inner SVG markup.
-            builder.AddComponentParameter(1, "Icon", "<g><rect fill=\"none\" height=\"24\" width=\"24\"/></g><g><path d=\"M20,8.35V19h-2v-8H6v8H4V8.35l8-3.2L20,8.35z M22,21V7L12,3L2,7v14h6v-8h8v8H22z M11,19H9v2h2V19z M13,16h-2v2h2V16z M15,19h-2v2h2V19z\"/></g>");
+            builder.AddComponentParameter(1, "Icon", Icons.Material.Outlined.Warehouse);
             builder.AddComponentParameter(2, "Severity", Severity());
             builder.AddComponentParameter(3, "Variant", Variant());
             builder.AddComponentParameter(4, "Dense", true);

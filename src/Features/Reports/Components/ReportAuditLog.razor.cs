@@ -426,7 +426,7 @@ public class ReportAuditLog : LinenHubComponentBase
                                     builder8.AddAttribute(236, "Label", "Description");
                                     builder8.AddAttribute(237, "Variant", Variant.Outlined);
                                     builder8.AddAttribute(238, "Adornment", Adornment.End);
-                                    builder8.AddAttribute(239, "AdornmentIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M15.5 14h-.79l-.28-.27C15.41 12.59 16 11.11 16 9.5 16 5.91 13.09 3 9.5 3S3 5.91 3 9.5 5.91 16 9.5 16c1.61 0 3.09-.59 4.23-1.57l.27.28v.79l5 4.99L20.49 19l-4.99-5zm-6 0C7.01 14 5 11.99 5 9.5S7.01 5 9.5 5 14 7.01 14 9.5 11.99 14 9.5 14z\"/>");
+                                    builder8.AddAttribute(239, "AdornmentIcon", Icons.Material.Filled.Search);
                                     // Immediate updates Description on every keystroke, not only
                                     // on blur, so Run Report sees the latest text.
                                     builder8.AddAttribute(240, "Immediate", true);
@@ -453,7 +453,7 @@ public class ReportAuditLog : LinenHubComponentBase
                         builder5.AddAttribute(250, "Class", "mr-4");
                         builder5.AddAttribute(251, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, SaveReport));
                         builder5.AddAttribute(252, "Variant", Variant.Outlined);
-                        builder5.AddAttribute(253, "StartIcon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M17 3H5c-1.11 0-2 .9-2 2v14c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2V7l-4-4zm2 16H5V5h11.17L19 7.83V19zm-7-7c-1.66 0-3 1.34-3 3s1.34 3 3 3 3-1.34 3-3-1.34-3-3-3zM6 6h9v4H6z\"/>");
+                        builder5.AddAttribute(253, "StartIcon", Icons.Material.Outlined.Save);
                         builder5.AddAttribute(254, "Color", Color.Primary);
                         builder5.AddAttribute(255, "ChildContent", new RenderFragment(builder6 => builder6.AddContent(256, "Save CSV")));
                         builder5.CloseComponent();
@@ -462,7 +462,7 @@ public class ReportAuditLog : LinenHubComponentBase
                         builder5.AddAttribute(259, "Class", "mr-4");
                         builder5.AddAttribute(260, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, RunReport));
                         builder5.AddAttribute(261, "Variant", Variant.Filled);
-                        builder5.AddAttribute(262, "StartIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M17.65 6.35C16.2 4.9 14.21 4 12 4c-4.42 0-7.990 3.58-7.99 8s3.57 8 7.99 8c3.73 0 6.84-2.55 7.73-6h-2.08c-.82 2.33-3.04 4-5.65 4-3.31 0-6-2.69-6-6s2.69-6 6-6c1.66 0 3.14.69 4.22 1.78L13 11h7V4l-2.35 2.35z\"/>".Replace("7.990", "7.99"));
+                        builder5.AddAttribute(262, "StartIcon", Icons.Material.Filled.Refresh);
                         builder5.AddAttribute(263, "Color", Color.Primary);
                         builder5.AddAttribute(264, "ChildContent", new RenderFragment(builder6 => builder6.AddContent(265, "Run Report")));
                         builder5.CloseComponent();

@@ -25,7 +25,7 @@ namespace AdminSite.Features.Devices.Components.Detail.Status
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
             __builder.OpenComponent<global::MudBlazor.MudAlert>(0);
-            __builder.AddComponentParameter(1, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("<g><path d=\"M0,0h24v24H0V0z\" fill=\"none\"/></g><g><path d=\"M19,19V5c0-1.1-0.9-2-2-2H7C5.9,3,5,3.9,5,5v14H3v2h18v-2H19z M17,19H7V5h10V19z M13,11h2v2h-2V11z\"/></g>"));
+            __builder.AddComponentParameter(1, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(Icons.Material.Outlined.DoorFront));
             __builder.AddComponentParameter(2, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(0)));
             __builder.AddComponentParameter(3, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(0)));
             __builder.AddComponentParameter(4, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
@@ -39,7 +39,7 @@ namespace AdminSite.Features.Devices.Components.Detail.Status
             // lines.
             __builder.AddMarkupContent(8, "\r\n");
             __builder.OpenComponent<global::MudBlazor.MudAlert>(9);
-            __builder.AddComponentParameter(10, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("<g><path d=\"M0,0h24v24H0V0z\" fill=\"none\"/></g><g><g><path d=\"M19,19V5c0-1.1-0.9-2-2-2H7C5.9,3,5,3.9,5,5v14H3v2h18v-2H19z M17,19H7V5h10V19z\"/><rect height=\"2\" width=\"2\" x=\"9\" y=\"11\"/></g></g>"));
+            __builder.AddComponentParameter(10, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(Icons.Material.Outlined.DoorBack));
             __builder.AddComponentParameter(11, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(1)));
             __builder.AddComponentParameter(12, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(1)));
             __builder.AddComponentParameter(13, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
@@ -51,7 +51,7 @@ namespace AdminSite.Features.Devices.Components.Detail.Status
             __builder.CloseComponent();
             __builder.AddMarkupContent(17, "\r\n");
             __builder.OpenComponent<global::MudBlazor.MudAlert>(18);
-            __builder.AddComponentParameter(19, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("<g><rect fill=\"none\" height=\"24\" width=\"24\"/><path d=\"M18,4v16H6V4H18 M18,2H6C4.9,2,4,2.9,4,4v18h16V4C20,2.9,19.1,2,18,2L18,2z M15.5,10.5c-0.83,0-1.5,0.67-1.5,1.5 s0.67,1.5,1.5,1.5c0.83,0,1.5-0.67,1.5-1.5S16.33,10.5,15.5,10.5z\"/></g>"));
+            __builder.AddComponentParameter(19, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(Icons.Material.Outlined.SensorDoor));
             __builder.AddComponentParameter(20, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(2)));
             __builder.AddComponentParameter(21, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(2)));
             __builder.AddComponentParameter(22, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
@@ -63,7 +63,7 @@ namespace AdminSite.Features.Devices.Components.Detail.Status
             __builder.CloseComponent();
             __builder.AddMarkupContent(26, "\r\n");
             __builder.OpenComponent<global::MudBlazor.MudAlert>(27);
-            __builder.AddComponentParameter(28, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("<g><rect fill=\"none\" height=\"24\" width=\"24\"/><path d=\"M18,4v16H6V4H18 M18,2H6C4.9,2,4,2.9,4,4v18h16V4C20,2.9,19.1,2,18,2L18,2z M15.5,10.5c-0.83,0-1.5,0.67-1.5,1.5 s0.67,1.5,1.5,1.5c0.83,0,1.5-0.67,1.5-1.5S16.33,10.5,15.5,10.5z\"/></g>"));
+            __builder.AddComponentParameter(28, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(Icons.Material.Outlined.SensorDoor));
             __builder.AddComponentParameter(29, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(3)));
             __builder.AddComponentParameter(30, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(3)));
             __builder.AddComponentParameter(31, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
