@@ -22,57 +22,57 @@ namespace AdminSite.Features.Devices.Components.Detail.Status
         /// markup at 8, 17 and 26 sits between blocks. Adding an alert means giving it a fresh,
         /// non-overlapping range.
         /// </summary>
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {
-            __builder.OpenComponent<global::MudBlazor.MudAlert>(0);
-            __builder.AddComponentParameter(1, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(Icons.Material.Outlined.DoorFront));
-            __builder.AddComponentParameter(2, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(0)));
-            __builder.AddComponentParameter(3, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(0)));
-            __builder.AddComponentParameter(4, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-            __builder.AddComponentParameter(5, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
-            __builder.AddAttribute(6, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-                __builder2.AddContent(7, Message(0));
+            builder.OpenComponent<MudAlert>(0);
+            builder.AddComponentParameter(1, "Icon", Icons.Material.Outlined.DoorFront);
+            builder.AddComponentParameter(2, "Severity", Severity(0));
+            builder.AddComponentParameter(3, "Variant", Variant(0));
+            builder.AddComponentParameter(4, "Dense", true);
+            builder.AddComponentParameter(5, "Class", "my-2");
+            builder.AddAttribute(6, "ChildContent", (RenderFragment)((contentBuilder) => {
+                contentBuilder.AddContent(7, Message(0));
             }
             ));
-            __builder.CloseComponent();
+            builder.CloseComponent();
             // The line break between alerts keeps spacing the same as markup written on separate
             // lines.
-            __builder.AddMarkupContent(8, "\r\n");
-            __builder.OpenComponent<global::MudBlazor.MudAlert>(9);
-            __builder.AddComponentParameter(10, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(Icons.Material.Outlined.DoorBack));
-            __builder.AddComponentParameter(11, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(1)));
-            __builder.AddComponentParameter(12, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(1)));
-            __builder.AddComponentParameter(13, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-            __builder.AddComponentParameter(14, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
-            __builder.AddAttribute(15, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-                __builder2.AddContent(16, Message(1));
+            builder.AddMarkupContent(8, "\r\n");
+            builder.OpenComponent<MudAlert>(9);
+            builder.AddComponentParameter(10, "Icon", Icons.Material.Outlined.DoorBack);
+            builder.AddComponentParameter(11, "Severity", Severity(1));
+            builder.AddComponentParameter(12, "Variant", Variant(1));
+            builder.AddComponentParameter(13, "Dense", true);
+            builder.AddComponentParameter(14, "Class", "my-2");
+            builder.AddAttribute(15, "ChildContent", (RenderFragment)((contentBuilder) => {
+                contentBuilder.AddContent(16, Message(1));
             }
             ));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(17, "\r\n");
-            __builder.OpenComponent<global::MudBlazor.MudAlert>(18);
-            __builder.AddComponentParameter(19, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(Icons.Material.Outlined.SensorDoor));
-            __builder.AddComponentParameter(20, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(2)));
-            __builder.AddComponentParameter(21, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(2)));
-            __builder.AddComponentParameter(22, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-            __builder.AddComponentParameter(23, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
-            __builder.AddAttribute(24, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-                __builder2.AddContent(25, Message(2));
+            builder.CloseComponent();
+            builder.AddMarkupContent(17, "\r\n");
+            builder.OpenComponent<MudAlert>(18);
+            builder.AddComponentParameter(19, "Icon", Icons.Material.Outlined.SensorDoor);
+            builder.AddComponentParameter(20, "Severity", Severity(2));
+            builder.AddComponentParameter(21, "Variant", Variant(2));
+            builder.AddComponentParameter(22, "Dense", true);
+            builder.AddComponentParameter(23, "Class", "my-2");
+            builder.AddAttribute(24, "ChildContent", (RenderFragment)((contentBuilder) => {
+                contentBuilder.AddContent(25, Message(2));
             }
             ));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(26, "\r\n");
-            __builder.OpenComponent<global::MudBlazor.MudAlert>(27);
-            __builder.AddComponentParameter(28, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(Icons.Material.Outlined.SensorDoor));
-            __builder.AddComponentParameter(29, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(3)));
-            __builder.AddComponentParameter(30, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(3)));
-            __builder.AddComponentParameter(31, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-            __builder.AddComponentParameter(32, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
-            __builder.AddAttribute(33, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-                __builder2.AddContent(34, Message(3));
+            builder.CloseComponent();
+            builder.AddMarkupContent(26, "\r\n");
+            builder.OpenComponent<MudAlert>(27);
+            builder.AddComponentParameter(28, "Icon", Icons.Material.Outlined.SensorDoor);
+            builder.AddComponentParameter(29, "Severity", Severity(3));
+            builder.AddComponentParameter(30, "Variant", Variant(3));
+            builder.AddComponentParameter(31, "Dense", true);
+            builder.AddComponentParameter(32, "Class", "my-2");
+            builder.AddAttribute(33, "ChildContent", (RenderFragment)((contentBuilder) => {
+                contentBuilder.AddContent(34, Message(3));
             }
             ));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         }
 
         /// <summary>

@@ -15,30 +15,30 @@ namespace AdminSite.Features.Devices.Components.Detail.Status
         [Parameter]
         public List<Common.Core.Models.KeypadStatus>? KeypadStatuses { get; set; }
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {
             if (KeypadStatuses == null)
             {
-                __builder.OpenComponent<MudAlert>(0);
-                __builder.AddComponentParameter(1, "Severity", MudBlazor.Severity.Error);
-                __builder.AddComponentParameter(2, "Variant", MudBlazor.Variant.Filled);
-                __builder.AddComponentParameter(3, "Dense", true);
-                __builder.AddComponentParameter(4, "Class", "my-2");
-                __builder.CloseComponent();
+                builder.OpenComponent<MudAlert>(0);
+                builder.AddComponentParameter(1, "Severity", MudBlazor.Severity.Error);
+                builder.AddComponentParameter(2, "Variant", MudBlazor.Variant.Filled);
+                builder.AddComponentParameter(3, "Dense", true);
+                builder.AddComponentParameter(4, "Class", "my-2");
+                builder.CloseComponent();
                 return;
             }
 
             for (var i = 0; i < KeypadStatuses.Count; i++)
             {
                 var index = i;
-                __builder.OpenComponent<MudAlert>(5);
-                __builder.SetKey(index);
-                __builder.AddComponentParameter(6, "Severity", Severity(index));
-                __builder.AddComponentParameter(7, "Variant", Variant(index));
-                __builder.AddComponentParameter(8, "Dense", true);
-                __builder.AddComponentParameter(9, "Class", "my-2");
-                __builder.AddAttribute(10, "ChildContent", (RenderFragment)(__builder2 => __builder2.AddContent(11, Message(index))));
-                __builder.CloseComponent();
+                builder.OpenComponent<MudAlert>(5);
+                builder.SetKey(index);
+                builder.AddComponentParameter(6, "Severity", Severity(index));
+                builder.AddComponentParameter(7, "Variant", Variant(index));
+                builder.AddComponentParameter(8, "Dense", true);
+                builder.AddComponentParameter(9, "Class", "my-2");
+                builder.AddAttribute(10, "ChildContent", (RenderFragment)(contentBuilder => contentBuilder.AddContent(11, Message(index))));
+                builder.CloseComponent();
             }
         }
 

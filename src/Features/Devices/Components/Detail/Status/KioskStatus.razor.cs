@@ -12,19 +12,19 @@ namespace AdminSite.Features.Devices.Components.Detail.Status
         [Parameter]
         public Common.Core.Models.KioskStatus? Status { get; set; }
 
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {
-            __builder.OpenComponent<global::MudBlazor.MudAlert>(0);
-            __builder.AddComponentParameter(1, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(Icons.Material.Outlined.Monitor));
-            __builder.AddComponentParameter(2, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity()));
-            __builder.AddComponentParameter(3, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant()));
-            __builder.AddComponentParameter(4, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-            __builder.AddComponentParameter(5, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
-            __builder.AddAttribute(6, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-                __builder2.AddContent(7, Message());
+            builder.OpenComponent<MudAlert>(0);
+            builder.AddComponentParameter(1, "Icon", Icons.Material.Outlined.Monitor);
+            builder.AddComponentParameter(2, "Severity", Severity());
+            builder.AddComponentParameter(3, "Variant", Variant());
+            builder.AddComponentParameter(4, "Dense", true);
+            builder.AddComponentParameter(5, "Class", "my-2");
+            builder.AddAttribute(6, "ChildContent", (RenderFragment)((contentBuilder) => {
+                contentBuilder.AddContent(7, Message());
             }
             ));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         }
 
         /// <summary>

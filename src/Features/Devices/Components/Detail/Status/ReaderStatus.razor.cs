@@ -21,43 +21,43 @@ namespace AdminSite.Features.Devices.Components.Detail.Status
         /// Sequence numbers are grouped per alert: 0–7, 9–16 and 18–25, with the line breaks at 8
         /// and 17. New alerts need their own unused range.
         /// </summary>
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {
-            __builder.OpenComponent<global::MudBlazor.MudAlert>(0);
-            __builder.AddComponentParameter(1, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(Icons.Material.Outlined.Wifi));
-            __builder.AddComponentParameter(2, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(0)));
-            __builder.AddComponentParameter(3, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(0)));
-            __builder.AddComponentParameter(4, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-            __builder.AddComponentParameter(5, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
-            __builder.AddAttribute(6, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-                __builder2.AddContent(7, Message(0));
+            builder.OpenComponent<MudAlert>(0);
+            builder.AddComponentParameter(1, "Icon", Icons.Material.Outlined.Wifi);
+            builder.AddComponentParameter(2, "Severity", Severity(0));
+            builder.AddComponentParameter(3, "Variant", Variant(0));
+            builder.AddComponentParameter(4, "Dense", true);
+            builder.AddComponentParameter(5, "Class", "my-2");
+            builder.AddAttribute(6, "ChildContent", (RenderFragment)((contentBuilder) => {
+                contentBuilder.AddContent(7, Message(0));
             }
             ));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(8, "\r\n");
-            __builder.OpenComponent<global::MudBlazor.MudAlert>(9);
-            __builder.AddComponentParameter(10, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(Icons.Material.Outlined.Wifi));
-            __builder.AddComponentParameter(11, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(1)));
-            __builder.AddComponentParameter(12, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(1)));
-            __builder.AddComponentParameter(13, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-            __builder.AddComponentParameter(14, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
-            __builder.AddAttribute(15, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-                __builder2.AddContent(16, Message(1));
+            builder.CloseComponent();
+            builder.AddMarkupContent(8, "\r\n");
+            builder.OpenComponent<MudAlert>(9);
+            builder.AddComponentParameter(10, "Icon", Icons.Material.Outlined.Wifi);
+            builder.AddComponentParameter(11, "Severity", Severity(1));
+            builder.AddComponentParameter(12, "Variant", Variant(1));
+            builder.AddComponentParameter(13, "Dense", true);
+            builder.AddComponentParameter(14, "Class", "my-2");
+            builder.AddAttribute(15, "ChildContent", (RenderFragment)((contentBuilder) => {
+                contentBuilder.AddContent(16, Message(1));
             }
             ));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(17, "\r\n");
-            __builder.OpenComponent<global::MudBlazor.MudAlert>(18);
-            __builder.AddComponentParameter(19, "Icon", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>(Icons.Material.Outlined.Wifi));
-            __builder.AddComponentParameter(20, "Severity", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Severity>(Severity(2)));
-            __builder.AddComponentParameter(21, "Variant", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::MudBlazor.Variant>(Variant(2)));
-            __builder.AddComponentParameter(22, "Dense", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Boolean>(true));
-            __builder.AddComponentParameter(23, "Class", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.String>("my-2"));
-            __builder.AddAttribute(24, "ChildContent", (global::Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-                __builder2.AddContent(25, Message(2));
+            builder.CloseComponent();
+            builder.AddMarkupContent(17, "\r\n");
+            builder.OpenComponent<MudAlert>(18);
+            builder.AddComponentParameter(19, "Icon", Icons.Material.Outlined.Wifi);
+            builder.AddComponentParameter(20, "Severity", Severity(2));
+            builder.AddComponentParameter(21, "Variant", Variant(2));
+            builder.AddComponentParameter(22, "Dense", true);
+            builder.AddComponentParameter(23, "Class", "my-2");
+            builder.AddAttribute(24, "ChildContent", (RenderFragment)((contentBuilder) => {
+                contentBuilder.AddContent(25, Message(2));
             }
             ));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         }
 
         /// <summary>
