@@ -53,7 +53,7 @@ namespace AdminSite.Components
                 builder.AddAttribute(2, "Label", SelectedPortal.Name);
                 builder.AddAttribute(3, "Color", Color.Primary);
                 builder.AddAttribute(4, "Variant", Variant.Outlined);
-                builder.AddAttribute(5, "MaxHeight", (int?)200);
+                builder.AddAttribute(5, "MaxHeight", 200);
                 builder.AddAttribute(6, "Dense", true);
                 builder.AddAttribute(7, "ChildContent", (RenderFragment)(menuBuilder =>
                 {

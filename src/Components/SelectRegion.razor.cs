@@ -22,7 +22,7 @@ public partial class SelectRegion : LinenHubComponentBase
         {
             // Shows "All" when every region is selected, otherwise the current region's name, and
             // "Select Region" when no region is set.
-            return IsAllRegionSelected() ? "All" : CurrentRegion?.Name ?? "Select Region"!;
+            return IsAllRegionSelected() ? "All" : CurrentRegion?.Name ?? "Select Region";
         }
     }
 

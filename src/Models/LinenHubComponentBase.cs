@@ -99,9 +99,9 @@ public class LinenHubComponentBase : ComponentBase, IDisposable
     private async void OnRegionServiceOnRegionChanged(object? sender, RegionChangedEventArgs args)
     {
         var region = await this.RegionService.GetCurrentRegionObject();
-        if (region is ListRegionResponse regionResponse)
+        if (region is not null)
         {
-            this.CurrentRegion = regionResponse;
+            this.CurrentRegion = region;
         }
         
         await this.OnRegionReadyOrChangedAsync(false);
@@ -199,8 +199,7 @@ public class LinenHubComponentBase : ComponentBase, IDisposable
 
     protected void ShowDefaultError(string message)
     {
-        var errorMessage = "Something went wrong with the request - " + message;
-        AddSnackbar(errorMessage, Severity.Error, conf => conf.VisibleStateDuration = 10000);
+        AddSnackbar("Something went wrong with the request - " + message, Severity.Error, conf => conf.VisibleStateDuration = 10000);
     }
     
     protected async Task<bool?> ShowMessageBox(string title, string message, string yesText = "OK", string noText = "No", string? cancelText = null, DialogOptions? options = null)

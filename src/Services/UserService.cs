@@ -111,7 +111,7 @@ public class UserService : IUserService
 
     public async Task SetDarkModePreference(bool isDarkMode)
     {
-        await _localStorage.SetItemAsync<bool>("isDarkMode", isDarkMode);
+        await _localStorage.SetItemAsync("isDarkMode", isDarkMode);
         NotifyStateChanged();
     }
 

@@ -74,9 +74,7 @@ public class UserMenu : ComponentBase
 
         builder.OpenComponent<MudStack>(3);
         builder.AddAttribute(4, "Row", true);
-        // The value is cast to the nullable type because the attribute is passed as an object and
-        // must match the parameter's declared type when the component receives it.
-        builder.AddAttribute(5, "AlignItems", (AlignItems?)AlignItems.Center);
+        builder.AddAttribute(5, "AlignItems", AlignItems.Center);
         builder.AddAttribute(6, "Class", "ma-4");
         builder.AddAttribute(7, "ChildContent", (RenderFragment)BuildUserInfo);
         builder.CloseComponent();
@@ -126,7 +124,7 @@ public class UserMenu : ComponentBase
         BuildAvatar(builder);
 
         builder.OpenComponent<MudStack>(1);
-        builder.AddAttribute(2, "Justify", (Justify?)Justify.SpaceBetween);
+        builder.AddAttribute(2, "Justify", Justify.SpaceBetween);
         builder.AddAttribute(3, "Spacing", 0);
         builder.AddAttribute(4, "ChildContent", (RenderFragment)(stack =>
         {
@@ -160,7 +158,7 @@ public class UserMenu : ComponentBase
             yesText: "Logout", cancelText: "Cancel");
         // ShowMessageBox returns a nullable bool: true for "Logout", false for "Cancel", and null
         // when the box is dismissed otherwise; only true signs out.
-        if (result != null && result == true)
+        if (result == true)
         {
             // NavigateToLogout starts the authentication library's sign-out flow at this route
             // rather than doing a plain page navigation.

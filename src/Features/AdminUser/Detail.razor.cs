@@ -124,8 +124,7 @@ namespace AdminSite.Features.AdminUser
             _userDoesNotExist = true;
             return;
           }
-          var allRoles = await LinenHubClient.Roles.List(new ListRolesRequest());
-          _allRoles = allRoles;
+          _allRoles = await LinenHubClient.Roles.List(new ListRolesRequest());
           // Region ids are compared as strings, because AllowedRegionIds holds text while region
           // Id does not. Only regions in AllowedRegions can be selected, so ids outside it are
           // dropped.
@@ -274,7 +273,7 @@ namespace AdminSite.Features.AdminUser
             parameters.Add("User", _user);
             // Awaiting Result keeps this method waiting until the dialog closes. Only then is edit
             // mode cleared.
-            var dialog = await DialogService.Show<ResetPasswordAdminUserDialog>("Change Password User", parameters, options).Result;
+            await DialogService.Show<ResetPasswordAdminUserDialog>("Change Password User", parameters, options).Result;
 
             _editMode = false;
         }
@@ -299,7 +298,7 @@ namespace AdminSite.Features.AdminUser
                 parameters.Add("ExpiryTime", response.ExpiryTime);
                 var options = new DialogOptions { CloseButton = true, MaxWidth = MaxWidth.Small, FullWidth = true, BackdropClick = false };
 
-                var dialog = await DialogService.Show<TempCodeDialog>("Temp Code", parameters, options).Result;
+                await DialogService.Show<TempCodeDialog>("Temp Code", parameters, options).Result;
             }
         }
 
@@ -311,7 +310,7 @@ namespace AdminSite.Features.AdminUser
             parameters.Add("User", _user);
             // The page does not reload or navigate when the delete dialog closes. It only leaves
             // edit mode.
-            var dialog = await DialogService.Show<DeleteAdminUserDialog>("Delete User", parameters, options).Result;
+            await DialogService.Show<DeleteAdminUserDialog>("Delete User", parameters, options).Result;
 
             _editMode = false;
         }

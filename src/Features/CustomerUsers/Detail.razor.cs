@@ -136,7 +136,7 @@ public partial class Detail : LinenHubComponentBase
         parameters.Add("User", user);
         // Waits for the dialog to close, then reloads so the Enabled flag and buttons reflect any
         // change made in it.
-        var dialog = await DialogService.Show<DisableUserDialog>("Disable User", parameters, options).Result;
+        await DialogService.Show<DisableUserDialog>("Disable User", parameters, options).Result;
         await GetData();
     }
 
@@ -151,7 +151,7 @@ public partial class Detail : LinenHubComponentBase
             BackdropClick = false
         };
         parameters.Add("User", user);
-        var dialog = await DialogService.Show<EnableUserDialog>("Enable User", parameters, options).Result;
+        await DialogService.Show<EnableUserDialog>("Enable User", parameters, options).Result;
         await GetData();
     }
 
@@ -231,7 +231,7 @@ public partial class Detail : LinenHubComponentBase
             BackdropClick = false
         };
         parameters.Add("User", user);
-        var dialog = await DialogService.Show<ResetPasswordCustomerWebUserDialogue>("Change Password for User", parameters, options).Result;
+        await DialogService.Show<ResetPasswordCustomerWebUserDialogue>("Change Password for User", parameters, options).Result;
         // No reload here; the password change does not alter the fields shown.
         editMode = false;
     }

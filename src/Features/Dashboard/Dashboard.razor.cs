@@ -76,13 +76,11 @@ namespace AdminSite.Features.Dashboard
             if (IsAllRegionSelected())
             {
                 var regionIds = AllowedRegions.Select(r => r.Id).ToList();
-                var result = await LinenHubClient.Dashboard.Get(request: new() { RegionIds = regionIds });
-                _dashboardData = result;
+                _dashboardData = await LinenHubClient.Dashboard.Get(request: new() { RegionIds = regionIds });
             }
             else if (CurrentRegion != null)
             {
-                var result = await LinenHubClient.Dashboard.Get(request: new() { RegionIds = new List<int> { CurrentRegion.Id } });
-                _dashboardData = result;
+                _dashboardData = await LinenHubClient.Dashboard.Get(request: new() { RegionIds = new List<int> { CurrentRegion.Id } });
             }
 
             // The event summaries are fetched whatever the region state; only enabled events are
@@ -158,7 +156,7 @@ namespace AdminSite.Features.Dashboard
                         // The two lists below the charts share the row, each half width on medium
                         // screens with a 300px card.
                         builder4.OpenComponent<PortalStatusListComponent>(36);
-                        builder4.AddComponentParameter(37, "Height", (int?)300);
+                        builder4.AddComponentParameter(37, "Height", 300);
                         // Passing null while loading makes the status list show skeleton rows.
                         builder4.AddComponentParameter(38, "Statuses", _dashboardData?.PortalStatuses);
                         builder4.CloseComponent();
@@ -171,7 +169,7 @@ namespace AdminSite.Features.Dashboard
                     builder3.AddAttribute(43, "ChildContent", (RenderFragment)(builder4 =>
                     {
                         builder4.OpenComponent<EventTreeComponent>(44);
-                        builder4.AddComponentParameter(45, "Height", (int?)300);
+                        builder4.AddComponentParameter(45, "Height", 300);
                         builder4.AddComponentParameter(46, "Events", _events);
                         builder4.CloseComponent();
                     }));

@@ -37,8 +37,7 @@ public partial class Detail : LinenHubComponentBase
 
             // A non-numeric id makes int.Parse throw, which the catch below reports as a missing
             // device.
-            var response = await LinenHubClient.Devices.Get(new GetDeviceRequest() { Id = int.Parse(Id) });
-            _device = response;
+            _device = await LinenHubClient.Devices.Get(new GetDeviceRequest() { Id = int.Parse(Id) });
 
             // get events that are for this device
             var request = new ListEventSummaryRequest()
@@ -58,11 +57,10 @@ public partial class Detail : LinenHubComponentBase
             if (_device.TypeCode is DeviceType.Linen or DeviceType.Laundry)
                 return;
 
-            var deviceStatusResponse = await LinenHubClient.Devices.GetStatus(new GetDeviceStatusRequest
+            _deviceStatus = await LinenHubClient.Devices.GetStatus(new GetDeviceStatusRequest
             {
                 Id = int.Parse(Id)
             });
-            _deviceStatus = deviceStatusResponse;
             StateHasChanged();
         }
         catch (Exception e)

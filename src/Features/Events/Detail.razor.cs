@@ -96,9 +96,7 @@ public partial class Detail : LinenHubComponentBase
             return false;
         }
 
-        var e = await ExecuteTaskWithApiErrorHandlingAsync(LinenHubClient.Events.Get(new GetEventRequest { Id = eventId }));
-
-        Event = e;
+        Event = await ExecuteTaskWithApiErrorHandlingAsync(LinenHubClient.Events.Get(new GetEventRequest { Id = eventId }));
 
         return Event != null;
     }

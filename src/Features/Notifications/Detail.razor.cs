@@ -44,8 +44,7 @@ public partial class Detail : ComponentBase
         {
             // int.Parse throws on a non-numeric route Id; the catch below turns that, like any
             // failed fetch, into the not-found view.
-            var response = await renneDexDataService.Notifications.Get(new GetNotificationRequest() {Id = int.Parse(Id)}, default);
-            _notification = response;
+            _notification = await renneDexDataService.Notifications.Get(new GetNotificationRequest() {Id = int.Parse(Id)}, default);
         }
         catch
         {

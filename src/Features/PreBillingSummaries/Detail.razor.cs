@@ -44,19 +44,15 @@ namespace AdminSite.Features.PreBillingSummaries
 
             // int.Parse throws on a non-numeric route id; nothing here catches it, so such an id
             // fails initialisation instead of showing an empty page.
-            var preBillingSummaryResult = await LinenHubClient.PreBillingSummaries.Get(new GetPreBillingSummaryRequest()
+            _preBillingSummary = await LinenHubClient.PreBillingSummaries.Get(new GetPreBillingSummaryRequest()
             {
                 Id = int.Parse(Id)
             });
 
-            _preBillingSummary = preBillingSummaryResult;
-
-            var customerResult = await LinenHubClient.Customers.Get(new GetCustomerRequest()
+            _customer = await LinenHubClient.Customers.Get(new GetCustomerRequest()
             {
                 Id = _preBillingSummary.CustomerId
             });
-
-            _customer = customerResult;
 
             var eventsRequest = new ListEventSummaryRequest()
             {
@@ -99,10 +95,9 @@ namespace AdminSite.Features.PreBillingSummaries
 
         private async Task ShowApproveDialog()
         {
-            DialogOptions? options = null;
             // ShowMessageBox gives null when the dialog is dismissed; GetValueOrDefault treats
             // that the same as "No".
-            var answer = await DialogService.ShowMessageBox("Confirm", "Are you sure you want to approve this Pre-Billing Summary?", "Yes", null, "No", options);
+            var answer = await DialogService.ShowMessageBox("Confirm", "Are you sure you want to approve this Pre-Billing Summary?", "Yes", null, "No");
 
             if (answer.GetValueOrDefault() && Id != null && _preBillingSummary != null)
             {
@@ -134,14 +129,11 @@ namespace AdminSite.Features.PreBillingSummaries
 
                 StateHasChanged();
             }
-
-            return;
         }
 
         private async Task ShowVoidDialog()
         {
-            DialogOptions? options = null;
-            var answer = await DialogService.ShowMessageBox("Confirm", "Are you sure you want to void this Pre Billing Summary?", "Yes", null, "No", options);
+            var answer = await DialogService.ShowMessageBox("Confirm", "Are you sure you want to void this Pre Billing Summary?", "Yes", null, "No");
 
             if (answer.GetValueOrDefault() && Id != null && _preBillingSummary != null)
             {
@@ -165,8 +157,6 @@ namespace AdminSite.Features.PreBillingSummaries
                     SnackbarService.Add("Failed to Approve Pre-Billing Summary.", Severity.Error);
                 }
             }
-
-            return;
         }
 
         private Color GetBadgeColor()

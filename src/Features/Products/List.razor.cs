@@ -89,12 +89,11 @@ public class List : LinenHubComponentBase
 			var results = await LinenHubClient.Products.List(query, _cts.Token);
 			if (results.Data is not null)
 			{
-				var data = new GridData<ListProductResponse>()
+				return new GridData<ListProductResponse>()
 				{
 					TotalItems = results.TotalCount,
 					Items = results.Data
 				};
-				return data;
 			}
 		}
 		catch (ApiException ex)

@@ -79,7 +79,7 @@ public partial class CustomerAdvancedSearch : ComponentBase
         _selectedBillingRegion = value;
         // The region selector is clearable, so a null value clears the region filter instead of
         // keeping the previous Id.
-        Request.BillingRegion = _selectedBillingRegion?.Id ?? null;
+        Request.BillingRegion = _selectedBillingRegion?.Id;
         await RequestChanged.InvokeAsync(Request);
     }
 

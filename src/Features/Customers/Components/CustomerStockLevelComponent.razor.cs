@@ -58,17 +58,14 @@ namespace AdminSite.Features.Customers.Components
         {
             if (Id == null) return;
 
-            var stockTask = ExecuteTaskWithApiErrorHandlingAsync(
+            // _customerStock is only replaced once the call returns. Until then the old table
+            // stays visible, not the skeleton.
+            _customerStock = await ExecuteTaskWithApiErrorHandlingAsync(
                     LinenHubClient.Customers.GetStock(new()
                     {
                         Id = int.Parse(Id),
                         DateEffective = date
                     }));
-
-            var customerStock = await stockTask;
-            // _customerStock is only replaced once the call returns. Until then the old table
-            // stays visible, not the skeleton.
-            _customerStock = customerStock;
         }
 
         /// <summary>

@@ -44,10 +44,8 @@ public partial class PBSAdvancedSearch
 
         var result = await Client.Customers.List(request, _cts.Token);
 
-        var data = result.Data;
-
         // A null Data yields an empty list, so the autocomplete never receives null.
-        return data?.ToList() ?? new List<ListCustomersResponse>();
+        return result.Data?.ToList() ?? new List<ListCustomersResponse>();
     }
 
     private async Task CustomersChanged(IEnumerable<ListCustomersResponse> value)
@@ -85,7 +83,7 @@ public partial class PBSAdvancedSearch
         if (Request is null) Request = new ListPreBillingSummariesRequest();
 
         // As with customers, no statuses selected means null, which clears the status filter.
-        Request.StatusCodes = _selectedStatuses.ToList().Count == 0 ? null : _selectedStatuses.Select(x => x).ToList();
+        Request.StatusCodes = _selectedStatuses.ToList().Count == 0 ? null : _selectedStatuses.ToList();
 
 
         await RequestChanged.InvokeAsync(Request);

@@ -131,7 +131,7 @@ public class ReportAuditLog : LinenHubComponentBase
         AuditLogRequest request = new AuditLogRequest()
         {
             PortalId = _reportFilter.PortalId,
-            CustomerId = _reportFilter.CustomerId ?? null,
+            CustomerId = _reportFilter.CustomerId,
             AuditCode = _reportFilter.AuditCode != 0 ? _reportFilter.AuditCode : null,
             Description = string.IsNullOrEmpty(_reportFilter.Description) ? null : _reportFilter.Description,
             SortAsc = _reportFilter.SortAsc,
@@ -143,9 +143,7 @@ public class ReportAuditLog : LinenHubComponentBase
             BillingRegionId = _reportFilter.BillingRegionId != 0 ? _reportFilter.BillingRegionId : null
         };
 
-        var response = await LinenHubClient.Reports.GetAuditLogReport(request);
-
-        _auditLogData = response;
+        _auditLogData = await LinenHubClient.Reports.GetAuditLogReport(request);
         _auditLogs = _auditLogData.Data;
         // A non-empty NextPageURI means the server had more entries than PageLimit allowed. _eof
         // is then false, and the "Read limit reached" alert is rendered. Only this single page is

@@ -72,7 +72,7 @@ public partial class ReportStockMovement : LinenHubComponentBase
         // out as calendar days in yyyy-MM-dd form with the time dropped.
         var request = new StockMovementRequest
         {
-            CustomerId = _reportFilter.CustomerId == null ? null : _reportFilter.CustomerId,
+            CustomerId = _reportFilter.CustomerId,
             BillingRegionId = _reportFilter.BillingRegionId == 0 ? null : _reportFilter.BillingRegionId,
             RegionId = _currentRegionId,
             StartDate = _reportFilter.FromDate.Date.ToString("yyyy-MM-dd"),

@@ -74,13 +74,12 @@ public partial class ReportStockReconciliation : LinenHubComponentBase
             _reportFilter.PortalId = _portalSelection.PortalId;
         }
 
-        var reportResponse = await LinenHubClient.Reports.GetStockRecReport(new Common.Contracts.Reports.Stock.StockReportRequest
+        _stockReconciliationData = await LinenHubClient.Reports.GetStockRecReport(new Common.Contracts.Reports.Stock.StockReportRequest
         {
             PortalId = _reportFilter.PortalId,
             StartDate = _reportFilter.FromDate.Date.ToString("yyyy-MM-dd"),
             EndDate = _reportFilter.ToDate.Date.ToString("yyyy-MM-dd")
         });
-        _stockReconciliationData = reportResponse;
         _stockReconciliations = _stockReconciliationData.Data;
         // The product keys are used as indexes into each row's InventoryList and PickupList.
         _skus = _stockReconciliationData?.Meta.Products ?? new Dictionary<int, string>();

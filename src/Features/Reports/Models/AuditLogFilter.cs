@@ -34,15 +34,15 @@ namespace AdminSite.Features.Reports.Models
 
         public TimeSpan? ReportFromTime
         {
-            get => ReportDateRange.Start?.TimeOfDay ?? null;
+            get => ReportDateRange.Start?.TimeOfDay;
             // Setting a time keeps the current date and replaces its time of day; if no start date
             // is set, the value stays null.
-            set => ReportDateRange.Start = (ReportDateRange.Start?.Date + value) ?? null;
+            set => ReportDateRange.Start = ReportDateRange.Start?.Date + value;
         }
         public TimeSpan? ReportToTime
         {
-            get => ReportDateRange.End?.TimeOfDay ?? null;
-            set => ReportDateRange.End = (ReportDateRange.End?.Date + value) ?? null;
+            get => ReportDateRange.End?.TimeOfDay;
+            set => ReportDateRange.End = ReportDateRange.End?.Date + value;
         }
         /// <summary>
         /// Only the date parts appear in the name, so times set through ReportFromTime and

@@ -39,8 +39,7 @@ public partial class AddRoleDialog : LinenHubComponentBase
 
   protected override async Task OnInitializedAsync()
   {
-    var allPermissions = await ExecuteTaskWithApiErrorHandlingAsync(LinenHubClient.Permissions.List());
-    _allPermissions = allPermissions;
+    _allPermissions = await ExecuteTaskWithApiErrorHandlingAsync(LinenHubClient.Permissions.List());
   }
 
   private async Task SubmitAsync()

@@ -86,7 +86,7 @@ public class DeviceGeneral : ComponentBase
         // For example, 512 of 2048 MB gives 25, the value the progress bar reads.
         _memory = memoryTotal > 0 ? (double)(memoryUsage / memoryTotal * 100) : 0; //used to display progress bar percentages
         // MemoryTotal is treated as megabytes, so 2048 becomes "2.0" GB after formatting.
-        var memoryTotalGb = (decimal)memoryTotal / 1024; //convert mb to gb
+        var memoryTotalGb = memoryTotal / 1024; //convert mb to gb
         _memoryTotalGb = memoryTotalGb.ToString("0.0"); //format to 1 decimal place
         #endregion //MEMORY
 
@@ -95,8 +95,8 @@ public class DeviceGeneral : ComponentBase
         var storageTotal = (decimal)(Device.StorageTotal ?? 0);
         _storage = storageTotal > 0 ? (double)(storageUsage / storageTotal * 100) : 0;
         // Same MB to GB scaling as memory. For example, 30720 MB becomes "30.0".
-        var storageUsageGb = (decimal)storageUsage / 1024;
-        var storageTotalGb = (decimal)storageTotal / 1024;
+        var storageUsageGb = storageUsage / 1024;
+        var storageTotalGb = storageTotal / 1024;
         _storageUsageGb = storageUsageGb.ToString("0.0");
         _storageTotalGb = storageTotalGb.ToString("0.0");
         #endregion //STORAGE

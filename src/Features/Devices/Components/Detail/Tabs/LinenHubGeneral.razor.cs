@@ -110,7 +110,7 @@ public class LinenHubGeneral : ComponentBase
                         statusGrid.AddAttribute(105, "ChildContent", (RenderFragment)(alertItem =>
                         {
                             alertItem.OpenComponent<DeviceStatusAlert>(106);
-                            // Still set to null when OnInitialized returned early.
+                            // Still set to null when OnParametersSet returned early.
                             alertItem.AddComponentParameter(107, "PortalDetails", _portalDetails);
                             alertItem.AddComponentParameter(108, "IncludeName", false);
                             alertItem.CloseComponent();

@@ -73,9 +73,7 @@ public class GeneralSettings : LinenHubComponentBase
             // The reload runs after success and after a caught failure alike, so unsaved or
             // rejected edits are replaced by the server's copy. If this Get throws, the exception
             // escapes and edit mode stays on.
-            var deviceResponse =
-                await LinenHubClient.Devices.Get(new GetDeviceRequest { Id = Device.Id });
-            Device = deviceResponse;
+            Device = await LinenHubClient.Devices.Get(new GetDeviceRequest { Id = Device.Id });
         }
 
         // Reached only when the reload succeeds, so the form returns to read-only on the refreshed

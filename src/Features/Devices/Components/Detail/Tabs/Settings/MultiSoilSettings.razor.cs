@@ -45,8 +45,7 @@ namespace AdminSite.Features.Devices.Components.Detail.Tabs.Settings
             if (Device == null)
                 return;
 
-            var envVariables = await lhClient.Devices.GetSettings(new GetDeviceSettingsRequest { Id = Device.Id });
-            _envVariable = envVariables;
+            _envVariable = await lhClient.Devices.GetSettings(new GetDeviceSettingsRequest { Id = Device.Id });
             _multiSoilAppSettings = _envVariable.MultiSoilAppSettings;
 
             // The framework re-renders after OnInitializedAsync completes anyway; this call is
